@@ -7,15 +7,12 @@ using System.Diagnostics.CodeAnalysis;
 using ZaltaNix.Contracts;
 using ZaltaNix.Data;
 using ZaltaNix.Data.Entities;
-using ZaltaNix.Utils;
-using MSSP.Protocol;
 using GenHTTP.Api.Protocol;
 using GenHTTP.Api.Content;
 using GenHTTP.Api.Infrastructure;
 using GenHTTP.Modules.Functional;
 using GenHTTP.Modules.Layouting;
 using GenHTTP.Modules.Reflection;
-using IHost = GenHTTP.Api.Infrastructure.IHost;
 
 namespace ZaltaNix.Services;
 

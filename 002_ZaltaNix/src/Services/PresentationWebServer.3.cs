@@ -1,4 +1,6 @@
+using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Text.Json;
 using GenHTTP.Api.Content;
 using GenHTTP.Api.Infrastructure;
@@ -241,7 +243,7 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
 				.Put("zaltanix/api/user/user-storage-entries/:uuid", (string uuid, IRequest request) => UpdateUserStorageByUuidAsync(uuid, request))
 				.Delete("zaltanix/api/user/user-storage-entries/:uuid", (string uuid) => DeleteUserStorageByUuidAsync(uuid))
 				.Delete("zaltanix/api/user/user-storage-entries", (IRequest request) => DeleteUserStorageByNameAsync(request))
-				.Get("zaltanix/api/localstorage", () => GetLocalStorageAllAsync())
+				.Get("zaltanix/api/localstorage", () => GetLocalStorageAsync())
 				.Get("zaltanix/api/localstorage/keys", () => GetLocalStorageKeysAsync())
 				.Get("zaltanix/api/localstorage/length", () => GetLocalStorageLengthAsync())
 				.Get("zaltanix/api/localstorage/key", (IRequest request) => GetLocalStorageKeyAtIndexAsync(request))

@@ -45,7 +45,7 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
         return customers.Select<CustomerEntity, object>(ToJSON).ToList();
     }
 
-    private static async Task<JsonElement?> ReadJsonBodyAsync(IRequest request)
+    private static async Task<JsonElement?> ReadBodyAsync(IRequest request)
     {
         if (!request.HasBody)
         {

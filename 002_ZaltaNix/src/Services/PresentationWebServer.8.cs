@@ -20,14 +20,14 @@ namespace ZaltaNix.Services;
 public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposable
 {
     /// <summary>
-    /// Handles POST /api/sync-customers — marks the supplied customer
+    /// Handles POST zaltanix/api/crm/customers/current — marks the supplied customer
     /// IDs as "current" (IsCurrent = true) and clears the flag on all
     /// others.
     ///
     /// Body shape: { "customerIDs": ["obj-1", "obj-2", ...] }
     /// Response:   { "status": "ok" }
     /// </summary>
-    private async ValueTask<object> HandleSyncCustomersAsync(IRequest request)
+    private async ValueTask<object> SetCurrentCustomersAsync(IRequest request)
     {
         var body = await ReadBodyAsync(request);
         // A missing or non-array "customerIDs" yields an empty list, which clears every customer's
@@ -49,8 +49,8 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
         }
 
         // Notify presentation.js to flip managedMode + start polling for the queue.
-        // hasCustomers=true means at least one ID was sent (managed mode now active).
-        NotifyCurrentCustomersChanged(hasCustomers: ids.Count > 0);
+        // hasCurrent=true means at least one ID was sent (managed mode now active).
+        NotifyCurrentCustomersChanged(hasCurrent: ids.Count > 0);
 
         return new { status = "ok" };
     }

@@ -19,6 +19,12 @@ public interface IConcern : IHandler
     IHandler Content { get; }
 }
 
+/// <summary>Makes a handler.</summary>
+public interface IHandlerBuilder
+{
+    IHandler Build();
+}
+
 /// <summary>Makes the concern that wraps a given content.</summary>
 public interface IConcernBuilder
 {
