@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Globalization;
-using DomainEmailList = ZaltaNix.Domain.Models.EmailList;
 
 namespace ZaltaNix.Data.Entities;
 

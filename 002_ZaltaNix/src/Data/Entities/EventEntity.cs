@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using ZaltaNix.Domain.Models;
 
 namespace ZaltaNix.Data.Entities;
 

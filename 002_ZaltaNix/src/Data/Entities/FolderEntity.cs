@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations.Schema;
-using ZaltaNix.Data.Interfaces;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 
 namespace ZaltaNix.Data.Entities;

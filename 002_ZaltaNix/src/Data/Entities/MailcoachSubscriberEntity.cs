@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using ZaltaNix.Helpers;
-using DomainContactList = ZaltaNix.Domain.Models.ContactList;
 
 namespace ZaltaNix.Data.Entities;
 
