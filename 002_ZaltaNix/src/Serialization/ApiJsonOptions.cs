@@ -1,5 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
 using ZaltaNix.Helpers;
 using ZaltaNix.Models.Responses;
 
@@ -19,6 +20,9 @@ public static class ApiJsonOptions
          PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower,
          PropertyNameCaseInsensitive = true,
          DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+         // Refit 17 serializes only through options that carry type metadata; the API DTOs have no
+         // generated context, so they are described by reflection.
+         TypeInfoResolver = new DefaultJsonTypeInfoResolver(),
          Converters =
          {
             new FlexibleDoubleConverter(),

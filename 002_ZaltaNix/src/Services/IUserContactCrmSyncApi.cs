@@ -18,5 +18,5 @@ internal interface IUserContactCrmSyncApi
     /// Poll this endpoint after starting a sync to learn when the job has finished.
     /// </summary>
     [Get("/api/users/{userId}/v4/crm/sync/status")]
-    Task<UserContactCrmSyncStatus> StatusAsync(int userId, CancellationToken cancellationToken);
+    Task<UserContactCrmSyncStatusResponse> StatusAsync(int userId, CancellationToken cancellationToken);
 }
