@@ -3,22 +3,6 @@ using ZaltaNix.Helpers;
 
 namespace ZaltaNix.Contracts;
 
-/// <summary>
-/// Tristate output of <see cref="IOfficeAppService.EvaluateAsync"/>: routes the "Open in PowerPoint"
-/// button to the right place given team capability, file cache status, and Office install state.
-/// </summary>
-public enum OfficeAppOpenState
-{
-    /// <summary>Team capability gate is OFF — hide UI entirely.</summary>
-    CapabilityHidden,
-
-    /// <summary>Gate ON but every file with a valid extension is uncached — show CTA-only, no launch.</summary>
-    CacheRequired,
-
-    /// <summary>Gate ON, ≥1 cached PPTX/PPTM, Office installed for that kind → show both options.</summary>
-    OpenEnabled,
-}
-
 public interface IOfficeAppService
 {
     /// <summary>

@@ -766,29 +766,6 @@ public sealed partial class ContentViewModel : BaseViewModel
             _playlistLibraryCurrent = true;
     }
 
-    private async Task<(List<PresentationEntity> Rows, string Title)> LoadPlaylistLeafPresentationsAsync(
-        PlaylistFolderLeaf leaf)
-    {
-        List<PresentationEntity> all;
-        try
-        {
-            all = await _dataService.LoadPlaylistLeafPresentationsAsync(leaf, _settings.UserId ?? 0);
-        }
-        catch (Exception ex)
-        {
-            _logger.LogWarning(
-                ex,
-                "Playlist leaf read failed provider={Provider} playlistId={PlaylistId} midPath={MidPath}",
-                leaf.Provider,
-                leaf.PlaylistId,
-                leaf.MidPath);
-            return (_allPresentations, CurrentFolderName ?? leaf.LeafName);
-        }
-
-        // Deleted or inactive rows are dropped from a leaf's list.
-        return (all.Where(p => !p.Deleted && p.Active).ToList(), leaf.LeafName);
-    }
-
     [RelayCommand]
     public async Task CreateFolderAsync(string name)
     {
