@@ -29,12 +29,12 @@ public static class Program
             .SetArgs(args)
             .SetAppUserModelId("ZaltaNix.Desktop")
             .SetLogger(BootstrapLogger.Instance)
-            .OnAfterInstallFastCallback(_ => ProtocolRegistration.TryRegister(args, force: true))
-            .OnAfterUpdateFastCallback(_ => ProtocolRegistration.TryRegister(args, force: true))
+            .OnAfterInstallFastCallback(_ => ProtocolRegistration.TryRegister(args, allowDuringVelopackHook: true))
+            .OnAfterUpdateFastCallback(_ => ProtocolRegistration.TryRegister(args, allowDuringVelopackHook: true))
             .Run();
         // Registration without force runs on every normal launch; the install and update hooks
         // force it instead.
-        ProtocolRegistration.TryRegister(args, force: false);
+        ProtocolRegistration.TryRegister(args, allowDuringVelopackHook: false);
 
         // Configure paths BEFORE SingleInstance.TryOwn.
         ZaltaNixPaths.ConfigureFromStartup(args);

@@ -29,7 +29,7 @@ public interface IPresentationCatalogQueries
     /// Returns presentations, child folders and an optional subtitle together, so one call fills a
     /// whole special-folder view.
     /// </summary>
-    Task<(List<PresentationEntity> presentations, List<FolderEntity> folders, string? subtitle)> LoadSpecialFolderAsync(
+    Task<(List<PresentationEntity> Presentations, List<FolderEntity> SubFolders, string? Title)> LoadSpecialFolderAsync(
         int specialFolderId, int currentUserId);
     Task<List<LabelEntity>> GetAllLabelsAsync();
     Task<HashSet<int>> GetPresentationIdsForLabelAsync(int labelId);

@@ -14,7 +14,7 @@ public static class ContentLibraryOrdering
     /// <summary>
     /// New first, then featured, then A–Z by slug.
     /// </summary>
-    public static IQueryable<PresentationEntity> OrderByName(
+    public static IOrderedQueryable<PresentationEntity> OrderByName(
         IQueryable<PresentationEntity> query,
         DateTime utcNow) =>
         query.OrderByDescending(p => p.MarkedAsNewUntil.HasValue && p.MarkedAsNewUntil > utcNow)

@@ -67,13 +67,13 @@ public static class EventAttendeeInsights
     }
 
     var cards = new EventInsightsSnapshot(
-        Total: attendees.Count,
+        TotalAttendees: attendees.Count,
         UniqueCompanies: companies.Count,
-        UniqueScanningUsers: scanningUsers.Count,
-        FirstScanTimeBuckets: FormResponseTimeBuckets.FromItemSpan(times, timeZone),
+        ScannerCount: scanningUsers.Count,
+        Time: FormResponseTimeBuckets.FromItemSpan(times, timeZone),
         Company: Finish("Company", groupsByCompany, minGroups: 1, forceBar: true),
         Country: Finish("Country", groupsByCountry, minGroups: 1, forceBar: true),
-        ScanningOfficer: Finish("Scans by user", groupsByScanningUser, minGroups: 1, forceBar: false),
+        Scanners: Finish("Scans by user", groupsByScanningUser, minGroups: 1, forceBar: false),
         Specialty: Finish("Specialty", groupsBySpecialty, minGroups: 2, forceBar: false),
         Source: Finish("Source", groupsBySource, minGroups: 2, forceBar: false),
         Type: Finish("Type", groupsByType, minGroups: 2, forceBar: false));

@@ -1,7 +1,6 @@
 namespace ZaltaNix.Helpers;
 
 using ZaltaNix.Data.Entities;
-using ZaltaNix.Extensions;
 using ZaltaNix.Services;
 using Microsoft.Extensions.Logging;
 

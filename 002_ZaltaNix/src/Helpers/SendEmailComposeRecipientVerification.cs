@@ -38,9 +38,9 @@ public static class SendEmailComposeRecipientVerification
     public static SendEmailComposeVerifyGateResult EvaluateGate(
         EmailVerificationVerifyResponse? verify,
         bool? didBounce,
-        bool verifyFailed)
+        bool anyCallFailed)
     {
-        if (verifyFailed)
+        if (anyCallFailed)
         {
             return new SendEmailComposeVerifyGateResult.FailOpenAllow(EmailDeliverabilityKind.Tbd);
         }

@@ -110,20 +110,20 @@ public class FormQuestionData
 
             FormQuestionType.Matrix or FormQuestionType.Matrixdropdown
                 => new FormQuestionConfiguration.Matrix(
-                    columns: json["columns"]?.AsArray().Select(c => c?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty).ToList() ?? [],
-                    rows: ParseChoices(json["rows"]),
-                    choices: ParseChoices(json["choices"])),
+                    Columns: json["columns"]?.AsArray().Select(c => c?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty).ToList() ?? [],
+                    Rows: ParseChoices(json["rows"]),
+                    ChoiceItems: ParseChoices(json["choices"])),
 
             FormQuestionType.Matrixdynamic
                 => new FormQuestionConfiguration.Matrixdynamic(
-                    columns: json["columns"]?.AsArray().Select(c => c?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty).ToList() ?? [],
-                    rowCount: json["rowCount"]?.GetValue<int>() ?? 2),
+                    Columns: json["columns"]?.AsArray().Select(c => c?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty).ToList() ?? [],
+                    RowCount: json["rowCount"]?.GetValue<int>() ?? 2),
 
             FormQuestionType.Slider
                 => new FormQuestionConfiguration.Slider(
-                    min: json["rangeMin"]?.GetValue<double>() ?? 0,
-                    max: json["rangeMax"]?.GetValue<double>() ?? 100,
-                    step: json["step"]?.GetValue<double>() ?? 1),
+                    Min: json["rangeMin"]?.GetValue<double>() ?? 0,
+                    Max: json["rangeMax"]?.GetValue<double>() ?? 100,
+                    Step: json["step"]?.GetValue<double>() ?? 1),
 
             FormQuestionType.Html
                 => new FormQuestionConfiguration.Html(json["html"]?.GetValue<string>() ?? string.Empty),

@@ -23,7 +23,8 @@ public sealed class AppDialogs(IContentDialogService contentDialogs) : IAppDialo
         string? primaryText = null,
         bool destructive = false,
         string? closeText = null,
-        CancellationToken cancellationToken = default)
+        CancellationToken cancellationToken = default,
+        bool isDefaultConfirm = true)
     {
         primaryText ??= Strings.Common_OK;
         closeText ??= Strings.Common_Cancel;
@@ -36,7 +37,7 @@ public sealed class AppDialogs(IContentDialogService contentDialogs) : IAppDialo
             CloseButtonText = closeText,
             IsSecondaryButtonEnabled = false,
             PrimaryButtonAppearance = destructive ? ControlAppearance.Danger : ControlAppearance.Primary,
-            DefaultButton = destructive ? ContentDialogButton.Close : ContentDialogButton.Primary,
+            DefaultButton = destructive || !isDefaultConfirm ? ContentDialogButton.Close : ContentDialogButton.Primary,
         };
         // Every dialog gets the shared bind stub as its DataContext so its bindings do not resolve
         // against whatever context it would otherwise inherit.

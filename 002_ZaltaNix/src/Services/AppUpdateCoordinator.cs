@@ -94,8 +94,8 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
                 "Update available",
                 $"Version {newVer} is available (you have {curVer}).\n\nDownload now?",
                 "Download",
-                isDestructive: false,
-                cancelText: "Not now").ConfigureAwait(true);
+                destructive: false,
+                closeText: "Not now").ConfigureAwait(true);
             if (!download)
                 return;
 
@@ -128,8 +128,8 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
                 "Install update",
                 $"Version {newVer} is ready. Restart ZaltaNix to install it?",
                 "Restart now",
-                isDestructive: false,
-                cancelText: "Later").ConfigureAwait(true);
+                destructive: false,
+                closeText: "Later").ConfigureAwait(true);
             // Deferring keeps the downloaded update pending for the service to handle. Nothing
             // here discards it.
             if (!apply)

@@ -92,11 +92,11 @@ public sealed class AppUpdateService : IAppUpdateService
 
         return AppUpdateGateEvaluator.Evaluate(
             teamAllowsUpdates: teamAllows,
-            hasPublicAutoUpdateSuppression: InstallChannel.IsPublicAutoUpdateDisabledByPolicy,
-            automaticChecksEnabled: _settings.CheckForUpdatesAutomatically,
+            mdmDisablesPublic: InstallChannel.IsPublicAutoUpdateDisabledByPolicy,
+            autoPrefEnabled: _settings.CheckForUpdatesAutomatically,
             isManual: isManual,
-            lastCheckUtc: ReadLastCheckUtc(),
-            utcNow: _time.GetUtcNow());
+            lastSuccessfulCheckUtc: ReadLastCheckUtc(),
+            nowUtc: _time.GetUtcNow());
     }
 
     public async Task<AppUpdateCheckResult> CheckForUpdatesAsync(
@@ -154,8 +154,8 @@ public sealed class AppUpdateService : IAppUpdateService
                 available ?? "(none)");
 
             return new AppUpdateCheckResult(
-                Blocked: AppUpdateGateResult.Ok,
-                Checked: true,
+                Gate: AppUpdateGateResult.Ok,
+                IsInstalled: true,
                 UpdateAvailable: update is not null,
                 CurrentVersion: current,
                 AvailableVersion: available);

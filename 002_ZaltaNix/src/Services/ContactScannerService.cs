@@ -200,7 +200,7 @@ public sealed class ContactScannerService
 
             // Pages are 500 rows each. A null or empty NextCursor ends the loop, so a single page
             // with no cursor is the whole list.
-            var page = await _api.GetScannedContactsAsync(first: 500, after: cursor, cancellationToken).ConfigureAwait(false);
+            var page = await _api.GetScannedContactsAsync(per_page: 500, cursor: cursor, cancellationToken).ConfigureAwait(false);
 
             // A page with no data still reaches the save call and moves the cursor forward.
             if (page.Data is { Count: > 0 })

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using ZaltaNix.Contracts.Api;
 using ZaltaNix.Data;
 using ZaltaNix.Data.Entities;
-using ZaltaNix.Extensions;
 using ZaltaNix.Models.Requests;
 using ZaltaNix.Models.Responses;
 using Microsoft.EntityFrameworkCore;

@@ -3,7 +3,6 @@ using ZaltaNix.Contracts;
 using ZaltaNix.Contracts.Api;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
-using ZaltaNix.Models.Dtos;
 using ZaltaNix.Models.Requests;
 using Refit;
 

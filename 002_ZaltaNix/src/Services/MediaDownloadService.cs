@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Text.Json;
 using Bugsnag;
 using ZaltaNix.Models;
-using ZaltaNix.Utils;
 
 namespace ZaltaNix.Services;
 

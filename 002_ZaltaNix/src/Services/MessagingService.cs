@@ -1,4 +1,3 @@
-using ZaltaNix.Contracts.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ZaltaNix.Contracts.Api;

@@ -1040,8 +1040,8 @@ public sealed class PresentationDownloadOrchestrator
         if (LastDownloadFailure?.PresentationId == presentationId)
             LastDownloadFailure = null;
 
-        // Any staged update is stopped but its downloaded content is kept.
-        StagedUpdates.StopStagedPresentationUpdate(presentationId, discardDownloadedContent: false);
+        // Any staged update is stopped and not queued again.
+        StagedUpdates.StopStagedPresentationUpdate(presentationId, requeue: false);
         RecalcAggregateProgress();
         RaiseStateChanged();
     }

@@ -7,7 +7,6 @@ using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Helpers.Logging;
 using ZaltaNix.Localization;
-using ZaltaNix.Services.Api;
 using ZaltaNix.Views.CRM;
 using ZaltaNix.Views.Content;
 using ZaltaNix.Views.Content.Dialogs;
@@ -201,9 +200,9 @@ public sealed class PresentationOpenService
                     bool acknowledged = await _dialogs.ConfirmAsync(
                         "FOR INTERNAL USE ONLY",
                         "This file is for internal use only. It is not to be shown to or shared with customers.",
-                        confirmText: "I acknowledge, proceed",
+                        primaryText: "I acknowledge, proceed",
                         isDefaultConfirm: false,
-                        cancelText: "Cancel, close this file");
+                        closeText: "Cancel, close this file");
                     if (!acknowledged)
                     {
                         _logger.LogInformation("Internal-use acknowledgment cancelled — not opening presentation {Id}", presentation.Id);
@@ -554,10 +553,10 @@ public sealed class PresentationOpenService
             }
 
             rows.Add(new PlaylistJumpRow(
-                PresentationId: presentationId,
+                Id: presentationId,
                 Name: string.IsNullOrWhiteSpace(presentation.Name) ? "Presentation" : presentation.Name,
                 IsCurrent: presentationId == playback.CurrentId,
-                IsReady: PresentationTypeHelper.IsReadyToOpen(presentation)));
+                IsOnDevice: PresentationTypeHelper.IsReadyToOpen(presentation)));
         }
 
         return rows;

@@ -363,9 +363,8 @@ public sealed class PresentationStagedUpdateCoordinator
             var stagePath = PresentationUpdateStaging.FilePath(
               keepCode, PresentationDownloadService.GetRelativePath(file));
             var path = await _fileDownloader.DownloadFileAsync(
-              file, onProgress: null, ct: token, updatePresentationHash: false,
-              presentationCode: null, destinationPathOverride: stagePath,
-              recordLocalHash: false);
+              file, progress: null, cancellationToken: token, persistStatus: false,
+              destinationPath: stagePath, markInstalled: false);
 
             // A failure is only flagged; the other files still finish so the semaphore and
             // progress stay consistent, and the whole staging is discarded afterwards.

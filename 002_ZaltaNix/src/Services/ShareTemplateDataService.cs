@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ZaltaNix.Contracts;
 using ZaltaNix.Contracts.Api;
-using ZaltaNix.Contracts.DataServices;
 using ZaltaNix.Data;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Models.Responses;

@@ -351,7 +351,7 @@ public sealed partial class UserContactDownloader : ObservableObject
                     batch.StartId,
                     startAt,
                     batch.ChunkSize,
-                    page: 1);
+                    use_cursor: 1);
 
                 var contacts = cursorResponse.Data ?? [];
                 var batchContactCount = contacts.Count;

@@ -387,9 +387,7 @@ public sealed partial class CampaignsListViewModel : BaseViewModel
             IsLoading,
             _allCampaigns.Count,
             filtered,
-            IsOffline,
-            showEmptySubcopy: false,
-            showOfflineSubcopy: false);
+            IsOffline);
 
         // IsEmpty follows the whole cache, not the search result, so a search with no matches is
         // not reported as empty.

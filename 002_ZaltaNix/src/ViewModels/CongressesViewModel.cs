@@ -175,8 +175,8 @@ public sealed partial class CongressesViewModel : BaseViewModel
     {
         var state = ListPaneState.Compute(
             isLoading: IsLoading,
-            sourceCount: HasAnyCongresses ? _allRows.Count : 0,
-            filteredCount: Congresses.Count);
+            totalCount: HasAnyCongresses ? _allRows.Count : 0,
+            visibleCount: Congresses.Count);
         IsEmpty = state.ShowEmpty;
         ShowNoMatches = state.ShowNoSearchMatches;
         // Hidden while loading even if the computed state says otherwise, so stale rows are not

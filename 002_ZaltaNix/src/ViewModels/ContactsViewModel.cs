@@ -497,8 +497,8 @@ public sealed partial class ContactsViewModel : BaseViewModel
                 Sort.Field,
                 Sort.Ascending,
                 offset: 0,
-                limit: PageSize,
-                includeEmailable: includeEmailable,
+                pageSize: PageSize,
+                includeEmailableCount: includeEmailable,
                 ct);
 
             // The query may ignore the token, so a search superseded while awaiting must stop here
@@ -567,8 +567,8 @@ public sealed partial class ContactsViewModel : BaseViewModel
                 Sort.Field,
                 Sort.Ascending,
                 offset: offset,
-                limit: PageSize,
-                includeEmailable: false,
+                pageSize: PageSize,
+                includeEmailableCount: false,
                 ct);
 
             // Results are dropped if a search, filter change or other append ran while this page
@@ -759,7 +759,7 @@ public sealed partial class ContactsViewModel : BaseViewModel
     }
 
     private Task<bool> ConfirmDestructiveAsync(string title, string message, string primaryText) =>
-        _dialogs.ConfirmAsync(title, message, primaryText, isDestructive: true);
+        _dialogs.ConfirmAsync(title, message, primaryText, destructive: true);
 
     private bool _isSyncingFromCrm;
     private bool _isUpdateContactsRunning;
@@ -996,7 +996,7 @@ public sealed partial class ContactsViewModel : BaseViewModel
         _contactDataService.FetchMatchingIdsAsync(
             SearchText ?? string.Empty,
             AppliedCriteria,
-            onlyEmailable: true,
+            requiringEmailable: true,
             cancellationToken: cancellationToken);
 
     private void SetStatusMessage(string message, bool isError)
@@ -1120,7 +1120,7 @@ public sealed partial class ContactsViewModel : BaseViewModel
             }
 
             await ReloadSavedFiltersAsync();
-            return SavedFilterMutation.Ok(_savedFilterRows);
+            return SavedFilterMutation.Ok(_savedFilterRows, selectedId: null);
         }
         catch (Exception ex)
         {

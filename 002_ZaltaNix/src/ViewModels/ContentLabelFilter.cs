@@ -23,6 +23,8 @@ public sealed partial class ContentLabelFilter : ObservableObject
 
 	public int? SelectedLabelId { get; private set; }
 
+	public bool HasSelectedLabel => SelectedLabelId.HasValue;
+
 	/// <summary>
 	/// "Labels" shows while no label is chosen, otherwise the chosen label's name.
 	/// </summary>

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ZaltaNix.Collections;
 using ZaltaNix.Contracts;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
@@ -339,9 +338,9 @@ public sealed partial class ContentViewModel : BaseViewModel
         {
             try
             {
-                // force:true rebuilds the scope even when nothing looks changed. ReloadFromDb is
+                // preferRebindOnly rebuilds the scope even when nothing looks changed. ReloadFromDb is
                 // called after a sync, when entity rows may differ while the ids stay the same.
-                await LoadCurrentScopeAsync(force: true, refreshCounts: true);
+                await LoadCurrentScopeAsync(preferRebindOnly: true, clearSearch: false);
                 await RebuildFolderTreeAsync();
 
                 _logger.LogInformation("Content ReloadFromDb: {ElapsedMs}ms presentations={Presentations} folders={Folders}",

@@ -101,7 +101,7 @@ public sealed partial class ContentViewModel : BaseViewModel
             && !_orchestrator.StagedUpdates.IsUpdating(presentation.Id))
         {
             foreach (var card in CardsWithId(presentation.Id))
-                card.UpdateStagedUpdate(isPending: false, isUpdating: true, progress: 0);
+                card.UpdateStagedUpdate(pending: false, updating: true, progressFraction: 0);
         }
 
         _orchestrator.StartStagedPresentationUpdate(presentation.Id);
@@ -117,7 +117,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         // started again.
         _orchestrator.CancelStagedPresentationUpdate(presentation.Id);
         foreach (var card in CardsWithId(presentation.Id))
-            card.UpdateStagedUpdate(isPending: true, isUpdating: false, progress: 0);
+            card.UpdateStagedUpdate(pending: true, updating: false, progressFraction: 0);
     }
 
     [RelayCommand]
@@ -313,7 +313,7 @@ public sealed partial class ContentViewModel : BaseViewModel
                 continue;
 
             foreach (var card in CardsWithId(presentationId))
-                card.UpdateStagedUpdate(isPending: false, isUpdating: false, progress: 0);
+                card.UpdateStagedUpdate(pending: false, updating: false, progressFraction: 0);
         }
 
         foreach (var presentationId in banners)
@@ -638,68 +638,10 @@ public sealed partial class ContentViewModel : BaseViewModel
         await LoadCurrentScopeAsync(preferRebindOnly);
     }
 
-    private async Task LoadCurrentScopeAsync(bool preferRebindOnly, bool clearSearch = true)
-    {
-        if (clearSearch)
-            SearchText = string.Empty;
-
-        if (IsPlaylistScope)
-        {
-            List<PresentationEntity> playlistRows;
-            string playlistTitle;
-            (playlistRows, playlistTitle) = await LoadPlaylistScopeQueryAsync();
-
-            // The playlist merge runs only while a playlist leaf is selected, so the root menu's
-            // empty rows never trigger a rebind.
-            var playlistDataChanged =
-                _currentPlaylistLocalId.HasValue &&
-                MergePreservingExisting(_allPresentations, playlistRows);
-
-            CurrentFolderName = playlistTitle;
-            UpdateFolderName();
-            SetPresentations(playlistRows, rebind: playlistDataChanged || preferRebindOnly || _allPresentations.Count == 0);
-
-            RefreshLabelCatalog();
-            await GenerateThumbnailsLazilyAsync();
-            UpdateSearchQueryText();
-            UpdateCategoryDisplayText();
-            return;
-        }
-
-        // The scope is captured before the awaited query. If navigation changes during the await,
-        // the results are merged but not bound, so an older load can't overwrite a newer view.
-        var scopeLoadedFolderId = CurrentFolder?.Id;
-        var scopeSpecialId = CurrentSpecialFolderId;
-
-        var (presentations, folders, title) = scopeSpecialId.HasValue
-            ? await _dataService.LoadSpecialFolderAsync(
-                scopeSpecialId.Value,
-                _settings.UserId.GetValueOrDefault())
-            : await _dataService.LoadExplorerContentAsync(
-                _settings.UserId.GetValueOrDefault(),
-                CurrentFolder?.Id);
-
-        var dataChanged = MergePreservingExisting(_allPresentations, presentations);
-        var foldersChanged = MergeFolders(folders);
-        var reallyChanged = dataChanged || foldersChanged;
-        var loadedFolderId = CurrentFolder?.Id;
-        var staleScope =
-            scopeSpecialId != CurrentSpecialFolderId ||
-            scopeLoadedFolderId != loadedFolderId;
-
-        CurrentFolderName = scopeSpecialId.HasValue
-            ? title
-            : loadedFolderId.HasValue ? CurrentFolder?.Name ?? "Home" : "Home";
-        UpdateFolderName();
-
-        if (!staleScope)
-            SetPresentations(_allPresentations, rebind: reallyChanged || preferRebindOnly || _allPresentations.Count == 0);
-
-        RefreshLabelCatalog();
-        await GenerateThumbnailsLazilyAsync();
-        UpdateSearchQueryText();
-        UpdateCategoryDisplayText();
-    }
+    // Loads the current scope through RefreshCollectionsAsync; here the search is cleared unless
+    // the caller says otherwise.
+    private Task LoadCurrentScopeAsync(bool preferRebindOnly, bool clearSearch = true) =>
+        RefreshCollectionsAsync(preferRebindOnly, clearSearch);
 
     // Playlist scope load: a pending root or leaf is served first; otherwise the library is read and
     // the selected leaf's active rows are loaded. With playlists disabled the scope falls back to
@@ -845,6 +787,8 @@ public sealed partial class ContentViewModel : BaseViewModel
         CurrentFolder is null &&
         !_currentPlaylistLocalId.HasValue &&
         CurrentSpecialFolderId.GetValueOrDefault() == -8;
+
+    public bool ShowPlaylistPresent => !HasSearchQuery && _currentPlaylistLocalId.HasValue;
 
     public bool ShowPlaylistEdits =>
         !HasSearchQuery &&

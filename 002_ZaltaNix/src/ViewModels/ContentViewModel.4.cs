@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ZaltaNix.Data.Entities;
-using ZaltaNix.Data.Services;
 using ZaltaNix.Helpers;
 using ZaltaNix.Localization;
 using Microsoft.Extensions.Logging;

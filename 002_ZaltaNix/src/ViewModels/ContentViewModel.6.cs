@@ -7,7 +7,6 @@ using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Models;
 using ZaltaNix.Services;
-using ZaltaNix.Utils;
 using System.Linq;
 using System.Net.Http;
 using System.Windows;

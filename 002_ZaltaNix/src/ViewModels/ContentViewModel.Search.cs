@@ -77,7 +77,7 @@ public sealed partial class ContentViewModel
                 IsSearching = false;
                 NoSearchResults = false;
                 ApplyFilters();
-                UpdateEmptyState(loadComplete: true);
+                UpdateEmptyState(forcePublishScroll: true);
             });
             return;
         }
@@ -201,7 +201,7 @@ public sealed partial class ContentViewModel
                 ApplySearchResults(results);
                 IsSearching = false;
                 NoSearchResults = results.Count == 0;
-                UpdateEmptyState(loadComplete: true);
+                UpdateEmptyState(forcePublishScroll: true);
             });
         }
         catch (OperationCanceledException)
@@ -307,7 +307,7 @@ public sealed partial class ContentViewModel
     {
         // When the helper declines to record, the context is cleared so later opens are not
         // attributed to this query.
-        if (!PresentationSearchAnalytics.ShouldRecordLocalSearchEvent(trimmedQuery, 1, isGridSearch: true))
+        if (!PresentationSearchAnalytics.ShouldRecordLocalSearchEvent(trimmedQuery, 1, presentationsIncluded: true))
         {
             ClearSearchAnalyticsContext();
             return;

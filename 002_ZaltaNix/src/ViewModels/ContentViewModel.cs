@@ -1,11 +1,10 @@
+using System.IO;
 using System.Windows;
 using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Wpf.Ui.Controls;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
-using ZaltaNix.Api;
-using ZaltaNix.Constants;
 using ZaltaNix.Contracts;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
@@ -211,7 +210,7 @@ public sealed partial class ContentViewModel : BaseViewModel
             await _openService.OpenOrDownloadAsync(
                 card.Presentation,
                 OwnerWindow,
-                playback: PlaylistForCardOpen(card.Id));
+                playlist: PlaylistForCardOpen(card.Id));
         }
         catch (Exception ex)
         {
@@ -278,7 +277,7 @@ public sealed partial class ContentViewModel : BaseViewModel
                 await RunOnUIThreadAsync(() => BeginDownloadChrome(first, FindCardViewModel(first.Id)));
             }
 
-            await _openService.OpenOrDownloadAsync(first, OwnerWindow, playback: playback);
+            await _openService.OpenOrDownloadAsync(first, OwnerWindow, playlist: playback);
         }
         catch (Exception ex)
         {
@@ -412,7 +411,7 @@ public sealed partial class ContentViewModel : BaseViewModel
 
                 try
                 {
-                    await _openService.OpenOrDownloadAsync(card.Presentation, owner, playback: null);
+                    await _openService.OpenOrDownloadAsync(card.Presentation, owner, playlist: null);
                 }
                 finally
                 {
@@ -552,7 +551,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         {
             // ConfigureAwait(false) means the finally block may run off the UI thread. For that
             // reason the flags are reset through RunOnUIThreadAsync.
-            await RunCatalogSyncAsync(forceRefresh: true, showCatalogError: true).ConfigureAwait(false);
+            await RunCatalogSyncAsync(raiseSyncStarted: true, userInitiated: true).ConfigureAwait(false);
         }
         finally
         {

@@ -258,7 +258,7 @@ public sealed partial class ConversationDetailViewModel : BaseViewModel
 
         var divider = MessageDisplay.DateDivider(entity.SentAt, previous?.SentAt);
         // The new row has no following message, so its flag is always true.
-        Messages.Add(new MessageRowItem(entity, divider, isFirstInGroup: true));
+        Messages.Add(new MessageRowItem(entity, divider, showTime: true));
         UpdateThreadFlags();
     }
 

@@ -320,15 +320,12 @@ public sealed partial class EmailListMembersViewModel : BaseViewModel
 
                 var hasRows = Members.Count > 0;
                 var hasSearch = !string.IsNullOrWhiteSpace(SearchText);
-                // Counts are passed as both visible and raw, and online paging is switched off, so
-                // the pane state reflects only whether this local result set is empty.
+                // Counts are passed as both visible and total, so the pane state reflects only
+                // whether this local result set is empty.
                 var pane = ListPaneState.Compute(
                     isLoading: false,
-                    visibleCount: Members.Count,
-                    rawCount: Members.Count,
-                    isOnline: false,
-                    hasMoreOnline: false,
-                    isLoadingMore: false);
+                    totalCount: Members.Count,
+                    visibleCount: Members.Count);
                 // An empty result while search text is present means no match, not an empty list,
                 // so exactly one of IsEmpty and NoResults can be true.
                 IsEmpty = pane.ShowEmpty && !hasSearch;

@@ -324,7 +324,7 @@ public sealed partial class MessagingViewModel : BaseViewModel
     {
         var pane = ListPaneState.Compute(
             IsLoading,
-            allCount: _all.Count,
+            totalCount: _all.Count,
             visibleCount: Conversations.Count,
             hasCompletedInitialLoad: _hasCompletedInitialLoad);
 

@@ -326,11 +326,9 @@ public abstract partial class SendEmailComposeMultiSelectPickerViewModel : BaseV
         // flags below split that into the search-empty and default-empty cards.
         ListPaneState panes = ListPaneState.Compute(
             isLoading: IsLoading,
-            itemCount: FilteredItems.Count,
             totalCount: FilteredItems.Count,
-            hasPendingUploadNotice: false,
-            showList: false,
-            hasLoadError: HasLoadError);
+            visibleCount: FilteredItems.Count,
+            hasError: HasLoadError);
         ShowLoadingOverlay = panes.ShowLoadingOverlay;
         ShowEmpty = panes.ShowEmpty && !isSearch;
         ShowSearchEmpty = panes.ShowEmpty && isSearch;

@@ -248,8 +248,7 @@ public sealed partial class SendEmailComposePreviewState : ObservableObject
             var template = _session.SelectedTemplate;
             var request = SendEmailComposeCampaignPayload.Preview(
                 _session.Draft,
-                previewContactId,
-                includeTracking: true);
+                previewContactId);
 
             var render = await _api.RenderShareTemplateAsync(template.Id, request);
             // Both checks are needed: cancellation covers Cancel and Reset, the generation covers

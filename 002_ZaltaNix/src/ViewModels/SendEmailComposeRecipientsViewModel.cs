@@ -1011,9 +1011,9 @@ public sealed partial class SendEmailComposeRecipientsViewModel : BaseViewModel
 
             return SendEmailComposeDeliverabilityNotice.BuildFooterMessage(
                 isVerifying: false,
-                blockedThisCompose: _session.WillBounceBlockedRecipients,
-                blockedFromPriorSends: _session.PriorBounceBlockedRecipients,
-                cautionRecipients: _session.CautionDeliverabilityRecipients);
+                willBounce: _session.WillBounceBlockedRecipients,
+                priorBounce: _session.PriorBounceBlockedRecipients,
+                caution: _session.CautionDeliverabilityRecipients);
         }
 
         // Without the verification service, blocked addresses are taken from each recipient's own

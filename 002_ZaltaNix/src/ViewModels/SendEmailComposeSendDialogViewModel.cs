@@ -109,10 +109,10 @@ public sealed partial class SendEmailComposeSendDialogViewModel : ObservableObje
         if (IsScheduling)
         {
             var when = ResolveScheduleTime();
-            return SendEmailComposeCampaignPayload.Schedule(_session.Draft, when, notifyOnBounces: NotifyBounces);
+            return SendEmailComposeCampaignPayload.Schedule(_session.Draft, when, sendFailureNotifications: NotifyBounces);
         }
 
-        return SendEmailComposeCampaignPayload.SendNow(_session.Draft, notifyOnBounces: NotifyBounces);
+        return SendEmailComposeCampaignPayload.SendNow(_session.Draft, sendFailureNotifications: NotifyBounces);
     }
 
     partial void OnIsSchedulingChanged(bool value) => NotifyPrimaryAction();

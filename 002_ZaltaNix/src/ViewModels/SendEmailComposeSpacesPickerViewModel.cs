@@ -83,7 +83,8 @@ public sealed class SendEmailComposeSpacesPickerViewModel : SendEmailComposeMult
                 selection.Id,
                 selection.Name,
                 selection.Subtitle,
-                selection.ImageUrl));
+                selection.ImageUrl,
+                isSelected: false));
         }
 
         ReplaceCatalog(items);

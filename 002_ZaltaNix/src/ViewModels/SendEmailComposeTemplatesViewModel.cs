@@ -655,11 +655,9 @@ public sealed partial class SendEmailComposeTemplatesViewModel : BaseViewModel
     {
         var state = ListPaneState.Compute(
             isLoading: IsLoading,
-            allCount: FilteredTemplates.Count,
-            filteredCount: FilteredTemplates.Count,
-            isAuthRequired: false,
-            isServiceError: false,
-            hasLocalError: HasLoadError);
+            totalCount: FilteredTemplates.Count,
+            visibleCount: FilteredTemplates.Count,
+            hasError: HasLoadError);
 
         ShowLoadingOverlay = state.ShowLoadingOverlay;
         ShowEmpty = state.ShowEmpty;

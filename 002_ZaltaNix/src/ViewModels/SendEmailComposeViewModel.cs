@@ -1013,7 +1013,7 @@ public sealed partial class SendEmailComposeViewModel : BaseViewModel
             }
 
             // Confirming Retry loops and resends. Closing ends the method with the draft kept.
-            if (!await _dialogs.ConfirmAsync(Strings.Compose_SendFailed_Title, failure ?? Strings.Compose_SendFailed_Generic, Strings.Compose_SendFailed_Retry, cancelText: Strings.Compose_SendFailed_Close))
+            if (!await _dialogs.ConfirmAsync(Strings.Compose_SendFailed_Title, failure ?? Strings.Compose_SendFailed_Generic, Strings.Compose_SendFailed_Retry, closeText: Strings.Compose_SendFailed_Close))
                 return;
         }
     }

@@ -453,9 +453,7 @@ public sealed partial class SentEmailsListViewModel : BaseViewModel
             IsLoading,
             Messages.Count,
             Messages.Count,
-            IsOffline,
-            hasMore: false,
-            isPaginating: false);
+            IsOffline);
 
         // Empty means no rows and no load running, so the empty texts stay hidden while the first
         // page is loading.

@@ -334,7 +334,7 @@ namespace ZaltaNix.ViewModels
 
             try
             {
-                var success = await _logSyncService.SyncAsync(forceUpload: true);
+                var success = await _logSyncService.SyncAsync(manual: true);
                 if (success)
                 {
                     SetStatusMessage(Strings.Settings_Diagnostics_Sent, false);
@@ -462,7 +462,7 @@ namespace ZaltaNix.ViewModels
                 }
 
                 // Refresh from API: always force refresh so team switcher has up-to-date data
-                var user = await _api.GetUserAsync(forceRefresh: true);
+                var user = await _api.GetUserAsync(include_teams: true);
                 if (user != null)
                 {
                     UserEmail = user.Email;
@@ -532,7 +532,7 @@ namespace ZaltaNix.ViewModels
                 // view model's own context, separate from the data service's tracker.
                 _dbContext.ChangeTracker.Clear();
 
-                var user = await _api.GetUserAsync(forceRefresh: true);
+                var user = await _api.GetUserAsync(include_teams: true);
                 if (user != null)
                 {
                     var userEntity = await _dbContext.Users.FindAsync(_settings.UserId);
@@ -565,7 +565,7 @@ namespace ZaltaNix.ViewModels
 
                 // ConfigureAwait(false) means the code after this await, including
                 // SetStatusMessage, may run off the UI thread.
-                var syncOk = await dataService.SyncAllDataAsync(forceRefresh: true).ConfigureAwait(false);
+                var syncOk = await dataService.SyncAllDataAsync().ConfigureAwait(false);
                 var emailListsOk = await mailcoach.SyncIfEnabledAsync().ConfigureAwait(false);
                 // The switch itself has already succeeded at this point. A partial refresh is
                 // reported as an error but nothing is rolled back.
@@ -601,7 +601,7 @@ namespace ZaltaNix.ViewModels
                 Strings.Settings_SignOut_ConfirmTitle,
                 Strings.Settings_SignOut_ConfirmMessage,
                 Strings.Settings_SignOut,
-                isDestructive: true);
+                destructive: true);
             if (!confirmed) return;
 
             SetBusy(true);

@@ -166,7 +166,7 @@ public sealed partial class SidebarProfileViewModel : BaseViewModel, IDisposable
                 Strings.Settings_SignOut_ConfirmTitle,
                 Strings.Settings_SignOut_ConfirmMessage,
                 Strings.Settings_SignOut,
-                isDestructive: true))
+                destructive: true))
         {
             return;
         }

@@ -82,9 +82,9 @@ public sealed class SendEmailListMergePreview
                     : $"Contact #{contactId}";
 
             list.Add(new SendEmailComposePreviewRecipient(
-                Id: contactId,
-                DisplayName: display,
-                EmailAddress: email));
+                userContactId: contactId,
+                label: display,
+                email: email));
         }
 
         return list;

@@ -271,8 +271,8 @@ public sealed partial class FormResponseSummaryPanel : UserControl
     private UIElement BuildTimeCard(IReadOnlyList<FormResponseTimeBucket> buckets)
         => EventChartChrome.TitledCard(
             "Responses over time",
-            onCopy: null,
-            control: EventChartFactory.TimeColumns(buckets, ShowTimeDrillDown, "Responses over time"));
+            hint: null,
+            body: EventChartFactory.TimeColumns(buckets, ShowTimeDrillDown, "Responses over time"));
 
     /// <summary>
     /// Count-weighted mean of bars whose label parses as an invariant-culture number; other labels

@@ -166,9 +166,8 @@ public partial class ContactScannerListPage : Page
         var hint = ContactScannerLanguages.ToApiHint(settings.ContactScannerLanguage);
         var page = new ContactScannerCapturePage(
             hint,
-            documentType: null,
-            onComplete: scannedId => OnScanCompletedAsync(scannedId),
-            onRestore: RestoreAfterScan);
+            onCompleted: scannedId => OnScanCompletedAsync(scannedId),
+            onCancelled: RestoreAfterScan);
         Split.ShowDetail(page, "scan");
     }
 

@@ -211,7 +211,7 @@ public partial class SendEmailComposeRecipientsPage : Page
                 "Replace recipients with lists?",
                 "An email can go to individual contacts or lists, not both. Your selected contacts will be cleared.",
                 "Use Lists",
-                isDestructive: true);
+                destructive: true);
             if (!confirmed)
             {
                 return;

@@ -148,8 +148,7 @@ public partial class EmailListsPage : Page
         if (!ViewModel.CanCreateList)
             return;
 
-        // The dialog does not require a name here, so an empty name reaches the create command.
-        var dialog = new EmailListEditDialog("New email list", "", "", requireNonEmptyName: false)
+        var dialog = new EmailListEditDialog("New email list", "", "")
         {
             Owner = Window.GetWindow(this)
         };

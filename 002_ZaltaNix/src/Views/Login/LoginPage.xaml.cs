@@ -87,7 +87,7 @@ public partial class LoginPage : Page
 		var enable = await _dialogs.ConfirmAsync(
 			"Save with Windows Hello",
 			"Would you like to sign in with Windows Hello next time?",
-			confirmLabel: "Enable");
+			primaryText: "Enable");
 		if (enable)
 		{
 			await ViewModel.ConfirmEnableWindowsHelloAsync(args.Email, args.Password);

@@ -13,7 +13,6 @@ using ZaltaNix.Services;
 using ZaltaNix.ViewModels;
 using ZaltaNix.Views.Contacts;
 using ZaltaNix.Views.Congresses;
-using ZaltaNix.Views.Presentations;
 using Wpf.Ui.Controls;
 
 namespace ZaltaNix.Views.Search;
