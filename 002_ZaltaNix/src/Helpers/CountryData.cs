@@ -106,7 +106,7 @@ public static class CountryData
 
     /// <summary>ComboBox options: leading "None" (clears the geo code) followed by all countries.</summary>
     public static IReadOnlyList<GeoCodeOption> PickerItems { get; } =
-        new GeoCodeOption[] { new(Code2: "", Name: "None") }
+        new GeoCodeOption[] { new(Code: "", Name: "None") }
             .Concat(AllCountries.Select(c => new GeoCodeOption(c.Code2, c.Name)))
             .ToArray();
 

@@ -1,3 +1,4 @@
+using System.Net.Http;
 namespace ZaltaNix.Helpers;
 
 /// <summary>Haystack/P3 ask path segment check.</summary>

@@ -1,3 +1,4 @@
+using System.IO;
 using ZaltaNix.Contracts;
 using ZaltaNix.Data.Entities;
 

@@ -1,5 +1,3 @@
-using ZaltaNix.Hosting;
-
 namespace ZaltaNix.Helpers;
 
 public static class UsStateData

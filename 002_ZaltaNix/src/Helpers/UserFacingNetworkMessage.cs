@@ -1,5 +1,5 @@
+using System.Net.Http;
 using ZaltaNix.Localization;
-using ZaltaNix.Services.Http;
 
 namespace ZaltaNix.Helpers;
 

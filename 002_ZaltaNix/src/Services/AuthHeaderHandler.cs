@@ -1,3 +1,4 @@
+using System.Net.Http;
 using System.Net.Http.Headers;
 using ZaltaNix.Contracts;
 using ZaltaNix.Helpers;

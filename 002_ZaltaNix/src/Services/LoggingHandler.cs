@@ -1,3 +1,4 @@
+using System.Net.Http;
 using System.Diagnostics;
 using ZaltaNix.Helpers;
 using ZaltaNix.Helpers.Logging;

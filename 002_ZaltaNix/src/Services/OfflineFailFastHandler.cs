@@ -1,3 +1,4 @@
+using System.Net.Http;
 using ZaltaNix.Contracts;
 
 namespace ZaltaNix.Services;

@@ -181,7 +181,7 @@ public sealed class PresentationOpenService
         if (await _promptService.ShouldPromptForCustomerAsync(presentation, isFirstPresentation))
         {
             var picker = new CrmCustomerPickerDialog { Owner = owner };
-            if (picker.ShowDialog() != true || picker.Outcome == CrmPickOutcome.Cancel)
+            if (picker.ShowDialog() != true || picker.Outcome == Models.CustomerPickerOutcome.Cancel)
             {
                 _logger.LogInformation("Customer prompt cancelled — not opening presentation {Id}", presentation.Id);
                 return;
