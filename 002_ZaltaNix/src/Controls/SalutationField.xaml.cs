@@ -89,7 +89,7 @@ public sealed partial class SalutationField : UserControl
         // Whitespace counts as no value and shows EmptyLabel in the secondary colour.
         var hasValue = !string.IsNullOrWhiteSpace(Value);
         ValueText.Text = hasValue ? Value : EmptyLabel;
-        ValueText.Appearance = hasValue ? null : TextColor.Secondary;
+        ValueText.Appearance = hasValue ? TextColor.Primary : TextColor.Secondary;
 
         AutomationProperties.SetAutomationId(OpenButton, FieldAutomationId);
         AutomationProperties.SetName(OpenButton, "Salutation");

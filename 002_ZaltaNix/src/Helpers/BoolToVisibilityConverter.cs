@@ -5,15 +5,20 @@ namespace ZaltaNix.Helpers;
 
 public sealed class BoolToVisibilityConverter : IValueConverter
 {
-    /// <summary>
-    /// Only a boxed true is visible; null and non-bool values collapse.
-    /// </summary>
-    public object Convert(object? value, Type targetType, object? parameter, System.Globalization.CultureInfo culture) =>
-        value is bool b && b ? Visibility.Visible : Visibility.Collapsed;
+    /// <summary>Visibility for true; set it to Collapsed (and FalseValue to Visible) to invert.</summary>
+    public Visibility TrueValue { get; set; } = Visibility.Visible;
+
+    public Visibility FalseValue { get; set; } = Visibility.Collapsed;
 
     /// <summary>
-    /// Hidden and Collapsed both convert back to false.
+    /// Only a boxed true gives TrueValue; null and non-bool values give FalseValue.
+    /// </summary>
+    public object Convert(object? value, Type targetType, object? parameter, System.Globalization.CultureInfo culture) =>
+        value is bool b && b ? TrueValue : FalseValue;
+
+    /// <summary>
+    /// Any visibility other than TrueValue converts back to false.
     /// </summary>
     public object ConvertBack(object? value, Type targetType, object? parameter, System.Globalization.CultureInfo culture) =>
-        value is Visibility v && v == Visibility.Visible;
+        value is Visibility v && v == TrueValue;
 }
