@@ -297,6 +297,22 @@ public sealed partial class SentEmailDetailViewModel : BaseViewModel
         }
     }
 
+    private void ApplyMessage(SentEmailMessageResponse message)
+    {
+        Message = message;
+        OnPropertyChanged(nameof(Message));
+        SubjectDisplay = message.ListSubtitle;
+        StatusDisplay = message.StatusDisplay;
+        FromDisplay = FormatPerson(message.FromName, message.EffectiveFromEmail);
+        var replyToEmail = message.GetReplyToEmail();
+        HasReplyTo = !string.IsNullOrWhiteSpace(replyToEmail);
+        ReplyToDisplay = HasReplyTo ? FormatPerson(message.GetReplyToName(), replyToEmail) : string.Empty;
+        ToDisplay = message.DisplayTo;
+        CreatedDisplay = message.CreatedDisplay;
+        // Send Email opens compose for the recipient's contact, so it needs one and the permission.
+        ShowSendEmail = _settings.CanSendEmails && message.ComposeContactId is not null;
+    }
+
     private static string FormatPerson(string? name, string? email)
     {
         if (!string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(email))

@@ -1,0 +1,33 @@
+using System.Net;
+using System.Text;
+using Refit;
+using ZaltaNix.Contracts.Api;
+using ZaltaNix.Serialization;
+
+namespace ZaltaNix.Tests.Services;
+
+/// <summary>Answers each request with the next scripted reply and records what was asked.</summary>
+internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)[] replies) : HttpMessageHandler
+{
+    private int _next;
+
+    public List<(string PathAndQuery, string? Body)> Requests { get; } = new();
+
+    public static ScriptedServer Json(params string[] bodies) => new(bodies.Select(b => (HttpStatusCode.OK, b)).ToArray());
+
+    public IZaltaNixApi Api() => RestService.ForGenerated<IZaltaNixApi>(
+        new HttpClient(this) { BaseAddress = new Uri("https://api.test") },
+        new RefitSettings(new SystemTextJsonContentSerializer(ApiJsonOptions.Create())));
+
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        Requests.Add((request.RequestUri!.PathAndQuery,
+            request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken)));
+        var (status, body) = replies[Math.Min(_next++, replies.Length - 1)];
+        return new HttpResponseMessage(status)
+        {
+            RequestMessage = request,
+            Content = new StringContent(body, Encoding.UTF8, "application/json")
+        };
+    }
+}
