@@ -13,5 +13,9 @@ public enum EmailDeliverabilityKind
     Invalid,
     Disposable,
     Catchall,
-    Unknown
+    Unknown,
+    /// <summary>The mail provider took the message but has not confirmed delivery.</summary>
+    Accepted,
+    /// <summary>The mail provider refused the address when a message was sent.</summary>
+    RejectedAtSend
 }

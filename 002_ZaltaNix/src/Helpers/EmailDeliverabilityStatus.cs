@@ -60,6 +60,16 @@ public static class EmailDeliverabilityStatus
             return EmailDeliverabilityKind.Unknown;
         }
 
+        if (value.Equals("accepted", StringComparison.OrdinalIgnoreCase))
+        {
+            return EmailDeliverabilityKind.Accepted;
+        }
+
+        if (value.Equals("rejected", StringComparison.OrdinalIgnoreCase))
+        {
+            return EmailDeliverabilityKind.RejectedAtSend;
+        }
+
         return null;
     }
 
@@ -87,8 +97,8 @@ public static class EmailDeliverabilityStatus
     public static EmailDeliverabilityTier GetTier(EmailDeliverabilityKind? kind)
         => kind switch
         {
-            EmailDeliverabilityKind.Invalid or EmailDeliverabilityKind.Disposable => EmailDeliverabilityTier.DoNotSend,
-            EmailDeliverabilityKind.Tbd or EmailDeliverabilityKind.Catchall or EmailDeliverabilityKind.Unknown => EmailDeliverabilityTier.Caution,
+            EmailDeliverabilityKind.Invalid or EmailDeliverabilityKind.Disposable or EmailDeliverabilityKind.RejectedAtSend => EmailDeliverabilityTier.DoNotSend,
+            EmailDeliverabilityKind.Tbd or EmailDeliverabilityKind.Catchall or EmailDeliverabilityKind.Unknown or EmailDeliverabilityKind.Accepted => EmailDeliverabilityTier.Caution,
             EmailDeliverabilityKind.Valid or EmailDeliverabilityKind.Overridden => EmailDeliverabilityTier.Ok,
             _ => EmailDeliverabilityTier.Neutral
         };
@@ -126,6 +136,8 @@ public static class EmailDeliverabilityStatus
             EmailDeliverabilityKind.Disposable => "Disposable",
             EmailDeliverabilityKind.Catchall => "Catch-All",
             EmailDeliverabilityKind.Unknown => "Unknown",
+            EmailDeliverabilityKind.Accepted => "Accepted",
+            EmailDeliverabilityKind.RejectedAtSend => "Rejected",
             _ => string.Empty
         };
 

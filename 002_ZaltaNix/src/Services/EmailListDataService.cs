@@ -150,6 +150,39 @@ public sealed class EmailListDataService
         return rows;
     }
 
+    /// <summary>
+    /// Local contacts that may be added to the list (<see cref="UserContactListEligibility"/>) and
+    /// are not on it yet, matching <paramref name="search"/> in name, email or company, ordered by
+    /// name; at most <see cref="EligibleContactResultLimit"/> rows.
+    /// </summary>
+    public async Task<List<UserContactEntity>> GetEligibleContactsAsync(
+        int listId,
+        string? search = null,
+        int take = EligibleContactResultLimit,
+        CancellationToken ct = default)
+    {
+        take = Math.Min(take, EligibleContactResultLimit);
+        if (take <= 0)
+            return [];
+
+        await using var db = await _dbFactory.CreateDbContextAsync(ct);
+        var query = db.UserContacts.AsNoTracking()
+            .Where(c => c.Email != null && c.Email != "" && c.Status == "Active" && c.UnsubscribedAt == null)
+            .Where(c => !db.UserContactEmailListMemberships.Any(m => m.EmailListId == listId && m.UserContactId == c.Id))
+            .Where(c => !db.MailcoachSubscribers.Any(s => s.EmailListId == listId && s.UserContactId == c.Id));
+
+        if (!string.IsNullOrWhiteSpace(search))
+        {
+            var term = search.Trim();
+            query = query.Where(c =>
+                (c.Name != null && c.Name.Contains(term)) ||
+                c.Email!.Contains(term) ||
+                (c.CompanyName != null && c.CompanyName.Contains(term)));
+        }
+
+        return await query.OrderBy(c => c.Name).ThenBy(c => c.Email).Take(take).ToListAsync(ct);
+    }
+
     public async Task<int> GetSubscriberCountLocalAsync(int listId, CancellationToken ct = default)
     {
         await using var db = await _dbFactory.CreateDbContextAsync(ct);

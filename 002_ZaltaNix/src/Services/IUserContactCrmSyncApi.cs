@@ -6,7 +6,7 @@ using Refit;
 namespace ZaltaNix.Services;
 
 /// <summary>Contact list POST <c>.../crm/sync</c> and GET <c>.../crm/sync/status</c>.</summary>
-internal interface IUserContactCrmSyncApi
+public interface IUserContactCrmSyncApi
 {
     /// <summary>
     /// Starts a CRM sync for this user; startAt is sent as a query parameter.

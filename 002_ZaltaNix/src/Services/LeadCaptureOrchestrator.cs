@@ -3,6 +3,7 @@ using ZaltaNix.Contracts;
 using ZaltaNix.Contracts.Api;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
+using ZaltaNix.Models.Dtos;
 using ZaltaNix.Models.Requests;
 using Refit;
 

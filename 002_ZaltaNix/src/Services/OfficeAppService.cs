@@ -1,3 +1,4 @@
+using System.IO;
 using System.Diagnostics;
 using Microsoft.Extensions.Logging;
 using ZaltaNix.Contracts;

@@ -179,7 +179,7 @@ public sealed class PresentationOpenService
         // Prompt for a customer only when required; cancelling the prompt aborts the open.
         if (await _promptService.ShouldPromptForCustomerAsync(presentation, isFirstPresentation))
         {
-            var picker = new CrmCustomerPickerDialog { Owner = owner };
+            var picker = new CrmCustomerPickerDialog(null) { Owner = owner };
             if (picker.ShowDialog() != true || picker.Outcome == Models.CustomerPickerOutcome.Cancel)
             {
                 _logger.LogInformation("Customer prompt cancelled — not opening presentation {Id}", presentation.Id);
@@ -398,7 +398,7 @@ public sealed class PresentationOpenService
         foreach (int id in _openAfterInstall.Keys)
         {
             if (!_orchestrator.DownloadStates.TryGetValue(id, out PresentationDownloadState? state)
-                || state.Status is not DownloadStatus.Completed and not DownloadStatus.Error)
+                || state.Status is not DownloadStatus.Completed and not DownloadStatus.Failed)
             {
                 continue;
             }

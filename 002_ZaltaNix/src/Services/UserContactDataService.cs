@@ -377,6 +377,119 @@ public sealed class UserContactDataService
     }
 
     /// <summary>
+    /// The active local contact with this email address (trimmed, any case); null when none.
+    /// </summary>
+    public async Task<UserContactEntity?> FindByEmailAsync(string email, CancellationToken cancellationToken = default)
+    {
+        var normalized = email?.Trim().ToLowerInvariant();
+        if (string.IsNullOrEmpty(normalized))
+            return null;
+
+        await using var db = await _dbContextFactory.CreateDbContextAsync(cancellationToken);
+        return await ActiveContacts(db)
+            .Where(c => c.Email != null && c.Email.Trim().ToLower() == normalized)
+            .OrderBy(c => c.Id)
+            .FirstOrDefaultAsync(cancellationToken);
+    }
+
+    /// <summary>
+    /// Compose picker rows whose email is exactly <paramref name="email"/> (any case), with the
+    /// same rules as <see cref="SearchForComposeAsync"/>: active, not deletable, not excluded.
+    /// </summary>
+    public async Task<List<UserContactEntity>> SearchExactEmailForComposeAsync(
+        string email,
+        IReadOnlyCollection<int>? excludeIds = null,
+        CancellationToken cancellationToken = default)
+    {
+        var normalized = email?.Trim().ToLowerInvariant();
+        if (string.IsNullOrEmpty(normalized))
+            return new List<UserContactEntity>();
+
+        var exclude = excludeIds is { Count: > 0 } ? excludeIds.Distinct().ToList() : new List<int>();
+        await using var db = await _dbContextFactory.CreateDbContextAsync(cancellationToken);
+        return await ActiveContacts(db)
+            .Where(c => c.Email != null && c.Email.Trim().ToLower() == normalized && !exclude.Contains(c.Id))
+            .OrderBy(c => c.Name)
+            .Take(ComposeSearchResultLimit)
+            .ToListAsync(cancellationToken);
+    }
+
+    /// <summary>
+    /// Of the given addresses, those without an active local contact that meets the US-state rule,
+    /// in the order given and each once. An address with no contact cannot have a state, so it is
+    /// reported too.
+    /// </summary>
+    public async Task<IReadOnlyList<string>> EmailsMissingUsStateAmongAsync(
+        IReadOnlyCollection<string> emails,
+        CancellationToken cancellationToken = default)
+    {
+        var wanted = emails.Where(e => !string.IsNullOrWhiteSpace(e)).Select(e => e.Trim())
+            .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+        if (wanted.Count == 0)
+            return [];
+
+        var lowered = wanted.Select(e => e.ToLowerInvariant()).ToList();
+        await using var db = await _dbContextFactory.CreateDbContextAsync(cancellationToken);
+        var satisfied = (await ActiveContacts(db)
+                .Where(c => c.Email != null && lowered.Contains(c.Email.Trim().ToLower()))
+                .Select(c => new { c.Email, c.Country, c.AdministrativeArea })
+                .ToListAsync(cancellationToken))
+            .Where(c => UserContactUsState.IsSatisfied(c.Country, c.AdministrativeArea))
+            .Select(c => c.Email!.Trim())
+            .ToHashSet(StringComparer.OrdinalIgnoreCase);
+
+        return wanted.Where(e => !satisfied.Contains(e)).ToList();
+    }
+
+    /// <summary>
+    /// Emails of the given local contacts that have an address but do not meet the US-state rule.
+    /// Contacts not stored locally are skipped.
+    /// </summary>
+    public async Task<IReadOnlyList<string>> EmailsMissingUsStateAsync(
+        IReadOnlyCollection<int> contactIds,
+        CancellationToken cancellationToken = default)
+    {
+        if (contactIds.Count == 0)
+            return [];
+
+        var ids = contactIds.Distinct().ToList();
+        await using var db = await _dbContextFactory.CreateDbContextAsync(cancellationToken);
+        var rows = await db.UserContacts.AsNoTracking()
+            .Where(c => ids.Contains(c.Id) && c.Email != null && c.Email != "")
+            .Select(c => new { c.Email, c.Country, c.AdministrativeArea })
+            .ToListAsync(cancellationToken);
+        return MissingUsState(rows.Select(r => (r.Email!, r.Country, r.AdministrativeArea)));
+    }
+
+    /// <summary>
+    /// Emails of the subscribed contacts on the given lists (from the stored list memberships)
+    /// that do not meet the US-state rule; unsubscribed contacts are not sent to and are skipped.
+    /// </summary>
+    public async Task<IReadOnlyList<string>> EmailsMissingUsStateOnListsAsync(
+        IReadOnlyCollection<int> listIds,
+        CancellationToken cancellationToken = default)
+    {
+        if (listIds.Count == 0)
+            return [];
+
+        var ids = listIds.Distinct().ToList();
+        await using var db = await _dbContextFactory.CreateDbContextAsync(cancellationToken);
+        var rows = await db.UserContacts.AsNoTracking()
+            .Where(c => c.Email != null && c.Email != "" && c.UnsubscribedAt == null
+                && db.UserContactEmailListMemberships.Any(m => m.UserContactId == c.Id && ids.Contains(m.EmailListId)))
+            .Select(c => new { c.Email, c.Country, c.AdministrativeArea })
+            .ToListAsync(cancellationToken);
+        return MissingUsState(rows.Select(r => (r.Email!, r.Country, r.AdministrativeArea)));
+    }
+
+    private static IReadOnlyList<string> MissingUsState(IEnumerable<(string Email, string? Country, string? State)> rows) =>
+        rows.Where(r => !UserContactUsState.IsSatisfied(r.Country, r.State))
+            .Select(r => r.Email.Trim())
+            .Distinct(StringComparer.OrdinalIgnoreCase)
+            .OrderBy(e => e, StringComparer.OrdinalIgnoreCase)
+            .ToList();
+
+    /// <summary>
     /// Local cache first; when <paramref name="isOnline"/> and not found locally, fetch it from the API and persist.
     /// Used by multi-recipient AutoSuggestBox prefill.
     /// </summary>

@@ -54,6 +54,8 @@ internal static class UserContactLike
         EmailDeliverabilityKind.Invalid => "invalid",
         EmailDeliverabilityKind.Disposable => "disposable",
         EmailDeliverabilityKind.Catchall => "catchall",
+        EmailDeliverabilityKind.Accepted => "accepted",
+        EmailDeliverabilityKind.RejectedAtSend => "rejected",
         _ => "unknown",
     };
 }

@@ -9,6 +9,7 @@ using ZaltaNix.Services;
 namespace ZaltaNix.Tests.AppLogic;
 
 /// <summary>Rules of the smaller app helpers: network error mapping, credentials, compose copy, customer choice.</summary>
+[Collection(nameof(CustomerSelectionState))]
 public class AppHelperRulesTests
 {
     [Fact]

@@ -7,6 +7,8 @@ using Microsoft.Extensions.Configuration;
 using ZaltaNix.Helpers;
 using BugsnagClient = Bugsnag.Client;
 using BugsnagConfiguration = Bugsnag.Configuration;
+using Exception = System.Exception;
+using IConfiguration = Microsoft.Extensions.Configuration.IConfiguration;
 
 namespace ZaltaNix.Helpers.Bugsnag;
 

@@ -669,6 +669,9 @@ public sealed class SendEmailComposePrefill : IEquatable<SendEmailComposePrefill
     /// <summary>Shared empty descriptor — view constructor uses this as the default.</summary>
     public static SendEmailComposePrefill Blank { get; } = new();
 
+    /// <summary>True when a presentation was handed off, so the template must take share links.</summary>
+    public bool HasPresentationPrefill => PresentationId is not null;
+
     /// <summary>True when none of the hand-off ids are present.</summary>
     public bool IsBlank =>
         ContactId is null && ListId is null && PresentationId is null && TemplateId is null;

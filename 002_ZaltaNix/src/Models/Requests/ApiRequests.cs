@@ -89,11 +89,15 @@ public sealed class FolderRequest
 }
 
 /// <summary>
-/// Body for <c>POST /api/presentations/search</c>. Its builder (the remote search service) is not
-/// in the tree, so it carries no fields of its own.
+/// Body for <c>POST /api/presentations/search</c>: the trimmed query and how many hits to return.
 /// </summary>
 public sealed class SearchRequest
 {
+    [JsonPropertyName("query")]
+    public string Query { get; set; } = string.Empty;
+
+    [JsonPropertyName("limit")]
+    public int Limit { get; set; }
 }
 
 /// <summary>

@@ -122,14 +122,68 @@ public sealed class UserPhotoUploadResponse
     public string? Url { get; set; }
 }
 
-/// <summary>A content folder; PresentationIds lists what it holds.</summary>
+/// <summary>A content folder with its nested-set bounds; PresentationIds lists what it holds.</summary>
 public sealed class FolderResponse
 {
     [JsonPropertyName("id")]
     public int Id { get; set; }
 
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    [JsonPropertyName("slug")]
+    public string? Slug { get; set; }
+
+    [JsonPropertyName("description")]
+    public string? Description { get; set; }
+
+    [JsonPropertyName("image_uri")]
+    public string? ImageUri { get; set; }
+
+    [JsonPropertyName("parent_id")]
+    public int? ParentId { get; set; }
+
+    [JsonPropertyName("position")]
+    public int Position { get; set; }
+
+    [JsonPropertyName("team_id")]
+    public int TeamId { get; set; }
+
+    [JsonPropertyName("user_id")]
+    public int? UserId { get; set; }
+
+    [JsonPropertyName("lft")]
+    public int Lft { get; set; }
+
+    [JsonPropertyName("rgt")]
+    public int Rgt { get; set; }
+
+    [JsonPropertyName("created_at")]
+    public DateTime? CreatedAt { get; set; }
+
+    [JsonPropertyName("updated_at")]
+    public DateTime? UpdatedAt { get; set; }
+
     [JsonPropertyName("presentation_ids")]
     public List<int>? PresentationIds { get; set; }
+
+    /// <summary>The stored folder; missing text becomes empty and missing times now.</summary>
+    public FolderEntity ToEntity() => new()
+    {
+        Id = Id,
+        Name = Name ?? string.Empty,
+        Slug = Slug ?? string.Empty,
+        Description = Description ?? string.Empty,
+        ImageUri = ImageUri,
+        ParentId = ParentId,
+        Position = Position,
+        TeamId = TeamId,
+        UserId = UserId,
+        Lft = Lft,
+        Rgt = Rgt,
+        CreatedAt = CreatedAt ?? DateTime.UtcNow,
+        UpdatedAt = UpdatedAt ?? DateTime.UtcNow,
+    };
 }
 
 /// <summary>A presentation label and the presentations carrying it.</summary>
@@ -196,11 +250,27 @@ public sealed class PresentationFileResponse
 }
 
 /// <summary>
-/// Reply of the remote presentation search. Its reader (the remote search service) is not in the
-/// tree, so it carries no fields of its own.
+/// Reply of the remote presentation search: the hits in rank order and the uuid of the search event
+/// the server recorded for them (null when it recorded none).
 /// </summary>
 public sealed class PresentationSearchPage
 {
+    [JsonPropertyName("hits")]
+    public List<PresentationSearchHit> Hits { get; set; } = new();
+
+    [JsonPropertyName("search_event_uuid")]
+    public string? SearchEventUuid { get; set; }
+
+    /// <summary>Presentation ids of the hits in rank order, each once.</summary>
+    [JsonIgnore]
+    public IReadOnlyList<int> HitPresentationIds => (Hits ?? []).Select(h => h.Id).Distinct().ToList();
+}
+
+/// <summary>One ranked hit of the remote presentation search.</summary>
+public sealed class PresentationSearchHit
+{
+    [JsonPropertyName("id")]
+    public int Id { get; set; }
 }
 
 /// <summary>Counts returned for a search-analytics batch upload.</summary>

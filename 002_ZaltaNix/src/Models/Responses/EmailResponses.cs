@@ -1,5 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 
 namespace ZaltaNix.Models.Responses;
@@ -217,6 +218,52 @@ public sealed class EmailListResponse
 {
     [JsonPropertyName("id")]
     public int Id { get; set; }
+
+    [JsonPropertyName("team_id")]
+    public int TeamId { get; set; }
+
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    [JsonPropertyName("uuid")]
+    public string? Uuid { get; set; }
+
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    [JsonPropertyName("slug")]
+    public string? Slug { get; set; }
+
+    [JsonPropertyName("description")]
+    public string? Description { get; set; }
+
+    [JsonPropertyName("is_automatic")]
+    public bool IsAutomatic { get; set; }
+
+    [JsonPropertyName("subscriber_count")]
+    public int SubscriberCount { get; set; }
+
+    [JsonPropertyName("created_at")]
+    public DateTime? CreatedAt { get; set; }
+
+    [JsonPropertyName("updated_at")]
+    public DateTime? UpdatedAt { get; set; }
+
+    /// <summary>The stored list; missing text becomes empty. The picker label is set by its reader.</summary>
+    public EmailListEntity ToEntity() => new()
+    {
+        Id = Id,
+        TeamId = TeamId,
+        UserId = UserId,
+        Uuid = Uuid ?? string.Empty,
+        Name = Name ?? string.Empty,
+        Slug = Slug ?? string.Empty,
+        EmailListDescription = Description,
+        IsAutomatic = IsAutomatic,
+        SubscriberCount = SubscriberCount,
+        CreatedAt = CreatedAt,
+        UpdatedAt = UpdatedAt,
+    };
 }
 
 /// <summary>A subscriber of a Mailcoach email list.</summary>
@@ -224,6 +271,93 @@ public sealed class MailcoachSubscriberResponse
 {
     [JsonPropertyName("id")]
     public int Id { get; set; }
+
+    [JsonPropertyName("team_id")]
+    public int TeamId { get; set; }
+
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    [JsonPropertyName("uuid")]
+    public string? Uuid { get; set; }
+
+    [JsonPropertyName("email")]
+    public string? Email { get; set; }
+
+    [JsonPropertyName("first_name")]
+    public string? FirstName { get; set; }
+
+    [JsonPropertyName("last_name")]
+    public string? LastName { get; set; }
+
+    [JsonPropertyName("email_list_id")]
+    public int EmailListId { get; set; }
+
+    [JsonPropertyName("user_contact_id")]
+    public int? UserContactId { get; set; }
+
+    [JsonPropertyName("contact_name")]
+    public string? ContactName { get; set; }
+
+    [JsonPropertyName("contact_title")]
+    public string? ContactTitle { get; set; }
+
+    [JsonPropertyName("contact_company_name")]
+    public string? ContactCompanyName { get; set; }
+
+    [JsonPropertyName("contact_status")]
+    public string? ContactStatus { get; set; }
+
+    [JsonPropertyName("email_deliverability_status")]
+    public string? EmailDeliverabilityStatus { get; set; }
+
+    [JsonPropertyName("display_name")]
+    public string? DisplayName { get; set; }
+
+    [JsonPropertyName("unsubscribed_at")]
+    public DateTime? UnsubscribedAt { get; set; }
+
+    [JsonPropertyName("subscribed_at")]
+    public DateTime? SubscribedAt { get; set; }
+
+    [JsonPropertyName("created_at")]
+    public DateTime? CreatedAt { get; set; }
+
+    [JsonPropertyName("updated_at")]
+    public DateTime? UpdatedAt { get; set; }
+
+    /// <summary>
+    /// The stored subscriber with its display fields built; a display name the server sends wins
+    /// over the one built from the name parts.
+    /// </summary>
+    public MailcoachSubscriberEntity ToEntity()
+    {
+        var entity = new MailcoachSubscriberEntity
+        {
+            Id = Id,
+            TeamId = TeamId,
+            UserId = UserId,
+            Uuid = Uuid ?? string.Empty,
+            Email = Email ?? string.Empty,
+            FirstName = FirstName ?? string.Empty,
+            LastName = LastName ?? string.Empty,
+            EmailListId = EmailListId,
+            UserContactId = UserContactId,
+            ContactName = ContactName,
+            ContactTitle = ContactTitle,
+            ContactCompanyName = ContactCompanyName,
+            ContactStatus = ContactStatus,
+            EmailDeliverabilityStatus = EmailDeliverabilityStatus,
+            UnsubscribedAt = UnsubscribedAt,
+            SubscribedAt = SubscribedAt,
+            CreatedAt = CreatedAt,
+            UpdatedAt = UpdatedAt,
+        };
+        entity.RefreshDisplayFields();
+        if (!string.IsNullOrWhiteSpace(DisplayName))
+            entity.DisplayName = DisplayName.Trim();
+        return entity;
+    }
 }
 
 /// <summary>Body for creating or updating an email list.</summary>
@@ -286,19 +420,41 @@ public sealed class EmailListMergePreviewResponse
     public JsonElement Contacts { get; set; }
 }
 
-/// <summary>
-/// The email lists a contact belongs to. Its rows' mapping to the local store is not written yet, so
-/// the rows carry no fields of their own.
-/// </summary>
+/// <summary>The email lists a contact belongs to, one subscription row per list.</summary>
 public sealed class ContactEmailListsPage
 {
     [JsonPropertyName("data")]
     public List<ContactEmailListRow>? Data { get; set; }
 }
 
-/// <summary>One email list a contact belongs to.</summary>
+/// <summary>
+/// One email list a contact belongs to: the contact's subscription (its id is the subscriber id)
+/// and the list, given flat as email_list_id or nested as email_list.
+/// </summary>
 public sealed class ContactEmailListRow
 {
+    [JsonPropertyName("id")]
+    public int Id { get; set; }
+
+    [JsonPropertyName("email_list_id")]
+    public int? EmailListId { get; set; }
+
+    [JsonPropertyName("email_list")]
+    public EmailListResponse? EmailList { get; set; }
+
+    /// <summary>The list's id from either shape; 0 when neither is sent.</summary>
+    [JsonIgnore]
+    public int ResolvedListId => EmailListId ?? EmailList?.Id ?? 0;
+
+    public UserContactEmailListMembershipEntity ToEntity(int userContactId) => new()
+    {
+        UserContactId = userContactId,
+        EmailListId = ResolvedListId,
+        SubscriberId = Id,
+        SubscriberCount = EmailList?.SubscriberCount ?? 0,
+        ListName = EmailList?.Name ?? string.Empty,
+        SyncedAt = DateTime.UtcNow,
+    };
 }
 
 /// <summary>Body for verifying an email address before sending.</summary>

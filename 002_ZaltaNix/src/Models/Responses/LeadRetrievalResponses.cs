@@ -1,3 +1,4 @@
+using System.Text.Json;
 using System.Text.Json.Serialization;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
@@ -40,8 +41,122 @@ public sealed class EventResponse
     [JsonPropertyName("id")]
     public int Id { get; set; }
 
+    [JsonPropertyName("uuid")]
+    public JsonElement Uuid { get; set; }
+
+    [JsonPropertyName("event_type")]
+    public string? EventType { get; set; }
+
+    [JsonPropertyName("is_test_event")]
+    public bool IsTestEvent { get; set; }
+
+    [JsonPropertyName("external_id")]
+    public string? ExternalId { get; set; }
+
+    [JsonPropertyName("crm_campaign_id")]
+    public string? CrmCampaignId { get; set; }
+
+    [JsonPropertyName("website")]
+    public string? Website { get; set; }
+
+    [JsonPropertyName("location")]
+    public string? Location { get; set; }
+
+    [JsonPropertyName("start_at")]
+    public DateTime? StartAt { get; set; }
+
+    [JsonPropertyName("end_at")]
+    public DateTime? EndAt { get; set; }
+
+    [JsonPropertyName("timezone")]
+    public string? Timezone { get; set; }
+
+    [JsonPropertyName("provider")]
+    public string? Provider { get; set; }
+
+    [JsonPropertyName("team_id")]
+    public int TeamId { get; set; }
+
+    [JsonPropertyName("owner_id")]
+    public int? OwnerId { get; set; }
+
+    [JsonPropertyName("form_id")]
+    public int? FormId { get; set; }
+
+    [JsonPropertyName("share_template_id")]
+    public int? ShareTemplateId { get; set; }
+
+    [JsonPropertyName("crm_object_type")]
+    public string? CrmObjectType { get; set; }
+
+    [JsonPropertyName("crm_object_id")]
+    public string? CrmObjectId { get; set; }
+
+    [JsonPropertyName("status")]
+    public string? Status { get; set; }
+
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    [JsonPropertyName("slug")]
+    public string? Slug { get; set; }
+
+    [JsonPropertyName("created_at")]
+    public DateTime? CreatedAt { get; set; }
+
+    [JsonPropertyName("updated_at")]
+    public DateTime? UpdatedAt { get; set; }
+
     [JsonPropertyName("attendees")]
     public List<AttendeeResponse>? Attendees { get; set; }
+
+    /// <summary>The stored event, counting the attendees the response carries.</summary>
+    public EventEntity ToEntity()
+    {
+        var entity = new EventEntity { AttendeeCount = Attendees?.Count ?? 0 };
+        ApplyTo(entity);
+        return entity;
+    }
+
+    /// <summary>
+    /// Copies the event's own fields onto the stored row; the attendee count is left to the caller.
+    /// A missing status reads "Active" and missing times keep the stored ones.
+    /// </summary>
+    public void ApplyTo(EventEntity entity)
+    {
+        entity.Id = Id;
+        entity.Uuid = CleanUuid(Uuid);
+        entity.EventType = EventType;
+        entity.IsTestEvent = IsTestEvent;
+        entity.ExternalId = ExternalId;
+        entity.CrmCampaignId = CrmCampaignId;
+        entity.Website = Website;
+        entity.Location = Location;
+        entity.StartAt = StartAt;
+        entity.EndAt = EndAt;
+        entity.Timezone = Timezone;
+        entity.Provider = Provider;
+        entity.TeamId = TeamId;
+        entity.OwnerId = OwnerId;
+        entity.FormId = FormId;
+        entity.ShareTemplateId = ShareTemplateId;
+        entity.CrmObjectType = CrmObjectType;
+        entity.CrmObjectId = CrmObjectId;
+        entity.Status = string.IsNullOrWhiteSpace(Status) ? "Active" : Status;
+        entity.Name = Name ?? string.Empty;
+        entity.Slug = Slug ?? string.Empty;
+        entity.CreatedAt = CreatedAt ?? entity.CreatedAt;
+        entity.UpdatedAt = UpdatedAt ?? entity.UpdatedAt;
+    }
+
+    /// <summary>The uuid as text, whether sent plain or wrapped as [{"uuid": ...}] or {"uuid": ...}.</summary>
+    private static string? CleanUuid(JsonElement uuid) => uuid.ValueKind switch
+    {
+        JsonValueKind.String => uuid.GetString(),
+        JsonValueKind.Array when uuid.GetArrayLength() > 0 => CleanUuid(uuid[0]),
+        JsonValueKind.Object when uuid.TryGetProperty("uuid", out var inner) => CleanUuid(inner),
+        _ => null,
+    };
 }
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 
 namespace ZaltaNix.Models.Responses;
@@ -136,6 +137,39 @@ public sealed class ScannedContactResponse
 
     [JsonPropertyName("updated_at")]
     public DateTime? UpdatedAt { get; set; }
+
+    /// <summary>A new cache row archiving <paramref name="responseJson"/>.</summary>
+    public ScannedContactEntity ToEntity(string responseJson)
+    {
+        var entity = new ScannedContactEntity();
+        ApplyTo(entity, responseJson);
+        return entity;
+    }
+
+    /// <summary>
+    /// Copies the list columns onto the cache row. Without a display name the first and last name
+    /// stand in; the scanning user is kept when the response names none. The team is not sent and
+    /// stays as stored.
+    /// </summary>
+    public void ApplyTo(ScannedContactEntity entity, string responseJson)
+    {
+        entity.Id = Id;
+        entity.UserId = User?.Id ?? entity.UserId;
+        entity.ScannedByName = User?.Name ?? entity.ScannedByName;
+        var fullName = $"{FirstName} {LastName}".Trim();
+        entity.DisplayName = !string.IsNullOrWhiteSpace(DisplayName) ? DisplayName : fullName.Length > 0 ? fullName : null;
+        entity.CompanyName = CompanyName;
+        entity.JobTitle = JobTitle;
+        entity.Email = Email;
+        entity.Phone = Phone;
+        entity.MatchStatus = MatchStatus;
+        entity.Status = Status;
+        entity.ErrorMessage = ErrorMessage;
+        entity.ImageUrl = ImageUrl;
+        entity.ResponseJson = responseJson;
+        entity.CreatedAt = CreatedAt;
+        entity.UpdatedAt = UpdatedAt;
+    }
 }
 
 /// <summary>The team member who scanned the card.</summary>
