@@ -70,6 +70,12 @@ public sealed class PlaylistPlayback
         }
     }
 
+    /// <summary>True when there is a presentation before the current one.</summary>
+    public bool CanGoPrevious => PreviousId is not null;
+
+    /// <summary>True when there is a presentation after the current one.</summary>
+    public bool CanGoNext => NextId is not null;
+
     /// <summary>
     /// Whether there is anything to present: false for no or an empty list.
     /// </summary>

@@ -24,4 +24,10 @@ public static class PresentationViewerPageBounds
         var next = Clamp(currentPage0 + delta, totalPages);
         return next != currentPage0 ? next : null;
     }
+
+    /// <summary>True when one page back is allowed.</summary>
+    public static bool CanGoPrevious(int currentPage0, int totalPages) => TryStep(currentPage0, totalPages, -1) is not null;
+
+    /// <summary>True when one page forward is allowed.</summary>
+    public static bool CanGoNext(int currentPage0, int totalPages) => TryStep(currentPage0, totalPages, 1) is not null;
 }
