@@ -51,13 +51,13 @@ public static class EmailListBrowserFilter
             }
         }
 
-        // NoItemsForFilter when the type filter removed everything, SearchNoMatches when only the
+        // TypeEmpty when the type filter removed everything, FilterMiss when only the
         // search did.
         var empty = filtered.Count > 0
             ? EmailListBrowseEmpty.None
             : afterTypeFilter == 0
-                ? EmailListBrowseEmpty.NoItemsForFilter
-                : EmailListBrowseEmpty.SearchNoMatches;
+                ? EmailListBrowseEmpty.TypeEmpty
+                : EmailListBrowseEmpty.FilterMiss;
 
         return new EmailListBrowseResult(filtered, empty);
     }

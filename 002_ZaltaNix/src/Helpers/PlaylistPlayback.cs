@@ -70,6 +70,10 @@ public sealed class PlaylistPlayback
         }
     }
 
+    public bool CanGoPrevious => PreviousId is not null;
+
+    public bool CanGoNext => NextId is not null;
+
     /// <summary>
     /// Whether there is anything to present: false for no or an empty list.
     /// </summary>

@@ -21,14 +21,14 @@ public static class SendEmailComposeRecipientVerification
         (email ?? string.Empty).Trim().ToLowerInvariant();
 
     public static bool IsBlockedForSend(EmailDeliverabilityKind? kind) =>
-        kind is EmailDeliverabilityKind.Invalid or EmailDeliverabilityKind.RejectedAtSend;
+        kind is EmailDeliverabilityKind.Invalid or EmailDeliverabilityKind.Disposable;
 
     /// <summary>
-    /// Accepted counts as uncertain alongside Tbd and Unknown, so those recipients get a warning
+    /// Catch-all counts as uncertain alongside Tbd and Unknown, so those recipients get a warning
     /// but are not blocked.
     /// </summary>
     public static bool IsUncertainDeliverability(EmailDeliverabilityKind? kind) =>
-        kind is EmailDeliverabilityKind.Tbd or EmailDeliverabilityKind.Unknown or EmailDeliverabilityKind.Accepted;
+        kind is EmailDeliverabilityKind.Tbd or EmailDeliverabilityKind.Unknown or EmailDeliverabilityKind.Catchall;
 
     /// <summary>
     /// Order matters: a failed or missing verify and verification not being allowed all allow the

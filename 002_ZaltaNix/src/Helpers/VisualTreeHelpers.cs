@@ -10,7 +10,7 @@ public static class VisualTreeHelpers
     /// <summary>
     /// Starts from the parent, so the child itself is never returned even if it is a T.
     /// </summary>
-    public static T? FindVisualParent<T>(DependencyObject child) where T : DependencyObject
+    public static T? FindVisualParent<T>(this DependencyObject child) where T : DependencyObject
     {
         var parentObject = VisualTreeHelper.GetParent(child);
         if (parentObject is null)

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net;
 using ZaltaNix.Contracts;
 using ZaltaNix.Contracts.Api;

@@ -280,7 +280,7 @@ public sealed class LogSyncService : IDisposable
                     .AsNoTracking()
                     .CountAsync(e => !e.IsSynced)
                     .ConfigureAwait(false);
-                OpenTelemetryService.RecordOfflineQueueDepth(queueType: "logs", depth);
+                OpenTelemetryService.RecordOfflineQueueDepth(queue: "logs", depth);
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using Microsoft.Extensions.Logging;
 using ZaltaNix.Contracts;
 using ZaltaNix.Data.Entities;

@@ -340,7 +340,7 @@ public sealed class PlaylistEditor
         {
             return (teamId, userId);
         }
-        var cachedTeam = await db.Users.AsNoTracking().Where(u => u.Id == userId).Select(u => u.TeamId).FirstOrDefaultAsync(ct);
+        var cachedTeam = await db.Users.AsNoTracking().Where(u => u.Id == userId).Select(u => (int?)u.TeamId).FirstOrDefaultAsync(ct);
         if (cachedTeam is not { } cached || cached <= 0)
         {
             throw Fail(PlaylistEditCode.PlaylistGone, PlaylistGone);

@@ -398,7 +398,7 @@ public sealed class PresentationOpenService
         foreach (int id in _openAfterInstall.Keys)
         {
             if (!_orchestrator.DownloadStates.TryGetValue(id, out PresentationDownloadState? state)
-                || state.Status is not DownloadStatus.Completed and not DownloadStatus.Error)
+                || state.Status is not DownloadStatus.Completed and not DownloadStatus.Failed)
             {
                 continue;
             }

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.IO;
 using ZaltaNix.Contracts;
 using ZaltaNix.Contracts.Api;
 using ZaltaNix.Data;

@@ -15,6 +15,7 @@ using ZaltaNix.Contracts;
 using ZaltaNix.Contracts.Api;
 using ZaltaNix.Data;
 using ZaltaNix.Data.Entities;
+using ZaltaNix.Models.Requests;
 using ZaltaNix.Models.Responses;
 
 namespace ZaltaNix.Services;

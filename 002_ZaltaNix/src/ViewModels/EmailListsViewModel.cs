@@ -379,7 +379,7 @@ public sealed partial class EmailListsViewModel : BaseViewModel
             EmailListBrowseEmpty.TypeEmpty when type == EmailListTypeFilter.AutoCreated
                 => EmailListsContent.AutoEmpty,
             EmailListBrowseEmpty.TypeEmpty => EmailListsContent.NoResults,
-            EmailListBrowseEmpty.SearchEmpty => EmailListsContent.NoResults,
+            EmailListBrowseEmpty.FilterMiss => EmailListsContent.NoResults,
             _ => EmailListsContent.NoResults,
         };
     }

@@ -24,4 +24,9 @@ public static class PresentationViewerPageBounds
         var next = Clamp(currentPage0 + delta, totalPages);
         return next != currentPage0 ? next : null;
     }
+
+    /// <summary>True when a step back lands on another page (the same test as TryStep).</summary>
+    public static bool CanGoPrevious(int currentPage0, int totalPages) => TryStep(currentPage0, totalPages, -1) is not null;
+
+    public static bool CanGoNext(int currentPage0, int totalPages) => TryStep(currentPage0, totalPages, 1) is not null;
 }

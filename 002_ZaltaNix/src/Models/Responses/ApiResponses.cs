@@ -128,8 +128,67 @@ public sealed class FolderResponse
     [JsonPropertyName("id")]
     public int Id { get; set; }
 
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    [JsonPropertyName("slug")]
+    public string? Slug { get; set; }
+
+    [JsonPropertyName("description")]
+    public string? Description { get; set; }
+
+    [JsonPropertyName("image_uri")]
+    public string? ImageUri { get; set; }
+
+    [JsonPropertyName("parent_id")]
+    public int? ParentId { get; set; }
+
+    [JsonPropertyName("position")]
+    public int Position { get; set; }
+
+    [JsonPropertyName("team_id")]
+    public int TeamId { get; set; }
+
+    [JsonPropertyName("user_id")]
+    public int? UserId { get; set; }
+
+    /// <summary>Nested-set bounds, named as the server's nested-set columns.</summary>
+    [JsonPropertyName("_lft")]
+    public int Lft { get; set; }
+
+    [JsonPropertyName("_rgt")]
+    public int Rgt { get; set; }
+
+    [JsonPropertyName("created_at")]
+    public DateTime? CreatedAt { get; set; }
+
+    [JsonPropertyName("updated_at")]
+    public DateTime? UpdatedAt { get; set; }
+
     [JsonPropertyName("presentation_ids")]
     public List<int>? PresentationIds { get; set; }
+
+    /// <summary>A stored folder; missing text becomes empty and a missing timestamp stays at its default.</summary>
+    public FolderEntity ToEntity()
+    {
+        var entity = new FolderEntity
+        {
+            Id = Id,
+            Name = Name ?? string.Empty,
+            Slug = Slug ?? string.Empty,
+            Description = Description ?? string.Empty,
+            ImageUri = ImageUri,
+            ParentId = ParentId,
+            Position = Position,
+            TeamId = TeamId,
+            UserId = UserId,
+            Lft = Lft,
+            Rgt = Rgt,
+        };
+        entity.CreatedAt = CreatedAt ?? entity.CreatedAt;
+        entity.UpdatedAt = UpdatedAt ?? entity.UpdatedAt;
+        return entity;
+    }
 }
 
 /// <summary>A presentation label and the presentations carrying it.</summary>
@@ -214,6 +273,59 @@ public sealed class PresentationSearchBatchResponse
 
     [JsonPropertyName("rejected")]
     public int Rejected { get; set; }
+
+    /// <summary>One outcome per sent row, when the server lists them.</summary>
+    [JsonPropertyName("results")]
+    public List<PresentationSearchBatchResult>? Results { get; set; }
+
+    /// <summary>
+    /// The outcome of the row at <paramref name="index"/> of a batch of <paramref name="batchCount"/>
+    /// rows: the result carrying its uuid, else the result at the same place when the server
+    /// answered one per row. Without either, a batch with nothing rejected counts as created, and
+    /// otherwise the row's outcome is unknown (left for retry).
+    /// </summary>
+    public static PresentationSearchBatchResult ResultRow(int index, string uuid, int batchCount, PresentationSearchBatchResponse response)
+    {
+        var results = response.Results;
+        var match = results?.FirstOrDefault(r => string.Equals(r.Uuid, uuid, StringComparison.Ordinal));
+        if (match is null && results is { } list && list.Count == batchCount && string.IsNullOrEmpty(list[index].Uuid))
+            match = list[index];
+        return match ?? new PresentationSearchBatchResult
+        {
+            Uuid = uuid,
+            Status = results is null && response.Rejected == 0 ? "created" : null,
+        };
+    }
+
+    /// <summary>
+    /// A validation reject ("invalid…", "validation…") will fail again on every resend; any other
+    /// error, or none, may pass later.
+    /// </summary>
+    public static bool IsPermanentRejectError(string? error) =>
+        error is not null
+        && (error.StartsWith("invalid", StringComparison.OrdinalIgnoreCase)
+            || error.StartsWith("validation", StringComparison.OrdinalIgnoreCase));
+}
+
+/// <summary>The server's outcome for one row of a search-analytics batch.</summary>
+public sealed class PresentationSearchBatchResult
+{
+    [JsonPropertyName("uuid")]
+    public string? Uuid { get; set; }
+
+    /// <summary>"created", "duplicate" or "rejected".</summary>
+    [JsonPropertyName("status")]
+    public string? Status { get; set; }
+
+    [JsonPropertyName("error")]
+    public string? Error { get; set; }
+
+    /// <summary>Created and duplicate rows are both on the server, so they leave the outbox.</summary>
+    [JsonIgnore]
+    public bool IsOutboxSuccess => Status is "created" or "duplicate";
+
+    [JsonIgnore]
+    public bool IsRejected => Status == "rejected";
 }
 
 /// <summary>A product of the purchase drawer with the presentations it bundles.</summary>

@@ -1,5 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 
 namespace ZaltaNix.Models.Responses;
@@ -217,6 +218,53 @@ public sealed class EmailListResponse
 {
     [JsonPropertyName("id")]
     public int Id { get; set; }
+
+    [JsonPropertyName("team_id")]
+    public int TeamId { get; set; }
+
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    [JsonPropertyName("uuid")]
+    public string? Uuid { get; set; }
+
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    [JsonPropertyName("slug")]
+    public string? Slug { get; set; }
+
+    [JsonPropertyName("email_list_description")]
+    public string? EmailListDescription { get; set; }
+
+    [JsonPropertyName("is_automatic")]
+    public bool IsAutomatic { get; set; }
+
+    [JsonPropertyName("subscriber_count")]
+    public int SubscriberCount { get; set; }
+
+    [JsonPropertyName("created_at")]
+    public DateTime? CreatedAt { get; set; }
+
+    [JsonPropertyName("updated_at")]
+    public DateTime? UpdatedAt { get; set; }
+
+    /// <summary>A stored list; missing text becomes empty and the picker label is "Name (count)".</summary>
+    public EmailListEntity ToEntity() => new()
+    {
+        Id = Id,
+        TeamId = TeamId,
+        UserId = UserId,
+        Uuid = Uuid ?? string.Empty,
+        Name = Name ?? string.Empty,
+        Slug = Slug ?? string.Empty,
+        EmailListDescription = EmailListDescription,
+        IsAutomatic = IsAutomatic,
+        SubscriberCount = SubscriberCount,
+        CreatedAt = CreatedAt,
+        UpdatedAt = UpdatedAt,
+        NameAndSubscriberCount = $"{Name} ({SubscriberCount})",
+    };
 }
 
 /// <summary>A subscriber of a Mailcoach email list.</summary>
@@ -224,6 +272,85 @@ public sealed class MailcoachSubscriberResponse
 {
     [JsonPropertyName("id")]
     public int Id { get; set; }
+
+    [JsonPropertyName("team_id")]
+    public int TeamId { get; set; }
+
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    [JsonPropertyName("uuid")]
+    public string? Uuid { get; set; }
+
+    [JsonPropertyName("email")]
+    public string? Email { get; set; }
+
+    [JsonPropertyName("contact_name")]
+    public string? ContactName { get; set; }
+
+    [JsonPropertyName("contact_title")]
+    public string? ContactTitle { get; set; }
+
+    [JsonPropertyName("contact_company_name")]
+    public string? ContactCompanyName { get; set; }
+
+    [JsonPropertyName("contact_status")]
+    public string? ContactStatus { get; set; }
+
+    [JsonPropertyName("email_deliverability_status")]
+    public string? EmailDeliverabilityStatus { get; set; }
+
+    [JsonPropertyName("first_name")]
+    public string? FirstName { get; set; }
+
+    [JsonPropertyName("last_name")]
+    public string? LastName { get; set; }
+
+    [JsonPropertyName("email_list_id")]
+    public int EmailListId { get; set; }
+
+    [JsonPropertyName("user_contact_id")]
+    public int? UserContactId { get; set; }
+
+    [JsonPropertyName("unsubscribed_at")]
+    public DateTime? UnsubscribedAt { get; set; }
+
+    [JsonPropertyName("subscribed_at")]
+    public DateTime? SubscribedAt { get; set; }
+
+    [JsonPropertyName("created_at")]
+    public DateTime? CreatedAt { get; set; }
+
+    [JsonPropertyName("updated_at")]
+    public DateTime? UpdatedAt { get; set; }
+
+    /// <summary>A stored subscriber with its display fields worked out; missing text becomes empty.</summary>
+    public MailcoachSubscriberEntity ToEntity()
+    {
+        var entity = new MailcoachSubscriberEntity
+        {
+            Id = Id,
+            TeamId = TeamId,
+            UserId = UserId,
+            Uuid = Uuid ?? string.Empty,
+            Email = Email ?? string.Empty,
+            ContactName = ContactName,
+            ContactTitle = ContactTitle,
+            ContactCompanyName = ContactCompanyName,
+            ContactStatus = ContactStatus,
+            EmailDeliverabilityStatus = EmailDeliverabilityStatus,
+            FirstName = FirstName ?? string.Empty,
+            LastName = LastName ?? string.Empty,
+            EmailListId = EmailListId,
+            UserContactId = UserContactId,
+            UnsubscribedAt = UnsubscribedAt,
+            SubscribedAt = SubscribedAt,
+            CreatedAt = CreatedAt,
+            UpdatedAt = UpdatedAt,
+        };
+        entity.RefreshDisplayFields();
+        return entity;
+    }
 }
 
 /// <summary>Body for creating or updating an email list.</summary>
@@ -286,19 +413,44 @@ public sealed class EmailListMergePreviewResponse
     public JsonElement Contacts { get; set; }
 }
 
-/// <summary>
-/// The email lists a contact belongs to. Its rows' mapping to the local store is not written yet, so
-/// the rows carry no fields of their own.
-/// </summary>
+/// <summary>The email lists a contact belongs to.</summary>
 public sealed class ContactEmailListsPage
 {
     [JsonPropertyName("data")]
     public List<ContactEmailListRow>? Data { get; set; }
 }
 
-/// <summary>One email list a contact belongs to.</summary>
+/// <summary>One email list a contact belongs to, with the contact's subscriber id in it.</summary>
 public sealed class ContactEmailListRow
 {
+    [JsonPropertyName("id")]
+    public int Id { get; set; }
+
+    [JsonPropertyName("email_list_id")]
+    public int? EmailListId { get; set; }
+
+    [JsonPropertyName("subscriber_id")]
+    public int SubscriberId { get; set; }
+
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    [JsonPropertyName("subscriber_count")]
+    public int SubscriberCount { get; set; }
+
+    /// <summary>The list id: email_list_id when the server sends one, else the row's id.</summary>
+    [JsonIgnore]
+    public int ResolvedListId => EmailListId is > 0 ? EmailListId.Value : Id;
+
+    public UserContactEmailListMembershipEntity ToEntity(int userContactId) => new()
+    {
+        UserContactId = userContactId,
+        EmailListId = ResolvedListId,
+        SubscriberId = SubscriberId,
+        SubscriberCount = SubscriberCount,
+        ListName = Name ?? string.Empty,
+        SyncedAt = DateTime.UtcNow,
+    };
 }
 
 /// <summary>Body for verifying an email address before sending.</summary>

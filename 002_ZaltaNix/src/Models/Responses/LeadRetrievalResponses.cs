@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using System.Text.RegularExpressions;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 
@@ -40,8 +41,125 @@ public sealed class EventResponse
     [JsonPropertyName("id")]
     public int Id { get; set; }
 
+    /// <summary>Raw text: the server may send the uuid wrapped, as <c>[{uuid: ...}]</c>.</summary>
+    [JsonPropertyName("uuid")]
+    [JsonConverter(typeof(FlexibleRawJsonStringConverter))]
+    public string? Uuid { get; set; }
+
+    [JsonPropertyName("event_type")]
+    public string? EventType { get; set; }
+
+    [JsonPropertyName("is_test_event")]
+    public bool IsTestEvent { get; set; }
+
+    [JsonPropertyName("external_id")]
+    public string? ExternalId { get; set; }
+
+    [JsonPropertyName("crm_campaign_id")]
+    public string? CrmCampaignId { get; set; }
+
+    [JsonPropertyName("website")]
+    public string? Website { get; set; }
+
+    [JsonPropertyName("location")]
+    public string? Location { get; set; }
+
+    [JsonPropertyName("start_at")]
+    public DateTime? StartAt { get; set; }
+
+    [JsonPropertyName("end_at")]
+    public DateTime? EndAt { get; set; }
+
+    [JsonPropertyName("timezone")]
+    public string? Timezone { get; set; }
+
+    [JsonPropertyName("provider")]
+    public string? Provider { get; set; }
+
+    [JsonPropertyName("team_id")]
+    public int TeamId { get; set; }
+
+    [JsonPropertyName("owner_id")]
+    public int? OwnerId { get; set; }
+
+    [JsonPropertyName("form_id")]
+    public int? FormId { get; set; }
+
+    [JsonPropertyName("share_template_id")]
+    public int? ShareTemplateId { get; set; }
+
+    [JsonPropertyName("crm_object_type")]
+    public string? CrmObjectType { get; set; }
+
+    [JsonPropertyName("crm_object_id")]
+    public string? CrmObjectId { get; set; }
+
+    [JsonPropertyName("status")]
+    public string? Status { get; set; }
+
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    [JsonPropertyName("slug")]
+    public string? Slug { get; set; }
+
+    [JsonPropertyName("created_at")]
+    public DateTime? CreatedAt { get; set; }
+
+    [JsonPropertyName("updated_at")]
+    public DateTime? UpdatedAt { get; set; }
+
     [JsonPropertyName("attendees")]
     public List<AttendeeResponse>? Attendees { get; set; }
+
+    /// <summary>A new stored event; its attendee count is the number of attendees sent with it.</summary>
+    public EventEntity ToEntity()
+    {
+        var entity = new EventEntity { AttendeeCount = Attendees?.Count ?? 0 };
+        ApplyTo(entity);
+        return entity;
+    }
+
+    /// <summary>
+    /// Copies the server fields onto a stored event. The attendee count and the attendees are left
+    /// alone, and a timestamp the server leaves out keeps the stored value.
+    /// </summary>
+    public void ApplyTo(EventEntity entity)
+    {
+        entity.Id = Id;
+        entity.Uuid = CleanUuid(Uuid);
+        entity.EventType = EventType;
+        entity.IsTestEvent = IsTestEvent;
+        entity.ExternalId = ExternalId;
+        entity.CrmCampaignId = CrmCampaignId;
+        entity.Website = Website;
+        entity.Location = Location;
+        entity.StartAt = StartAt;
+        entity.EndAt = EndAt;
+        entity.Timezone = Timezone;
+        entity.Provider = Provider;
+        entity.TeamId = TeamId;
+        entity.OwnerId = OwnerId;
+        entity.FormId = FormId;
+        entity.ShareTemplateId = ShareTemplateId;
+        entity.CrmObjectType = CrmObjectType;
+        entity.CrmObjectId = CrmObjectId;
+        entity.Status = Status ?? "Active";
+        entity.Name = Name ?? string.Empty;
+        entity.Slug = Slug ?? string.Empty;
+        entity.CreatedAt = CreatedAt ?? entity.CreatedAt;
+        entity.UpdatedAt = UpdatedAt ?? entity.UpdatedAt;
+    }
+
+    /// <summary>The first GUID in the raw text, or the trimmed text when it holds none and is not wrapped.</summary>
+    private static string? CleanUuid(string? raw)
+    {
+        if (string.IsNullOrWhiteSpace(raw))
+            return null;
+        var match = Regex.Match(raw, "[0-9a-fA-F]{8}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{12}");
+        var text = raw.Trim();
+        return match.Success ? match.Value : text[0] is '[' or '{' ? null : text;
+    }
 }
 
 /// <summary>

@@ -1,5 +1,8 @@
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json.Serialization;
 using ZaltaNix.Data.Entities;
+using ZaltaNix.Helpers;
 
 namespace ZaltaNix.Models.Responses;
 
@@ -83,28 +86,85 @@ public sealed class SinchConversationResponse
     }
 }
 
-/// <summary>
-/// A Sinch message. Its mapping to the local store (SinchMessageEntity) is not written yet, so it
-/// carries no fields of its own.
-/// </summary>
+/// <summary>A Sinch message of a conversation.</summary>
 public sealed class SinchMessageResponse
 {
+    /// <summary>Kept as text whether the server sends a number or a string.</summary>
+    [JsonPropertyName("id")]
+    [JsonConverter(typeof(FlexibleRawJsonStringConverter))]
+    public string? Id { get; set; }
+
+    [JsonPropertyName("content")]
+    public string? Content { get; set; }
+
+    [JsonPropertyName("sender")]
+    public string? Sender { get; set; }
+
+    [JsonPropertyName("is_from_me")]
+    public bool IsFromMe { get; set; }
+
+    [JsonPropertyName("sent_at")]
+    public DateTime? SentAt { get; set; }
+
+    /// <summary>
+    /// The server id; without one, a key made from the conversation, send time, sender and text,
+    /// so the same message gets the same key on every sync.
+    /// </summary>
+    public string ResolvePersistableId(int conversationId) =>
+        !string.IsNullOrWhiteSpace(Id)
+            ? Id.Trim()
+            : $"{conversationId}-" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes($"{SentAt:O}|{Sender}|{Content}")))[..16];
+
+    /// <summary>A stored message keyed by <see cref="ResolvePersistableId"/>; a missing send time becomes now.</summary>
+    public SinchMessageEntity ToEntity(int conversationId) => new()
+    {
+        Id = ResolvePersistableId(conversationId),
+        ConversationId = conversationId,
+        Text = Content ?? string.Empty,
+        Sender = Sender ?? string.Empty,
+        IsFromMe = IsFromMe,
+        SentAt = SentAt ?? DateTime.UtcNow,
+    };
 }
 
-/// <summary>
-/// A Sinch message template. Its mapping to the local store is not written yet, so it carries no
-/// fields of its own.
-/// </summary>
+/// <summary>A Sinch message template.</summary>
 public sealed class SinchTemplateResponse
 {
+    [JsonPropertyName("id")]
+    public int Id { get; set; }
+
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    [JsonPropertyName("content")]
+    public string? Content { get; set; }
+
+    [JsonPropertyName("is_active")]
+    public bool IsActive { get; set; } = true;
+
+    [JsonPropertyName("has_shared_link_tag")]
+    public bool HasSharedLinkTag { get; set; }
+
+    public SinchTemplateEntity ToEntity() => new()
+    {
+        Id = Id,
+        Name = Name ?? string.Empty,
+        Content = Content ?? string.Empty,
+        IsActive = IsActive,
+        HasSharedLinkTag = HasSharedLinkTag,
+    };
 }
 
-/// <summary>
-/// A Sinch contact. Its mapping to the local store is not written yet, so it carries no fields of
-/// its own.
-/// </summary>
+/// <summary>A Sinch contact (a person who opted in to SMS).</summary>
 public sealed class SinchContactResponse
 {
+    [JsonPropertyName("id")]
+    public int Id { get; set; }
+
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    public SinchContactEntity ToEntity() => new() { Id = Id, Name = Name ?? string.Empty };
 }
 
 /// <summary>A rendered Sinch template.</summary>

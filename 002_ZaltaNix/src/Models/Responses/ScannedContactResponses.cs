@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 
 namespace ZaltaNix.Models.Responses;
@@ -136,6 +137,40 @@ public sealed class ScannedContactResponse
 
     [JsonPropertyName("updated_at")]
     public DateTime? UpdatedAt { get; set; }
+
+    [JsonPropertyName("team_id")]
+    public int TeamId { get; set; }
+
+    public ScannedContactEntity ToEntity(string responseJson)
+    {
+        var entity = new ScannedContactEntity();
+        ApplyTo(entity, responseJson);
+        return entity;
+    }
+
+    /// <summary>
+    /// Copies the list columns onto a stored row and archives the whole response as
+    /// <paramref name="responseJson"/>; the scanner is the user the server names.
+    /// </summary>
+    public void ApplyTo(ScannedContactEntity entity, string responseJson)
+    {
+        entity.Id = Id;
+        entity.TeamId = TeamId;
+        entity.UserId = User?.Id ?? 0;
+        entity.ScannedByName = User?.Name;
+        entity.DisplayName = DisplayName;
+        entity.CompanyName = CompanyName;
+        entity.JobTitle = JobTitle;
+        entity.Email = Email;
+        entity.Phone = Phone;
+        entity.MatchStatus = MatchStatus;
+        entity.Status = Status;
+        entity.ErrorMessage = ErrorMessage;
+        entity.ImageUrl = ImageUrl;
+        entity.ResponseJson = responseJson;
+        entity.CreatedAt = CreatedAt;
+        entity.UpdatedAt = UpdatedAt;
+    }
 }
 
 /// <summary>The team member who scanned the card.</summary>

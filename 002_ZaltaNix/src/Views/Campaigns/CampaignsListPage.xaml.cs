@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using ZaltaNix.Helpers;
 using ZaltaNix.Models.Campaigns;
 using ZaltaNix.ViewModels;
-using Localization = ZaltaNix.Localization.Strings;
+using ZaltaNix.Localization;
 
 namespace ZaltaNix.Views.Campaigns
 {
@@ -28,9 +28,9 @@ namespace ZaltaNix.Views.Campaigns
     /// </summary>
     public CampaignsListViewModel ViewModel { get; }
 
-    private static string SelectCampaignTitle => Localization.Campaigns_Select_Title;
+    private static string SelectCampaignTitle => Strings.Campaigns_Select_Title;
 
-    private static string SelectCampaignMessage => Localization.Campaigns_Select_Message;
+    private static string SelectCampaignMessage => Strings.Campaigns_Select_Message;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="CampaignsListPage"/> class.

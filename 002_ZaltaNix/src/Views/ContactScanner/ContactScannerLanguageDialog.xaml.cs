@@ -38,7 +38,7 @@ public partial class ContactScannerLanguageDialog : FluentWindow
             // Rows are rebuilt on every search keystroke so the saved key stays marked as selected
             // even when the filter hides and then shows it again.
             var filtered = ContactScannerLanguages.Filter(SearchBox.Text)
-                .Select(l => new ContactScannerLanguageRow(l.Key, l.DisplayName,
+                .Select(l => new ContactScannerLanguageRow(l.Key, l.Display,
                     string.Equals(l.Key, _selectedKey, StringComparison.OrdinalIgnoreCase)))
                 .ToList();
             LanguagesList.ItemsSource = filtered;

@@ -71,9 +71,9 @@ public partial class ContactScannerListPage : Page
             noSelectionTitle: ProductTerms.SelectScanTitle,
             noSelectionMessage: ProductTerms.SelectScanMessage,
             selectedId: ViewModel.SelectedItem?.Id,
-            detailIdGetter: () => _detailPage?.ScanId,
-            showAsync: id => _ = ShowDetailAsync(id),
-            onClearContent: () => _detailPage = null);
+            getDetailId: () => _detailPage?.ScanId,
+            onShowDetail: id => _ = ShowDetailAsync(id),
+            onClearDetail: () => _detailPage = null);
     }
 
     private async Task ShowDetailAsync(int id)

@@ -364,15 +364,15 @@ public partial class ContactsPage : Page
         FeatureSplitDetailSync.Apply(
             Split,
             _suppressSelectionHandler,
-            isSelectMode: false,
-            emptyTitle: SelectContactTitle,
-            emptyMessage: SelectContactMessage,
-            selectModeTitle: SelectContactTitle,
-            selectModeMessage: SelectContactMessage,
+            listEmpty: false,
+            noListTitle: SelectContactTitle,
+            noListMessage: SelectContactMessage,
+            noSelectionTitle: SelectContactTitle,
+            noSelectionMessage: SelectContactMessage,
             selectedId: ViewModel.SelectedContact?.Id,
-            getCurrentPaneId: () => _detailPage?.ContactId,
-            showPane: id => _ = ShowContactDetailAsync(id),
-            clearPane: () => _detailPage = null);
+            getDetailId: () => _detailPage?.ContactId,
+            onShowDetail: id => _ = ShowContactDetailAsync(id),
+            onClearDetail: () => _detailPage = null);
     }
 
     private async void ContactsList_SelectionChanged(

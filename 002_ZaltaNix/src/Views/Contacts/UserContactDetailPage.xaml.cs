@@ -202,9 +202,9 @@ public partial class UserContactDetailPage : Page
             case ContactDetailLinkKind.Email:
                 TryStart($"mailto:{row.Value}");
                 break;
-            case ContactDetailLinkKind.Facebook:
-            case ContactDetailLinkKind.Instagram:
-                OpenTel(row.Value);
+            case ContactDetailLinkKind.Phone:
+            case ContactDetailLinkKind.Mobile:
+                TryStart($"tel:{row.Value}");
                 break;
         }
     }

@@ -251,7 +251,7 @@ public sealed partial class ContactFilterDialog : FluentWindow
     private async Task BeginCreateAsync()
     {
         string? name = await AppDialogs.ShowPromptOnHostAsync(DialogHost, "Save Filter",
-            "Name this contact filter.", maxLength: 255, initialValue: null, acceptText: "Save");
+            "Name this contact filter.", maxLength: 255, initialText: null, primaryText: "Save");
         // A null name means the prompt was cancelled.
         if (name is null) return;
 
@@ -265,7 +265,7 @@ public sealed partial class ContactFilterDialog : FluentWindow
     private async Task BeginUpdateAsync(int id, string currentName)
     {
         string? name = await AppDialogs.ShowPromptOnHostAsync(DialogHost, "Save Filter",
-            "Name this contact filter.", maxLength: 255, initialValue: currentName, acceptText: "Save");
+            "Name this contact filter.", maxLength: 255, initialText: currentName, primaryText: "Save");
         if (name is null) return;
 
         SyncPickersToDraft();

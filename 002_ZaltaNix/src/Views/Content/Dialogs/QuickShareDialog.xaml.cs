@@ -229,7 +229,7 @@ public partial class QuickShareDialog : FluentWindow
                 var list = new List<string>(_audience.Count);
                 _audience.CopyEmails(list);
                 var block = await QuickShareAudience.BlockMessageAsync(
-                    App.GetService<UserContactDataService>(), list, enforce: true, _logger);
+                    App.GetService<UserContactDataService>(), list, requiresUsState: true, _logger);
                 if (block != null)
                 {
                     ShowError("Check recipients", block);
