@@ -1,5 +1,6 @@
 using System.IO;
 using System.Diagnostics;
+using System.IO;
 using Microsoft.Extensions.Logging;
 using ZaltaNix.Contracts;
 using ZaltaNix.Data.Entities;

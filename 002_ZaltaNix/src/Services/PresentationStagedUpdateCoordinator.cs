@@ -1,5 +1,6 @@
 using System.IO;
 using System.Collections.Concurrent;
+using System.IO;
 using ZaltaNix.Contracts;
 using ZaltaNix.Contracts.Api;
 using ZaltaNix.Data;

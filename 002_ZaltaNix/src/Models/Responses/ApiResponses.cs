@@ -284,6 +284,59 @@ public sealed class PresentationSearchBatchResponse
 
     [JsonPropertyName("rejected")]
     public int Rejected { get; set; }
+
+    /// <summary>One outcome per sent row, when the server lists them.</summary>
+    [JsonPropertyName("results")]
+    public List<PresentationSearchBatchResult>? Results { get; set; }
+
+    /// <summary>
+    /// The outcome of the row at <paramref name="index"/> of a batch of <paramref name="batchCount"/>
+    /// rows: the result carrying its uuid, else the result at the same place when the server
+    /// answered one per row. Without either, a batch with nothing rejected counts as created, and
+    /// otherwise the row's outcome is unknown (left for retry).
+    /// </summary>
+    public static PresentationSearchBatchResult ResultRow(int index, string uuid, int batchCount, PresentationSearchBatchResponse response)
+    {
+        var results = response.Results;
+        var match = results?.FirstOrDefault(r => string.Equals(r.Uuid, uuid, StringComparison.Ordinal));
+        if (match is null && results is { } list && list.Count == batchCount && string.IsNullOrEmpty(list[index].Uuid))
+            match = list[index];
+        return match ?? new PresentationSearchBatchResult
+        {
+            Uuid = uuid,
+            Status = results is null && response.Rejected == 0 ? "created" : null,
+        };
+    }
+
+    /// <summary>
+    /// A validation reject ("invalid…", "validation…") will fail again on every resend; any other
+    /// error, or none, may pass later.
+    /// </summary>
+    public static bool IsPermanentRejectError(string? error) =>
+        error is not null
+        && (error.StartsWith("invalid", StringComparison.OrdinalIgnoreCase)
+            || error.StartsWith("validation", StringComparison.OrdinalIgnoreCase));
+}
+
+/// <summary>The server's outcome for one row of a search-analytics batch.</summary>
+public sealed class PresentationSearchBatchResult
+{
+    [JsonPropertyName("uuid")]
+    public string? Uuid { get; set; }
+
+    /// <summary>"created", "duplicate" or "rejected".</summary>
+    [JsonPropertyName("status")]
+    public string? Status { get; set; }
+
+    [JsonPropertyName("error")]
+    public string? Error { get; set; }
+
+    /// <summary>Created and duplicate rows are both on the server, so they leave the outbox.</summary>
+    [JsonIgnore]
+    public bool IsOutboxSuccess => Status is "created" or "duplicate";
+
+    [JsonIgnore]
+    public bool IsRejected => Status == "rejected";
 }
 
 /// <summary>A product of the purchase drawer with the presentations it bundles.</summary>
