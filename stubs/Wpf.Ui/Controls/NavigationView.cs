@@ -54,6 +54,20 @@ public class NavigationViewItem : ButtonBase
 /// <summary>Section header between the entries of a <see cref="NavigationView"/>.</summary>
 public class NavigationViewItemHeader : Control
 {
+    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
+        nameof(Text), typeof(string), typeof(NavigationViewItemHeader), new PropertyMetadata(string.Empty));
+
+    static NavigationViewItemHeader()
+    {
+        DefaultStyleKeyProperty.OverrideMetadata(typeof(NavigationViewItemHeader),
+            new FrameworkPropertyMetadata(typeof(NavigationViewItemHeader)));
+    }
+
+    public string Text
+    {
+        get => (string)GetValue(TextProperty);
+        set => SetValue(TextProperty, value);
+    }
 }
 
 /// <summary>Frame of a <see cref="NavigationView"/>; while the dynamic scroll viewer is enabled it scrolls the page vertically.</summary>
