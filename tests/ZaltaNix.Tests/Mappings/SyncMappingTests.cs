@@ -27,7 +27,7 @@ public class SyncMappingTests
         var subscriber = Read<MailcoachSubscriberResponse>("""{"id":1,"email":"a@b.c","first_name":"Ada","last_name":"Berg","email_list_id":6,"unsubscribed_at":"2024-03-05T10:00:00Z"}""").ToEntity();
         Assert.Equal(("Ada Berg", 6, "Unsubscribed"), (subscriber.DisplayName, subscriber.EmailListId, subscriber.ContactStatusCaption));
 
-        var membership = Read<ContactEmailListRow>("""{"id":3,"email_list_id":12,"subscriber_id":77,"name":"News"}""").ToEntity(5);
+        var membership = Read<ContactEmailListRow>("""{"id":77,"email_list":{"id":12,"name":"News"}}""").ToEntity(5);
         Assert.Equal((5, 12, 77, "News"), (membership.UserContactId, membership.EmailListId, membership.SubscriberId, membership.ListName));
 
         // A message without a server id gets the same key on every sync, so a resync adds no duplicate.

@@ -152,10 +152,11 @@ public sealed class FolderResponse
     [JsonPropertyName("user_id")]
     public int? UserId { get; set; }
 
-    [JsonPropertyName("lft")]
+    /// <summary>Nested-set bounds, named as the server's nested-set columns.</summary>
+    [JsonPropertyName("_lft")]
     public int Lft { get; set; }
 
-    [JsonPropertyName("rgt")]
+    [JsonPropertyName("_rgt")]
     public int Rgt { get; set; }
 
     [JsonPropertyName("created_at")]
