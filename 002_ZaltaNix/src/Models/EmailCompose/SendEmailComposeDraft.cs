@@ -676,9 +676,6 @@ public sealed class SendEmailComposePrefill : IEquatable<SendEmailComposePrefill
     public bool IsBlank =>
         ContactId is null && ListId is null && PresentationId is null && TemplateId is null;
 
-    /// <summary>True when compose was opened for a presentation.</summary>
-    public bool HasPresentationPrefill => PresentationId is not null;
-
     /// <summary>
     /// All four ids are compared, so prefills are equal only when every hand-off field matches,
     /// nulls included.

@@ -4,7 +4,7 @@ using ZaltaNix.Contracts;
 using ZaltaNix.ViewModels;
 using Wpf.Ui.Controls;
 
-namespace ZaltaNix.Views.Contacts.Dialogs;
+namespace ZaltaNix.Views.Contacts;
 
 public partial class EditContactDialog : FluentWindow
 {
