@@ -174,7 +174,7 @@ public partial class App : Application
     {
         var logEnvironment = new LogEnvironmentContext();
         services.AddSingleton(configuration);
-        services.AddSingleton(logEnvironment);
+        services.AddSingleton<LogEnvironmentContext>(logEnvironment);
         services.AddSingleton(Current.Dispatcher);
         services.AddSingleton(TimeProvider.System);
         services.AddLogging(logging =>
@@ -188,26 +188,14 @@ public partial class App : Application
 
         services.AddDbContextFactory<ZaltaNixDbContext>(options =>
             options.UseSqlite($"Data Source={ZaltaNixPaths.DatabasePath}"));
-        services.AddTransient(sp => sp.GetRequiredService<IDbContextFactory<ZaltaNixDbContext>>().CreateDbContext());
+        services.AddTransient<ZaltaNixDbContext>(sp => sp.GetRequiredService<IDbContextFactory<ZaltaNixDbContext>>().CreateDbContext());
 
         services.AddHttpClient();
         services.AddTransient<AuthHeaderHandler>();
         services.AddTransient<LoggingHandler>();
         services.AddTransient<OfflineFailFastHandler>();
-        services.AddRefitGeneratedClient<IZaltaNixApi>(_ => new RefitSettings
-            {
-                ContentSerializer = new SystemTextJsonContentSerializer(ApiJsonOptions.Create())
-            })
-            .ConfigureHttpClient((sp, client) =>
-            {
-                var settings = sp.GetRequiredService<ISettingsService>();
-                client.BaseAddress = new Uri(settings.ApiEndpoint);
-                client.Timeout = TimeSpan.FromSeconds(settings.DefaultTimeout);
-            })
-            .AddHttpMessageHandler<LoggingHandler>()
-            .AddHttpMessageHandler<AuthHeaderHandler>()
-            .AddHttpMessageHandler<OfflineFailFastHandler>()
-            .AddStandardResilienceHandler(HttpResiliencePolicy.Configure);
+        AddApiClient(services.AddRefitGeneratedClient<IZaltaNixApi>(ApiSettings));
+        AddApiClient(services.AddRefitGeneratedClient<IUserContactCrmSyncApi>(ApiSettings));
 
         // Services and their contracts.
         services.AddSingleton<ISettingsService, SettingsService>();
@@ -286,4 +274,22 @@ public partial class App : Application
         services.AddTransient<SettingsPage>();
         services.AddTransient<ContactsPage>();
     }
+
+    private static RefitSettings ApiSettings(IServiceProvider _) => new()
+    {
+        ContentSerializer = new SystemTextJsonContentSerializer(ApiJsonOptions.Create())
+    };
+
+    /// <summary>The API clients' pipeline: base address and timeout from the settings, then logging, auth, offline and resilience handlers.</summary>
+    private static void AddApiClient(IHttpClientBuilder client) => client
+        .ConfigureHttpClient((sp, http) =>
+        {
+            var settings = sp.GetRequiredService<ISettingsService>();
+            http.BaseAddress = new Uri(settings.ApiEndpoint);
+            http.Timeout = TimeSpan.FromSeconds(settings.DefaultTimeout);
+        })
+        .AddHttpMessageHandler<LoggingHandler>()
+        .AddHttpMessageHandler<AuthHeaderHandler>()
+        .AddHttpMessageHandler<OfflineFailFastHandler>()
+        .AddStandardResilienceHandler(HttpResiliencePolicy.Configure);
 }

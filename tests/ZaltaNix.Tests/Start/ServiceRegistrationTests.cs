@@ -1,0 +1,94 @@
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
+
+namespace ZaltaNix.Tests.Start;
+
+/// <summary>
+/// App (a WPF type) can't start on Linux, so its container is checked from its source: every type the code asks
+/// App.GetService for is registered, and so is every constructor parameter of the registered services that load here.
+/// </summary>
+public class ServiceRegistrationTests
+{
+    private static readonly string Src = FindSrc();
+    private static readonly string AppSource = File.ReadAllText(Path.Combine(Src, "App.xaml.cs"));
+
+    private static readonly Type[] FrameworkServices =
+    [
+        typeof(IConfiguration), typeof(ILoggerFactory), typeof(IHttpClientFactory), typeof(TimeProvider),
+        typeof(IServiceProvider), typeof(IDbContextFactory<>), typeof(DbContextOptions<>), typeof(ILogger<>), typeof(ILogger),
+    ];
+
+    private static readonly HashSet<string> Registered = Regex
+        .Matches(AppSource, @"typeof\((\w+)\)|Add(?:Singleton|Transient|RefitGeneratedClient)<(\w+)(?:,\s*(\w+))?>")
+        .SelectMany(m => m.Groups.Values.Skip(1).Where(g => g.Success).Select(g => g.Value))
+        .ToHashSet();
+
+    [Fact]
+    public void EveryTypeAskedOfApp_IsRegistered()
+    {
+        var asked = Directory.EnumerateFiles(Src, "*.cs", SearchOption.AllDirectories)
+            .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"App\.GetService<(?:[\w.]+\.)?(\w+)(?:<[^>]*>)?>\(\)"))
+            .Select(m => m.Groups[1].Value)
+            .ToHashSet();
+
+        var missing = asked.Where(name => !Registered.Contains(name)
+            && !FrameworkServices.Any(t => t.Name.StartsWith(name, StringComparison.Ordinal)) && name != "Dispatcher");
+        Assert.Empty(missing);
+    }
+
+    [Fact]
+    public void RegisteredServices_FindEveryConstructorParameter()
+    {
+        Type?[] types;
+        try
+        {
+            types = typeof(ZaltaNix.Helpers.ZaltaNixPaths).Assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            types = ex.Types;
+        }
+
+        var missing = new List<string>();
+        foreach (var name in Registered)
+        {
+            var type = types.FirstOrDefault(t => t is not null && t.Name == name && !t.IsInterface && !t.IsAbstract);
+            ConstructorInfo[] ctors;
+            try
+            {
+                ctors = type?.GetConstructors() ?? [];
+                _ = ctors.SelectMany(c => c.GetParameters()).Select(p => p.ParameterType.Name).ToList();
+            }
+            catch (Exception ex) when (ex is FileNotFoundException or TypeLoadException)
+            {
+                continue; // loads a WPF type: followed by reading the code instead
+            }
+
+            var ctor = ctors.OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
+            foreach (var p in ctor?.GetParameters() ?? [])
+            {
+                var t = p.ParameterType;
+                var known = p.HasDefaultValue || Registered.Contains(t.Name)
+                    || FrameworkServices.Contains(t.IsGenericType ? t.GetGenericTypeDefinition() : t)
+                    || t.FullName == "System.Windows.Threading.Dispatcher";
+                if (!known) missing.Add($"{name}({t.Name} {p.Name})");
+            }
+        }
+
+        Assert.Empty(missing);
+    }
+
+    private static string FindSrc()
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir is not null; dir = dir.Parent)
+        {
+            var src = Path.Combine(dir.FullName, "002_ZaltaNix", "src");
+            if (Directory.Exists(src)) return src;
+        }
+
+        throw new DirectoryNotFoundException("002_ZaltaNix/src");
+    }
+}
