@@ -491,6 +491,42 @@ namespace ZaltaNix.Views.Content
             }
         }
 
+        private async void CreateFolder_Click(object sender, RoutedEventArgs e)
+        {
+            var name = await App.GetService<IAppDialogs>().PromptAsync("New Folder", "Folder name", 100, "Create");
+            if (name != null)
+            {
+                await ViewModel.CreateFolderCommand.ExecuteAsync(name);
+            }
+        }
+
+        private async void RenameFolder_Click(object sender, RoutedEventArgs e)
+        {
+            if (ViewModel.CurrentFolder is not { } folder)
+            {
+                return;
+            }
+
+            var name = await App.GetService<IAppDialogs>().PromptAsync("Rename Folder", $"New name for \"{folder.Name}\"", 100, "Rename");
+            if (name != null)
+            {
+                await ViewModel.RenameFolderAsync(folder, name);
+            }
+        }
+
+        private async void DeleteFolder_Click(object sender, RoutedEventArgs e)
+        {
+            if (ViewModel.CurrentFolder is not { } folder)
+            {
+                return;
+            }
+
+            if (await App.GetService<IAppDialogs>().ConfirmAsync("Delete Folder", $"Delete \"{folder.Name}\"?", Strings.Common_Delete, true))
+            {
+                await ViewModel.DeleteFolderAsync(folder);
+            }
+        }
+
         private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             // The completion header is refreshed only when the flag turns true, and it reads the
