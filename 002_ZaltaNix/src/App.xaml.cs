@@ -139,6 +139,12 @@ public partial class App : Application
         {
             if (valid) GetService<DataAutoSyncService>().Start();
         };
+        // After each content sync: warm the thumbnail cache and stage changed files of installed presentations.
+        GetService<PresentationDataService>().DataSynced += (_, _) =>
+        {
+            GetService<ThumbnailPrefetchService>().StartPrefetchAfterSync();
+            _ = RunLoggedAsync("staged updates", () => GetService<PresentationDownloadOrchestrator>().DownloadChangedFilesAsync());
+        };
         _ = RunLoggedAsync("remote config", () => GetService<RemoteConfigService>().LoadAsync());
         _ = RunLoggedAsync("notifications", () => GetService<AppNotificationService>().LoadAsync());
         _ = RunLoggedAsync("interrupted downloads",
