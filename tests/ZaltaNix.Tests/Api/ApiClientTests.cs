@@ -9,6 +9,7 @@ using ZaltaNix.Models.Requests;
 using ZaltaNix.Models.Responses;
 using ZaltaNix.Serialization;
 using ZaltaNix.Services;
+using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Api;
 
@@ -174,17 +175,6 @@ public class ApiClientTests
                 RequestMessage = request,
                 Content = new StringContent(reply, Encoding.UTF8, "application/json")
             };
-        }
-    }
-
-    private sealed class FixedConnectivity(bool isConnected) : IConnectivityService
-    {
-        public bool IsConnected => isConnected;
-
-        public event EventHandler<bool>? ConnectivityChanged { add { } remove { } }
-
-        public void ReconcileFromOs()
-        {
         }
     }
 }

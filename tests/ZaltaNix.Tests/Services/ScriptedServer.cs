@@ -11,7 +11,7 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
 {
     private int _next;
 
-    public List<(string PathAndQuery, string? Body)> Requests { get; } = new();
+    public List<(string PathAndQuery, string? Body, HttpMethod Method)> Requests { get; } = new();
 
     public static ScriptedServer Json(params string[] bodies) => new(bodies.Select(b => (HttpStatusCode.OK, b)).ToArray());
 
@@ -22,7 +22,7 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
         Requests.Add((request.RequestUri!.PathAndQuery,
-            request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken)));
+            request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken), request.Method));
         var (status, body) = replies[Math.Min(_next++, replies.Length - 1)];
         return new HttpResponseMessage(status)
         {

@@ -19,7 +19,7 @@ public class SentEmailsServiceTests
 
         var page = await Service(server).SearchAsync(SentEmailFilters.ForContact(7, 3), "c1", 25);
 
-        var (path, body) = Assert.Single(server.Requests);
+        var (path, body, _) = Assert.Single(server.Requests);
         Assert.Equal("/api/mailgun/messages/search", path);
         var request = JsonDocument.Parse(body!).RootElement;
         Assert.Equal((3, 7, "c1", 25), (request.GetProperty("sender_id").GetInt32(), request.GetProperty("user_contact_id").GetInt32(),

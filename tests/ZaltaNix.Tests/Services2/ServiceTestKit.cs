@@ -77,3 +77,15 @@ public class FakeSettings : DispatchProxy
     private static object? Default(Type type) =>
         type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
 }
+
+/// <summary>A connectivity state that stays as it was made.</summary>
+public sealed class FixedConnectivity(bool isConnected) : IConnectivityService
+{
+    public bool IsConnected => isConnected;
+
+    public event EventHandler<bool>? ConnectivityChanged { add { } remove { } }
+
+    public void ReconcileFromOs()
+    {
+    }
+}
