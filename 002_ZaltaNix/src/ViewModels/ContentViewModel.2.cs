@@ -655,10 +655,10 @@ public sealed partial class ContentViewModel : BaseViewModel
             return;
         }
 
+        // Pressing the card's download button again while it downloads cancels that download.
         if (_orchestrator.IsInProgress(presentation.Id))
         {
-            _logger.LogInformation("Download skipped — already in progress presentation {Id} ({Name})",
-                presentation.Id, presentation.Name);
+            CancelPresentationDownload(presentation);
             return;
         }
         ClearError();

@@ -725,6 +725,7 @@ public sealed partial class ContentViewModel : BaseViewModel
                 Folders.Insert(0, folder);
                 UpdateEmptyState(true);
             });
+            await ReloadFromDbAsync();
         }
         else
         {
@@ -751,6 +752,7 @@ public sealed partial class ContentViewModel : BaseViewModel
                     Folders.Insert(index, folder);
                 }
             });
+            await ReloadFromDbAsync();
         }
         else
         {
@@ -767,6 +769,10 @@ public sealed partial class ContentViewModel : BaseViewModel
                 Folders.Remove(folder);
                 UpdateEmptyState(true);
             });
+            // The page leaves a deleted folder it was showing before the list and tree reload.
+            if (CurrentFolder?.Id == folder.Id)
+                await NavigateToHomeAsync();
+            await ReloadFromDbAsync();
         }
         else
         {

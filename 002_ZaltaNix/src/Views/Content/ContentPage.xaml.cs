@@ -212,7 +212,7 @@ namespace ZaltaNix.Views.Content
 
         /// <summary>
         /// An installed presentation goes through a confirmed uninstall. Any other presentation
-        /// starts a download. A null parameter does nothing.
+        /// starts a download, or cancels the one running. A null parameter does nothing.
         /// </summary>
         private async Task ToggleCardDownloadAsync(PresentationEntity? presentation)
         {
