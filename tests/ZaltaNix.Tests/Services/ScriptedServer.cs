@@ -13,6 +13,9 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
 
     public List<(string PathAndQuery, string? Body, HttpMethod Method)> Requests { get; } = new();
 
+    /// <summary>Replies by request path instead of in order, for calls the app makes in parallel.</summary>
+    public Dictionary<string, (HttpStatusCode Status, string Body)> ByPath { get; } = new();
+
     public static ScriptedServer Json(params string[] bodies) => new(bodies.Select(b => (HttpStatusCode.OK, b)).ToArray());
 
     public IZaltaNixApi Api() => RestService.ForGenerated<IZaltaNixApi>(
@@ -21,9 +24,12 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
-        Requests.Add((request.RequestUri!.PathAndQuery,
-            request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken), request.Method));
-        var (status, body) = replies[Math.Min(_next++, replies.Length - 1)];
+        var sent = request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
+        lock (Requests)
+            Requests.Add((request.RequestUri!.PathAndQuery, sent, request.Method));
+        var (status, body) = ByPath.TryGetValue(request.RequestUri.AbsolutePath, out var routed)
+            ? routed
+            : replies[Math.Min(Interlocked.Increment(ref _next) - 1, replies.Length - 1)];
         return new HttpResponseMessage(status)
         {
             RequestMessage = request,
