@@ -44,6 +44,9 @@ public sealed partial class FormViewModel : BaseViewModel
     /// </summary>
     public int? ExistingResponseId { get; set; }
 
+    /// <summary>The event the form is filled in for; cached responses are stored under it.</summary>
+    public int EventId { get; init; }
+
     [ObservableProperty] private ObservableCollection<FormQuestionData> _visibleQuestions = new();
     [ObservableProperty] private bool _isSubmitting;
     [ObservableProperty] private bool _isSubmissionSuccessful;
@@ -281,6 +284,7 @@ public sealed partial class FormViewModel : BaseViewModel
                         .FirstOrDefaultAsync(r => r.AttendeeId == _attendeeId && r.FormId == FormData.Id);
                     if (existing is not null)
                     {
+                        existing.EventId = EventId;
                         existing.Responses = json;
                         existing.SubmittedAt = DateTime.UtcNow;
                     }
@@ -290,7 +294,7 @@ public sealed partial class FormViewModel : BaseViewModel
                         {
                             AttendeeId  = _attendeeId,
                             FormId      = FormData.Id,
-                            EventId     = 0,
+                            EventId     = EventId,
                             Responses   = json,
                             SubmittedAt = DateTime.UtcNow
                         });

@@ -138,9 +138,9 @@ public class ThumbRate : Control
     {
         base.OnApplyTemplate();
         if (GetTemplateChild("PART_LikeButton") is ButtonBase like)
-            like.Click += (_, _) => State = State == ThumbRateState.Liked ? ThumbRateState.None : ThumbRateState.Liked;
+            like.Click += (_, _) => SetCurrentValue(StateProperty, State == ThumbRateState.Liked ? ThumbRateState.None : ThumbRateState.Liked);
         if (GetTemplateChild("PART_DislikeButton") is ButtonBase dislike)
-            dislike.Click += (_, _) => State = State == ThumbRateState.Disliked ? ThumbRateState.None : ThumbRateState.Disliked;
+            dislike.Click += (_, _) => SetCurrentValue(StateProperty, State == ThumbRateState.Disliked ? ThumbRateState.None : ThumbRateState.Disliked);
     }
 
     private static void OnStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -82,6 +82,8 @@ public partial class AttendeeDetailPage : Page
             _attendee = saved;
             Show();
         }
+        else if (dialog.DialogResult == true)
+            GoBack(); // deleted in the dialog
     }
 
     private void Qualification_Click(object sender, RoutedEventArgs e) =>

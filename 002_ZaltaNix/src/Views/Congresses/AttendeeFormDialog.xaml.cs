@@ -480,9 +480,16 @@ public partial class AttendeeFormDialog : FluentWindow
         var confirmed = await App.GetService<IAppDialogs>().ConfirmDeleteAttendeeAsync();
         if (!confirmed) return;
 
-        // No row is deleted here. The dialog only closes with DialogResult false after
-        // confirmation, and SavedAttendee stays null.
-        DialogResult = false;
-        Close();
+        // The row is deleted as AttendeeDetailPage deletes it; the dialog then closes with
+        // DialogResult true and SavedAttendee null, which tells the caller the lead is gone.
+        ErrorBar.IsOpen = false;
+        if (await App.GetService<EventDataService>().DeleteAttendeeAsync(_event.Id, _viewModel.AttendeeId!))
+        {
+            DialogResult = true;
+            Close();
+            return;
+        }
+        ErrorBar.Message = "Failed to delete attendee.";
+        ErrorBar.IsOpen = true;
     }
 }

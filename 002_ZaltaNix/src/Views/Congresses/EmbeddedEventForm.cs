@@ -47,7 +47,7 @@ internal static class EmbeddedEventForm
         var vm = new FormViewModel(
             form, attendeeId, App.GetService<ZaltaNix.Contracts.Api.IZaltaNixApi>(),
             App.GetService<IDbContextFactory<ZaltaNixDbContext>>(),
-            App.GetService<ILogger<FormViewModel>>());
+            App.GetService<ILogger<FormViewModel>>()) { EventId = ev.Id };
 
         // Pre-fill the stored answers so re-scans edit rather than overwrite.
         var storedResponses = await ReadStoredResponsesAsync(form.Id, attendeeId, formResponseId, ct);

@@ -292,12 +292,13 @@ public sealed partial class HaystackWindow : FluentWindow
             _syncingRate = true;
             try
             {
-                sender.State = ViewModel.CurrentRating switch
+                // SetCurrentValue keeps the window's binding to CurrentRating.
+                sender.SetCurrentValue(ThumbRate.StateProperty, ViewModel.CurrentRating switch
                 {
                     5 => ThumbRateState.Liked,
                     1 => ThumbRateState.Disliked,
                     _ => ThumbRateState.None
-                };
+                });
             }
             finally
             {
