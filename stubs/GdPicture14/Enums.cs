@@ -26,15 +26,8 @@ public enum ViewerMouseWheelMode
     MouseWheelModeVerticalScroll,
 }
 
-/// <summary>The view a PDF destination asks for (PDF 32000-1, 12.3.2.2).</summary>
+/// <summary>The view a PDF destination asks for (PDF 32000-1, 12.3.2.2): the one value the program passes.</summary>
 public enum PdfDestinationType
 {
     XYZ,
-    Fit,
-    FitH,
-    FitV,
-    FitR,
-    FitB,
-    FitBH,
-    FitBV,
 }

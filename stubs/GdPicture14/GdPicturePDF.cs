@@ -3,7 +3,6 @@
 using System.IO;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.Outline;
-using UglyToad.PdfPig.Outline.Destinations;
 
 namespace GdPicture14;
 
@@ -88,8 +87,8 @@ public sealed class GdPicturePDF : IDisposable
     public int GetBookmarkActionID(int bookmarkId) => Item(bookmarkId) is null ? 0 : bookmarkId;
 
     /// <summary>
-    /// The page and view of a go-to action in this document. Coordinates the destination leaves out come back as 0, and
-    /// so does the zoom, which PdfPig does not read. Actions to another file or a web address fail with InvalidParameter.
+    /// The page of a go-to action in this document; the view (type, coordinates, zoom) is left as given, since the
+    /// program reads only the page. Actions to another file or a web address fail with InvalidParameter.
     /// </summary>
     public GdPictureStatus GetActionPageDestination(int actionId, ref PdfDestinationType destinationType, ref int page,
         ref float left, ref float bottom, ref float right, ref float top, ref float zoom)
@@ -98,28 +97,6 @@ public sealed class GdPicturePDF : IDisposable
             return GdPictureStatus.InvalidParameter;
 
         page = node.PageNumber;
-        var destination = node.Destination;
-        if (destination is not null)
-        {
-            destinationType = destination.Type switch
-            {
-                ExplicitDestinationType.FitPage => PdfDestinationType.Fit,
-                ExplicitDestinationType.FitHorizontally => PdfDestinationType.FitH,
-                ExplicitDestinationType.FitVertically => PdfDestinationType.FitV,
-                ExplicitDestinationType.FitRectangle => PdfDestinationType.FitR,
-                ExplicitDestinationType.FitBoundingBox => PdfDestinationType.FitB,
-                ExplicitDestinationType.FitBoundingBoxHorizontally => PdfDestinationType.FitBH,
-                ExplicitDestinationType.FitBoundingBoxVertically => PdfDestinationType.FitBV,
-                _ => PdfDestinationType.XYZ,
-            };
-            var c = destination.Coordinates;
-            left = (float)(c?.Left ?? 0);
-            bottom = (float)(c?.Bottom ?? 0);
-            right = (float)(c?.Right ?? 0);
-            top = (float)(c?.Top ?? 0);
-        }
-
-        zoom = 0;
         return GdPictureStatus.OK;
     }
 
