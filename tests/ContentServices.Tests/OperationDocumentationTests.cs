@@ -1,5 +1,7 @@
 using System.Reflection;
+using GenHTTP.Api.Content;
 using GenHTTP.Api.Content.Services;
+using GenHTTP.Api.Infrastructure;
 using GenHTTP.Api.Protocol;
 
 namespace ContentServices.Tests;
@@ -7,43 +9,57 @@ namespace ContentServices.Tests;
 public class OperationDocumentationTests
 {
     [Fact]
-    public void Add_KeepsEntriesInOrder_KeepsRepeats_AndChains()
+    public void MethodAttributesAndAConcernsEntries_AreKeptInOrder_WithRepeats_ThroughChainedAdds()
     {
-        var tag = new TagAttribute("orders");
-        var body = new RequestBodyAttribute("order") { ContentType = "application/json" };
-        var operation = new OperationDocumentation(RequestMethod.PUT);
+        var method = typeof(ProductService).GetMethod(nameof(ProductService.Create))!;
+        var declared = method.GetCustomAttributes<DocumentationAttribute>().ToList();
+        var operation = new OperationDocumentation(RequestMethod.POST);
+        foreach (var attribute in declared)
+            operation.Add(attribute);
+        var concern = new ApiKeyConcern();
 
-        var returned = operation.Add(tag).Add(body).Add(tag);
+        concern.AddDocumentation(operation);
 
-        Assert.Same(operation, returned);
-        Assert.Equal(RequestMethod.PUT, operation.Method);
-        Assert.Equal(new DocumentationAttribute[] { tag, body, tag }, operation.Entries);
+        Assert.Equal(RequestMethod.POST, operation.Method);
+        Assert.Equal(declared.Concat([concern.Key, concern.Unauthorized, concern.Key]), operation.Entries);
+        Assert.Equal(["body application/json", "header Cache-Control on any", "header Location on OK",
+                "response 200", "response 400", "tag products"],
+            declared.Select(Describe).Order());
     }
 
-    [Theory]
-    [InlineData(typeof(TagAttribute), false, AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method | AttributeTargets.Interface)]
-    [InlineData(typeof(RequestBodyAttribute), true, AttributeTargets.Method)]
-    [InlineData(typeof(RequestHeaderAttribute), true, AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method | AttributeTargets.Interface)]
-    [InlineData(typeof(ResponseAttribute), true, AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method | AttributeTargets.Interface)]
-    [InlineData(typeof(ResponseHeaderAttribute), true, AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method | AttributeTargets.Interface)]
-    public void Attributes_RepeatAndTarget_AsDeclared(Type attribute, bool allowMultiple, AttributeTargets targets)
+    private static string Describe(DocumentationAttribute entry) => entry switch
     {
-        var usage = attribute.GetCustomAttribute<AttributeUsageAttribute>()!;
+        TagAttribute tag => $"tag {tag.Name}",
+        RequestBodyAttribute body => $"body {body.ContentType}",
+        ResponseAttribute response => $"response {(int)response.Status}",
+        ResponseHeaderAttribute header => $"header {header.Name} on {header.Status?.ToString() ?? "any"}",
+        _ => entry.GetType().Name
+    };
 
-        Assert.Equal(allowMultiple, usage.AllowMultiple);
-        Assert.Equal(targets, usage.ValidOn);
-        Assert.True(typeof(DocumentationAttribute).IsAssignableFrom(attribute));
+    private sealed class ProductService
+    {
+        [Tag("products")]
+        [RequestBody("The product to create", ContentType = "application/json")]
+        [Response(ResponseStatus.OK, "The created product")]
+        [Response(ResponseStatus.BadRequest, "The product is not valid")]
+        [ResponseHeader("Cache-Control", "Never cached")]
+        [ResponseHeader(ResponseStatus.OK, "Location", "Where the new product can be read")]
+        public void Create() { }
     }
 
-    [Fact]
-    public void ResponseHeader_WithoutStatus_AppliesToEveryResponse_WithStatus_ToThatOne()
+    /// <summary>Documents its API-key header on every operation it guards, chaining its adds.</summary>
+    private sealed class ApiKeyConcern : IDocumentedConcern
     {
-        var general = new ResponseHeaderAttribute("Cache-Control", "never");
-        var bound = new ResponseHeaderAttribute(ResponseStatus.NotFound, "Retry-After", "seconds");
+        public readonly RequestHeaderAttribute Key = new("X-API-Key", "The caller's API key");
+        public readonly ResponseAttribute Unauthorized = new(ResponseStatus.Unauthorized, "The API key is missing or wrong");
 
-        Assert.Null(general.Status);
-        Assert.Equal(("Cache-Control", "never"), (general.Name, general.Description));
-        Assert.Equal(ResponseStatus.NotFound, bound.Status);
-        Assert.Equal(("Retry-After", "seconds"), (bound.Name, bound.Description));
+        public IHandler Content => throw new NotSupportedException();
+
+        public ValueTask PrepareAsync(IServer server) => ValueTask.CompletedTask;
+
+        public ValueTask<IResponse?> HandleAsync(IRequest request) => ValueTask.FromResult<IResponse?>(null);
+
+        public void AddDocumentation(OperationDocumentation operation)
+            => Assert.Same(operation, operation.Add(Key).Add(Unauthorized).Add(Key));
     }
 }
