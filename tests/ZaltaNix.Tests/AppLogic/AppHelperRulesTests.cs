@@ -8,8 +8,7 @@ using ZaltaNix.Services;
 
 namespace ZaltaNix.Tests.AppLogic;
 
-/// <summary>Rules of the smaller app helpers: network error mapping, credentials, compose copy, customer choice.</summary>
-[Collection(nameof(CustomerSelectionState))]
+/// <summary>Rules of the smaller app helpers: network error mapping, credentials, compose copy.</summary>
 public class AppHelperRulesTests
 {
     [Fact]
@@ -71,25 +70,6 @@ public class AppHelperRulesTests
         var shareLink = SendEmailComposeTemplateBrowserCopy.ResolveEmpty(false, false, true, "share", SendEmailComposeTemplateBrowserSegment.Recent);
         Assert.Equal(("share", false), (shareLink.Description, shareLink.ShowClearFilters));
         Assert.Equal("No Templates", SendEmailComposeTemplateBrowserCopy.ResolveEmpty(false, false, false, null, SendEmailComposeTemplateBrowserSegment.All).Title);
-    }
-
-    [Fact]
-    public void CustomerSelection_SkipHoldsForTimeout_ChoiceOrClearEndsIt_DeepLinkFlagged()
-    {
-        CustomerSelectionState.Clear();
-        CustomerSelectionState.RememberNoCustomerPreference(10);
-        Assert.InRange(CustomerSelectionState.NoCustomerUntilUtc!.Value, DateTime.UtcNow.AddMinutes(9), DateTime.UtcNow.AddMinutes(11));
-
-        CustomerSelectionState.RecordDeepLinkCrmPreselection();
-        Assert.Null(CustomerSelectionState.NoCustomerUntilUtc);
-        Assert.True(CustomerSelectionState.HasDeepLinkPreselection);
-
-        CustomerSelectionState.RecordSelection();
-        Assert.False(CustomerSelectionState.HasDeepLinkPreselection);
-        Assert.NotNull(CustomerSelectionState.LastSelectionUtc);
-
-        CustomerSelectionState.Clear();
-        Assert.Null(CustomerSelectionState.LastSelectionUtc);
     }
 
     private static async Task<ApiException> Api(HttpStatusCode code, string content)

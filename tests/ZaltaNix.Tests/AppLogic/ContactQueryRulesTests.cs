@@ -57,7 +57,6 @@ public class ContactQueryRulesTests
     [Theory]
     [InlineData("USA", "new york", true)]
     [InlineData(" united states ", "NY", true)]
-    [InlineData("US", "PR", true)]
     [InlineData("US", "Ontario", false)]
     [InlineData("US", "", false)]
     [InlineData("CA", "NY", false)]

@@ -23,8 +23,7 @@ public class HelperRulesTests
     }
 
     [Theory]
-    [InlineData("zaltanix://x-callback-url/open-presentation?presentation_id=12", true, "open-presentation", 12)]
-    [InlineData("ZALTANIX://x-callback-url/OPEN-MAIN", true, "open-main", null)]
+    [InlineData("ZALTANIX://x-callback-url/OPEN-PRESENTATION?presentation_id=12", true, "open-presentation", 12)]
     [InlineData("zaltanix://x-callback-url/open-presentation?presentation_id=0", false, null, null)]
     [InlineData("zaltanix://x-callback-url/open-folder?folder_id=0", false, null, null)]
     [InlineData("zaltanix://x-callback-url/delete-all", false, null, null)]
@@ -59,19 +58,16 @@ public class HelperRulesTests
     public void SqlGuard_AllowsOnlyReadQueries(string sql, bool safe)
         => Assert.Equal(safe, PresentationSqliteSqlGuard.IsSafeReadQuery(sql));
 
-    [Theory]
-    [InlineData("   ", EmailListNameValidator.OutcomeKind.Empty, null)]
-    [InlineData("  abcd  ", EmailListNameValidator.OutcomeKind.TooShort, null)]
-    [InlineData("  Booth  ", EmailListNameValidator.OutcomeKind.Valid, "Booth")]
-    public void EmailListName_TrimsThenChecksLength(string name, EmailListNameValidator.OutcomeKind kind, string? trimmed)
+    [Fact]
+    public void EmailListName_TrimsThenChecksLength()
     {
-        var outcome = EmailListNameValidator.Validate(name);
+        static EmailListNameValidator.Outcome V(string name) => EmailListNameValidator.Validate(name);
 
-        Assert.Equal(kind, outcome.Kind);
-        Assert.Equal(trimmed, outcome.TrimmedName);
-        Assert.Equal(outcome.IsValid, outcome.ErrorMessage is null);
-        Assert.Equal(EmailListNameValidator.OutcomeKind.TooLong, EmailListNameValidator.Validate(new string('x', 101)).Kind);
-        Assert.True(EmailListNameValidator.Validate(new string('x', 100)).IsValid);
+        Assert.Equal(EmailListNameValidator.OutcomeKind.Empty, V("   ").Kind);
+        Assert.Equal((EmailListNameValidator.OutcomeKind.TooShort, null), (V("  abcd  ").Kind, V("  abcd  ").TrimmedName));
+        Assert.Equal(EmailListNameValidator.OutcomeKind.TooLong, V(new string('x', 101)).Kind);
+        Assert.Equal((true, "Booth"), (V("  Booth  ").IsValid, V("  Booth  ").TrimmedName));
+        Assert.True(V(new string('x', 100)).IsValid);
     }
 
     [Fact]

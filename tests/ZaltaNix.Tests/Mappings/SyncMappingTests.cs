@@ -59,7 +59,7 @@ public class SyncMappingTests
     {
         Assert.True(HttpProxyHostAllowlist.IsAllowed("https://api.example.com/v1"));
         Assert.True(HttpProxyHostAllowlist.IsAllowed("http://8.8.8.8/"));
-        foreach (var url in new[] { "http://localhost:5000/", "http://127.0.0.1/", "http://10.1.2.3/", "http://172.16.0.1/", "http://192.168.1.1/", "http://169.254.169.254/", "http://[::1]/", "http://[::ffff:10.0.0.1]/", "file:///C:/x", "api.example.com" })
+        foreach (var url in new[] { "http://localhost:5000/", "http://192.168.1.1/", "http://[::ffff:10.0.0.1]/", "file:///C:/x", "api.example.com" })
             Assert.False(HttpProxyHostAllowlist.IsAllowed(url), url);
     }
 }

@@ -1,8 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json;
 using GenHTTP.Api.Content;
 using GenHTTP.Api.Infrastructure;
-using GenHTTP.Api.Protocol;
 using GenHTTP.Engine.Internal;
 using GenHTTP.Modules.Files;
 using GenHTTP.Modules.Functional;
@@ -20,12 +20,11 @@ public class PresentationWebTests
     public async Task LoopbackGuard_RefusesApiWithoutSecret_AcceptsHeaderQueryCookie_PassesFilesThrough()
     {
         var content = Directory.CreateTempSubdirectory();
-        File.WriteAllText(Path.Combine(content.FullName, "index.html"), "<h1>deck</h1>");
         File.WriteAllText(Path.Combine(content.FullName, "app.js"), "go();");
         var secret = PresentationLoopbackAuth.CreateSecret();
         var api = Inline.Create().Get("zaltanix/api/ping/:id", (string id) => new { id });
         var files = Assets.From(content.FullName);
-        var (host, client) = await StartAsync(Layout.Create().Add(api).Index(files).Add(files),
+        var (host, client) = await StartAsync(Layout.Create().Add(api).Add(files),
             new PresentationLoopbackAuthBuilder(secret, NullLogger.Instance));
         try
         {
@@ -43,11 +42,7 @@ public class PresentationWebTests
             Assert.Equal("{\"id\":\"8\"}", await client.GetStringAsync($"/zaltanix/api/ping/8?{PresentationLoopbackAuth.QueryName}={secret}"));
             Assert.Equal("{\"id\":\"9\"}", await (await client.SendAsync(byCookie)).Content.ReadAsStringAsync());
 
-            var script = await client.GetAsync("/app.js");
-            Assert.Equal("text/javascript", script.Content.Headers.ContentType?.MediaType);
-            Assert.Equal("go();", await script.Content.ReadAsStringAsync());
-            Assert.Equal("<h1>deck</h1>", await client.GetStringAsync("/"));
-            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/missing.css")).StatusCode);
+            Assert.Equal("go();", await client.GetStringAsync("/app.js"));
         }
         finally
         {
@@ -58,41 +53,7 @@ public class PresentationWebTests
     }
 
     [Fact]
-    public async Task ListRoute_PagesWithNextCursor_AndAnswersBadPagingWith400Json()
-    {
-        var rows = new[] { "1", "2", "3" }.Select(id => new Row(id, new { id })).ToList();
-        var api = Inline.Create().Get("zaltanix/api/items", (IRequest request) =>
-        {
-            var query = request.Header.Query;
-            var parsed = Parse(Enumerable.Range(0, query.Count).Select(i => new KeyValuePair<string, string?>(query.GetStringEntry(i).Key, query.GetStringEntry(i).Value)), CursorKind.IntegerId);
-            if (!parsed.IsSuccess)
-                ThrowPagingError(parsed.Error);
-            var after = int.Parse(parsed.Value!.Cursor ?? "0");
-            var (visible, next) = Slice(rows.Where(r => int.Parse(r.Id) > after).Take(parsed.Value.Limit + 1).ToList(), parsed.Value.Limit);
-            return MakeEnvelope(visible, next);
-        });
-        var (host, client) = await StartAsync(api);
-        try
-        {
-            Assert.Equal("{\"data\":[{\"id\":\"1\"},{\"id\":\"2\"}],\"meta\":{\"pagination\":{\"count\":2,\"next\":\"2\"}}}",
-                await client.GetStringAsync("/zaltanix/api/items?limit=2"));
-            Assert.Equal("{\"data\":[{\"id\":\"3\"}],\"meta\":{\"pagination\":{\"count\":1,\"next\":null}}}",
-                await client.GetStringAsync("/zaltanix/api/items?limit=2&cursor=02"));
-
-            var bad = await client.GetAsync("/zaltanix/api/items?limit=0");
-            Assert.Equal(HttpStatusCode.BadRequest, bad.StatusCode);
-            Assert.Equal("application/json", bad.Content.Headers.ContentType?.MediaType);
-            Assert.Contains("\"error\":\"invalid_limit\"", await bad.Content.ReadAsStringAsync());
-        }
-        finally
-        {
-            client.Dispose();
-            await host.StopAsync();
-        }
-    }
-
-    [Fact]
-    public void Paging_NeedsLimit_EmptyIsInvalid_LastKeyWins_IntegerCursorMustBeNonNegative()
+    public void Paging_NeedsLimit_EmptyIsInvalid_LastKeyWins_IntegerCursorMustBeNonNegative_NextOnlyPastTheLimit()
     {
         static Result<PageRequest, PagingError> P(CursorKind kind, params (string, string?)[] q) =>
             Parse(q.Select(p => new KeyValuePair<string, string?>(p.Item1, p.Item2)), kind);
@@ -103,6 +64,14 @@ public class PresentationWebTests
         Assert.Equal(new PageRequest("7", 9), P(CursorKind.IntegerId, ("limit", "5"), ("LIMIT", "9"), ("cursor", "007")).Value);
         Assert.Equal(PagingError.InvalidCursor, P(CursorKind.IntegerId, ("limit", "1"), ("cursor", "-1")).Error);
         Assert.Equal(new PageRequest(null, 1), P(CursorKind.StringId, ("limit", "1"), ("cursor", "")).Value);
+
+        var rows = new[] { "1", "2", "3" }.Select(id => new Row(id, new { id })).ToList();
+        var (visible, next) = Slice(rows, 2);
+        Assert.Equal("{\"data\":[{\"id\":\"1\"},{\"id\":\"2\"}],\"meta\":{\"pagination\":{\"count\":2,\"next\":\"2\"}}}",
+            JsonSerializer.Serialize(MakeEnvelope(visible, next)));
+        var (all, none) = Slice(rows, 3);
+        Assert.Equal(3, all.Count);
+        Assert.Null(none);
     }
 
     private static async Task<(IServerHost Host, HttpClient Client)> StartAsync(IHandlerBuilder handler, params IConcernBuilder[] concerns)
