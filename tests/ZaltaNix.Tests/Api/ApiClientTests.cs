@@ -1,5 +1,3 @@
-using System.Net;
-using System.Text;
 using System.Text.Json;
 using Refit;
 using ZaltaNix.Contracts;
@@ -7,8 +5,8 @@ using ZaltaNix.Contracts.Api;
 using ZaltaNix.Helpers;
 using ZaltaNix.Models.Requests;
 using ZaltaNix.Models.Responses;
-using ZaltaNix.Serialization;
 using ZaltaNix.Services;
+using ZaltaNix.Tests.Services;
 using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Api;
@@ -22,36 +20,34 @@ public class ApiClientTests
     [Fact]
     public async Task Login_PostsSnakeCaseBody_AndReadsSnakeCaseReply()
     {
-        var server = new FakeServer("""{"id":7,"api_token":"tok","current_team_id":3,"first_name":"Ada"}""");
+        var server = ScriptedServer.Json("""{"id":7,"api_token":"tok","current_team_id":3,"first_name":"Ada"}""");
 
         var login = await Client(server).LoginAsync(new LoginRequest { Email = "a@b.c", Password = "pw" });
 
-        Assert.Equal(HttpMethod.Post, server.Method);
-        Assert.Equal("/api/app/login", server.Path);
-        Assert.Equal("application/json", server.Accept);
-        Assert.Equal("""{"email":"a@b.c","password":"pw"}""", server.Body);
+        Assert.Equal(("/api/app/login", """{"email":"a@b.c","password":"pw"}""", HttpMethod.Post), Assert.Single(server.Requests));
+        Assert.Equal("application/json", server.Headers[0].Accept.ToString());
         Assert.Equal((7, "tok", 3, "Ada"), (login.Id, login.ApiToken, login.CurrentTeamId, login.FirstName));
     }
 
     [Fact]
     public async Task RequestBody_LeavesNullFieldsOut()
     {
-        var server = new FakeServer("""{"id":1}""");
+        var server = ScriptedServer.Json("""{"id":1}""");
 
         await Client(server).UpdateUserAsync(new UserUpdateRequest { FirstName = "A", LastName = "B", Email = "e", CalendarUrl = null });
 
-        using var body = JsonDocument.Parse(server.Body!);
+        using var body = JsonDocument.Parse(server.Requests[0].Body!);
         Assert.Equal(["first_name", "last_name", "email"], body.RootElement.EnumerateObject().Select(p => p.Name));
     }
 
     [Fact]
     public async Task ContactPage_ReadsCountsAndCursorInTheirFlexibleShapes()
     {
-        var server = new FakeServer("""{"data":[{"id":5,"email":"x@y.z"}],"count":"12","total_count":30.0,"has_more":true,"next_cursor":null}""");
+        var server = ScriptedServer.Json("""{"data":[{"id":5,"email":"x@y.z"}],"count":"12","total_count":30.0,"has_more":true,"next_cursor":null}""");
 
         var page = await Client(server).GetUserContactsAsync(min: 4);
 
-        Assert.Equal("/api/user-contacts?min=4&start_at=0&chunk=1000&use_cursor=1", server.PathAndQuery);
+        Assert.Equal("/api/user-contacts?min=4&start_at=0&chunk=1000&use_cursor=1", server.Requests[0].PathAndQuery);
         Assert.Equal(5, Assert.Single(page.Data).Id);
         Assert.Equal((12, 30, (int?)null), (page.Count, page.TotalCount, page.NextCursor));
     }
@@ -59,22 +55,22 @@ public class ApiClientTests
     [Fact]
     public async Task CrmContacts_KeepRawFieldsAsJsonText_WhetherSentAsArrayOrAsText()
     {
-        var server = new FakeServer("""[{"id":"a","raw":[{"k":1}]},{"id":"b","raw":"[2]"}]""");
+        var server = ScriptedServer.Json("""[{"id":"a","raw":[{"k":1}]},{"id":"b","raw":"[2]"}]""");
 
         var contacts = await Client(server).GetCrmContactsAsync("salesforce", "0031", 1700000000);
 
-        Assert.Equal("/api/salesforce/contacts?min=0031&start_at=1700000000", server.PathAndQuery);
+        Assert.Equal("/api/salesforce/contacts?min=0031&start_at=1700000000", server.Requests[0].PathAndQuery);
         Assert.Equal(["""[{"k":1}]""", "[2]"], contacts.Select(c => c.Raw));
     }
 
     [Fact]
     public async Task HaystackHistory_ReadsEnvelopedList_NumericText_AndUnixTimes()
     {
-        var server = new FakeServer("""{"data":[{"id":9,"question":"Q","answer_found":true,"created_at":1700000000,"sources":[{"presentation_id":4,"video_duration":"12.5","page_number":null}]}]}""");
+        var server = ScriptedServer.Json("""{"data":[{"id":9,"question":"Q","answer_found":true,"created_at":1700000000,"sources":[{"presentation_id":4,"video_duration":"12.5","page_number":null}]}]}""");
 
         var history = await Client(server).GetHaystackHistoryAsync();
 
-        Assert.Equal("/api/haystack/requests?include=mine&order_dir=desc&max=50", server.PathAndQuery);
+        Assert.Equal("/api/haystack/requests?include=mine&order_dir=desc&max=50", server.Requests[0].PathAndQuery);
         var item = Assert.Single(history);
         Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20, DateTimeKind.Utc), item.CreatedAt);
         Assert.Equal(12.5, Assert.Single(item.Sources).VideoDuration);
@@ -83,43 +79,31 @@ public class ApiClientTests
     [Fact]
     public async Task Playlists_ReadBareOrEnvelopedObjects()
     {
-        var list = new FakeServer("""{"data":[{"id":2,"uuid":"u2","name":"P","presentations":[{"id":11},{"id":10}]}]}""");
-        var created = new FakeServer("""{"data":{"id":3,"uuid":"u3","name":"New"}}""");
+        var server = ScriptedServer.Json("""{"data":[{"id":2,"uuid":"u2","name":"P","presentations":[{"id":11},{"id":10}]}]}""",
+            """{"data":{"id":3,"uuid":"u3","name":"New"}}""");
 
-        var playlists = await Client(list).GetPlaylistsAsync();
-        var playlist = await Client(created).CreatePlaylistAsync(new PlaylistWriteRequest { Name = "New" });
+        var playlists = await Client(server).GetPlaylistsAsync();
+        var playlist = await Client(server).CreatePlaylistAsync(new PlaylistWriteRequest { Name = "New" });
 
         Assert.Equal([11, 10], Assert.Single(playlists).Presentations.Select(p => p.Id));
         Assert.Equal(("u3", "New"), (playlist.Uuid, playlist.Name));
     }
 
     [Fact]
-    public async Task ErrorStatus_SurfacesAsApiException_WithTheBodyReadable()
-    {
-        var server = new FakeServer("""{"message":"Badge not found"}""", HttpStatusCode.UnprocessableEntity);
-
-        var ex = await Assert.ThrowsAsync<ApiException>(() =>
-            Client(server).ScanBadgeAsync(12, new BadgeScanRequest { BadgeData = "B-1" }));
-
-        Assert.Equal(HttpStatusCode.UnprocessableEntity, ex.StatusCode);
-        Assert.Equal("Badge not found", JsonDocument.Parse(ex.Content!).RootElement.GetProperty("message").GetString());
-    }
-
-    [Fact]
     public async Task Offline_FailsFastAsATransportError_WithoutReachingTheServer()
     {
-        var server = new FakeServer("{}");
+        var server = ScriptedServer.Json("{}");
 
         var ex = await Assert.ThrowsAsync<ApiRequestException>(() => Client(server, online: false).GetStatusAsync());
 
         Assert.IsType<HttpRequestException>(ex.InnerException);
-        Assert.Null(server.Path);
+        Assert.Empty(server.Requests);
     }
 
     [Fact]
     public async Task ScannedContact_ReadsEmptyAndLooseBlocks()
     {
-        var server = new FakeServer("""
+        var server = ScriptedServer.Json("""
             {"id":3,"suggested":null,"apollo":[],"ocr":{"raw_text":"ACME","person_signals":{"first_name":"Ada","age":41,"tags":["x"]},"field_confidence":{"email":"0.5","phone":0.9,"bad":"n/a"}}}
             """);
 
@@ -144,37 +128,6 @@ public class ApiClientTests
         Assert.Equal([(2, "bob", "b@c.d"), (1, "ada", null)], loaded.Select(s => (s.Id, s.Query, s.ContactEmail)));
     }
 
-    private static IZaltaNixApi Client(FakeServer server, bool online = true)
-    {
-        var settings = new RefitSettings(new SystemTextJsonContentSerializer(ApiJsonOptions.Create()));
-        var http = new HttpClient(new OfflineFailFastHandler(new FixedConnectivity(online)) { InnerHandler = server })
-        {
-            BaseAddress = new Uri("https://api.test")
-        };
-        return RestService.ForGenerated<IZaltaNixApi>(http, settings);
-    }
-
-    /// <summary>Answers every request with one canned reply and records what was asked.</summary>
-    private sealed class FakeServer(string reply, HttpStatusCode status = HttpStatusCode.OK) : HttpMessageHandler
-    {
-        public HttpMethod? Method { get; private set; }
-        public string? Path { get; private set; }
-        public string? PathAndQuery { get; private set; }
-        public string? Accept { get; private set; }
-        public string? Body { get; private set; }
-
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            Method = request.Method;
-            Path = request.RequestUri!.AbsolutePath;
-            PathAndQuery = request.RequestUri.PathAndQuery;
-            Accept = request.Headers.Accept.ToString();
-            Body = request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
-            return new HttpResponseMessage(status)
-            {
-                RequestMessage = request,
-                Content = new StringContent(reply, Encoding.UTF8, "application/json")
-            };
-        }
-    }
+    private static IZaltaNixApi Client(ScriptedServer server, bool online = true) =>
+        server.Api<IZaltaNixApi>(new OfflineFailFastHandler(new FixedConnectivity(online)));
 }

@@ -1,11 +1,12 @@
-using System.Reflection;
-using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Contracts;
 using ZaltaNix.Data;
 using ZaltaNix.Data.Entities;
+using ZaltaNix.Models;
 using ZaltaNix.Services;
+using ZaltaNix.Tests.Services;
+using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Data;
 
@@ -14,33 +15,20 @@ namespace ZaltaNix.Tests.Data;
 /// </summary>
 public sealed class LocalDatabaseTests : IDisposable
 {
-    private readonly string _path = Path.Combine(Path.GetTempPath(), $"zaltanix-{Guid.NewGuid():N}.db");
-    private readonly DbContextOptions<ZaltaNixDbContext> _options;
+    private readonly TempDb _db = new();
 
-    public LocalDatabaseTests()
-    {
-        _options = new DbContextOptionsBuilder<ZaltaNixDbContext>().UseSqlite($"Data Source={_path}").Options;
-        using var db = NewContext();
-        db.Database.Migrate();
-    }
+    public void Dispose() => _db.Dispose();
 
-    public void Dispose()
-    {
-        SqliteConnection.ClearAllPools();
-        File.Delete(_path);
-    }
-
-    private ZaltaNixDbContext NewContext() => new(_options);
+    private ZaltaNixDbContext NewContext() => _db.NewContext();
 
     private static List<string> Column(ZaltaNixDbContext db, string sql, params object[] parameters)
         => db.Database.SqlQueryRaw<string>(sql, parameters).ToList();
 
     [Fact]
-    public void Migrate_AppliesAllFifteenMigrations_AndTheSchemaHoldsEveryMappedColumnAndTheSearchTables()
+    public void Migrate_AppliesEveryMigrationOfTheApp_AndTheSchemaHoldsEveryMappedColumnAndTheSearchTables()
     {
         using var db = NewContext();
-        Assert.Equal(15, db.Database.GetAppliedMigrations().Count());
-        Assert.Empty(db.Database.GetPendingMigrations());
+        Assert.Equal(db.Database.GetMigrations(), db.Database.GetAppliedMigrations());
 
         // Every table and column the model maps exists, including those the later migrations add.
         foreach (var entity in db.Model.GetEntityTypes())
@@ -76,39 +64,35 @@ public sealed class LocalDatabaseTests : IDisposable
         db.Customers.Add(new CustomerEntity { Id = "c-2", Name = "Closed Clinic", IsActive = false });
         await db.SaveChangesAsync();
 
-        // The services' statement: ids of the rows matching a prefix query.
-        List<string> Match(string table, string idColumn, string query) => Column(db,
-            $"SELECT CAST({idColumn} AS TEXT) AS Value FROM {table} WHERE {table} MATCH @q", new SqliteParameter("@q", query));
+        var search = new SearchService(_db.Factory, NullLogger<SearchService>.Instance);
+        var crm = new CrmDataService(new ScriptedServer().Api(), _db.Factory, FakeSettings.Create(new()), NullLogger<CrmDataService>.Instance);
+        async Task<SearchResults> Search(string query) => await search.SearchAsync(query, minimumQueryLength: 1);
+        static IEnumerable<string> Ids(List<SearchResultItem> items) => items.Select(i => i.Id);
 
-        Assert.Equal(["1"], Match("presentations_fts", "rowid", "\"cardio\"*"));
-        Assert.Equal(["2"], Match("presentations_fts", "rowid", "\"tumour\"*"));
-        Assert.Equal(["7"], Match("user_contacts_fts", "rowid", "\"acme\"* \"ann\"*"));
+        Assert.Equal(["1"], Ids((await Search("cardio")).Presentations));
+        Assert.Equal(["2"], Ids((await Search("tumour")).Presentations));
+        Assert.Equal(["7"], Ids((await Search("acme ann")).Contacts));
 
         var renamed = await db.Presentations.FindAsync(1);
         renamed!.Name = "Neurology";
         db.UserContacts.Remove(await db.UserContacts.FindAsync(7) ?? throw new InvalidOperationException());
         await db.SaveChangesAsync();
-        Assert.Empty(Match("presentations_fts", "rowid", "\"cardio\"*"));
-        Assert.Equal(["1"], Match("presentations_fts", "rowid", "\"neuro\"*"));
-        Assert.Empty(Match("user_contacts_fts", "rowid", "\"ann\"*"));
+        Assert.Empty((await Search("cardio")).Presentations);
+        Assert.Equal(["1"], Ids((await Search("neuro")).Presentations));
+        Assert.Empty((await Search("ann")).Contacts);
 
-        // The rebuild and refill commands SearchService and CrmDataService run.
-        await db.Database.ExecuteSqlRawAsync("INSERT INTO presentations_fts(presentations_fts) VALUES('rebuild')");
-        await db.Database.ExecuteSqlRawAsync("INSERT INTO user_contacts_fts(user_contacts_fts) VALUES('rebuild')");
-        await db.Database.ExecuteSqlRawAsync(
-            "INSERT INTO attendees_fts(attendee_id, name, first_name, last_name, email, company, title, degree, designation, specialty, note) " +
-            "SELECT Id, COALESCE(Name,''), COALESCE(FirstName,''), COALESCE(LastName,''), COALESCE(Email,''), COALESCE(Company,''), " +
-            "COALESCE(Title,''), COALESCE(Degree,''), COALESCE(Designation,''), COALESCE(Specialty,''), COALESCE(Note,'') FROM Attendees");
-        await db.Database.ExecuteSqlRawAsync(
-            "INSERT INTO customers_fts(customer_id, name, specialty, designation, related_object_name) " +
-            "SELECT Id, COALESCE(Name,''), COALESCE(Specialty,''), COALESCE(Designation,''), COALESCE(RelatedObjectName,'') " +
-            "FROM Customers WHERE IsActive = 1");
-        Assert.Equal(["1"], Match("presentations_fts", "rowid", "\"neuro\"*"));
-        Assert.Equal(["a-1"], Match("attendees_fts", "attendee_id", "\"initech\"*"));
-        Assert.Equal(["c-1"], Match("customers_fts", "customer_id", "\"cardio\"*"));
-        Assert.Empty(Match("customers_fts", "customer_id", "\"closed\"*"));
+        await search.RebuildPresentationFtsAsync();
+        await search.RebuildContactFtsAsync();
+        await search.RebuildAttendeeFtsAsync();
+        await crm.RebuildCustomerFtsAsync();
+        Assert.Equal(["1"], Ids((await Search("neuro")).Presentations));
+        var attendees = (await Search("initech")).Attendees;
+        Assert.Equal(["a-1"], Ids(attendees));
+        Assert.Equal("Congress · Initech", attendees[0].Detail);
+        Assert.Equal(["c-1"], Ids((await Search("cardio")).Customers));
+        Assert.Empty((await Search("closed")).Customers);
         // The string keys are stored, not indexed.
-        Assert.Empty(Match("attendees_fts", "attendee_id", "\"a\"*"));
+        Assert.Empty((await Search("a")).Attendees);
     }
 
     [Fact]
@@ -173,7 +157,7 @@ public sealed class LocalDatabaseTests : IDisposable
             await db.SaveChangesAsync();
         }
 
-        var service = new TeamCapabilitiesService(new Factory(_options), SettingsWithUser(5), NullLogger<TeamCapabilitiesService>.Instance);
+        var service = new TeamCapabilitiesService(_db.Factory, FakeSettings.Create(new() { ["UserId"] = 5 }), NullLogger<TeamCapabilitiesService>.Instance);
         var caps = await service.GetAsync();
 
         // A team member follows members_can_create_contacts, not the admins' flag.
@@ -182,28 +166,6 @@ public sealed class LocalDatabaseTests : IDisposable
         Assert.Equal("Salesforce", caps.CrmDisplayName);
         Assert.Null(caps.DefaultGreetingType);
         Assert.Same(TeamCapabilities.Defaults,
-            await new TeamCapabilitiesService(new Factory(_options), SettingsWithUser(8), NullLogger<TeamCapabilitiesService>.Instance).GetAsync());
-    }
-
-    private sealed class Factory(DbContextOptions<ZaltaNixDbContext> options) : IDbContextFactory<ZaltaNixDbContext>
-    {
-        public ZaltaNixDbContext CreateDbContext() => new(options);
-    }
-
-    private static ISettingsService SettingsWithUser(int userId)
-    {
-        var settings = DispatchProxy.Create<ISettingsService, SettingsProxy>();
-        ((SettingsProxy)(object)settings).UserId = userId;
-        return settings;
-    }
-
-    /// <summary>Answers UserId; every other member returns its default.</summary>
-    public class SettingsProxy : DispatchProxy
-    {
-        public int? UserId;
-
-        protected override object? Invoke(MethodInfo? method, object?[]? args)
-            => method!.Name == "get_UserId" ? UserId
-                : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            await new TeamCapabilitiesService(_db.Factory, FakeSettings.Create(new() { ["UserId"] = 8 }), NullLogger<TeamCapabilitiesService>.Instance).GetAsync());
     }
 }

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Headers;
 using System.Text;
 using Refit;
 using ZaltaNix.Contracts.Api;
@@ -13,14 +14,26 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
 
     public List<(string PathAndQuery, string? Body, HttpMethod Method)> Requests { get; } = new();
 
+    /// <summary>The headers of each request, in the order of <see cref="Requests"/>.</summary>
+    public List<HttpRequestHeaders> Headers { get; } = new();
+
     public static ScriptedServer Json(params string[] bodies) => new(bodies.Select(b => (HttpStatusCode.OK, b)).ToArray());
 
-    public IZaltaNixApi Api() => RestService.ForGenerated<IZaltaNixApi>(
-        new HttpClient(this) { BaseAddress = new Uri("https://api.test") },
-        new RefitSettings(new SystemTextJsonContentSerializer(ApiJsonOptions.Create())));
+    public IZaltaNixApi Api() => Api<IZaltaNixApi>();
+
+    /// <summary>The Refit client as the app builds it; <paramref name="front"/> (one of the app's handlers) runs before this server.</summary>
+    public T Api<T>(DelegatingHandler? front = null)
+    {
+        if (front is not null)
+            front.InnerHandler = this;
+        return RestService.ForGenerated<T>(
+            new HttpClient(front ?? (HttpMessageHandler)this) { BaseAddress = new Uri("https://api.test") },
+            new RefitSettings(new SystemTextJsonContentSerializer(ApiJsonOptions.Create())));
+    }
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
+        Headers.Add(request.Headers);
         Requests.Add((request.RequestUri!.PathAndQuery,
             request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken), request.Method));
         var (status, body) = replies[Math.Min(_next++, replies.Length - 1)];

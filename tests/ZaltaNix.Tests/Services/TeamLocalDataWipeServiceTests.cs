@@ -1,38 +1,31 @@
-using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging.Abstractions;
-using ZaltaNix.Data;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Services;
+using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Services;
 
-/// <summary>A new migrated SQLite file per test, as the app opens its database.</summary>
+/// <summary>A new migrated SQLite file and data root per test.</summary>
 [Collection(nameof(ZaltaNixPaths))]
 public sealed class TeamLocalDataWipeServiceTests : IDisposable
 {
     private readonly string _root = Directory.CreateTempSubdirectory().FullName;
-    private readonly DbContextOptions<ZaltaNixDbContext> _options;
+    private readonly TempDb _db = new();
 
-    public TeamLocalDataWipeServiceTests()
-    {
-        ZaltaNixPaths.Configure(_root, force: true);
-        _options = new DbContextOptionsBuilder<ZaltaNixDbContext>().UseSqlite($"Data Source={Path.Combine(_root, "t.db")}").Options;
-        using var db = new ZaltaNixDbContext(_options);
-        db.Database.Migrate();
-    }
+    public TeamLocalDataWipeServiceTests() => ZaltaNixPaths.Configure(_root, force: true);
 
     public void Dispose()
     {
-        SqliteConnection.ClearAllPools();
+        _db.Dispose();
         Directory.Delete(_root, recursive: true);
     }
 
     [Fact]
     public async Task TeamSwitch_RemovesTheTeamsRowsIndexesAndFiles_AndKeepsUserDeviceAndLogRows()
     {
-        await using (var db = new ZaltaNixDbContext(_options))
+        await using (var db = _db.NewContext())
         {
             db.Presentations.Add(new PresentationEntity { Id = 1, Name = "Cardiology", TeamId = 2 });
             db.UserContacts.Add(new UserContactEntity { Id = 7, Name = "Ann Lee", Email = "ann@acme.test", TeamId = 2 });
@@ -52,9 +45,9 @@ public sealed class TeamLocalDataWipeServiceTests : IDisposable
         Directory.CreateDirectory(Path.GetDirectoryName(file)!);
         File.WriteAllText(file, "<html/>");
 
-        await new TeamLocalDataWipeService(new Factory(_options), NullLogger<TeamLocalDataWipeService>.Instance).WipeTeamScopedDataAsync();
+        await new TeamLocalDataWipeService(_db.Factory, NullLogger<TeamLocalDataWipeService>.Instance).WipeTeamScopedDataAsync();
 
-        await using var check = new ZaltaNixDbContext(_options);
+        await using var check = _db.NewContext();
         int Count(string table) => check.Database.SqlQueryRaw<int>($"SELECT COUNT(*) AS Value FROM {table}").Single();
         foreach (var table in new[] { "Presentations", "presentations_fts", "UserContacts", "user_contacts_fts",
                      "Events", "Attendees", "attendees_fts", "Customers", "customers_fts", "EmailFragments" })
@@ -62,10 +55,5 @@ public sealed class TeamLocalDataWipeServiceTests : IDisposable
         foreach (var table in new[] { "Users", "Teams", "DeviceSessions", "LogEntries" })
             Assert.Equal(1, Count(table));
         Assert.False(File.Exists(file));
-    }
-
-    private sealed class Factory(DbContextOptions<ZaltaNixDbContext> options) : IDbContextFactory<ZaltaNixDbContext>
-    {
-        public ZaltaNixDbContext CreateDbContext() => new(options);
     }
 }

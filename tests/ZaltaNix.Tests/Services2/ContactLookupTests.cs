@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging.Abstractions;
-using ZaltaNix.Contracts;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Services;
 
@@ -55,15 +54,8 @@ public sealed class ContactLookupTests : IDisposable
         // The unsubscribed member is not sent to, so it is not reported.
         Assert.Equal(["bo@acme.test"], await contacts.EmailsMissingUsStateOnListsAsync([9]));
 
-        var lists = new EmailListDataService(null!, _db.Factory, new Offline(), NullLogger<EmailListDataService>.Instance);
+        var lists = new EmailListDataService(null!, _db.Factory, new FixedConnectivity(false), NullLogger<EmailListDataService>.Instance);
         Assert.Equal([5], (await lists.GetEligibleContactsAsync(9)).Select(c => c.Id));
         Assert.Empty(await lists.GetEligibleContactsAsync(9, "zzz"));
-    }
-
-    private sealed class Offline : IConnectivityService
-    {
-        public bool IsConnected => false;
-        public event EventHandler<bool>? ConnectivityChanged { add { } remove { } }
-        public void ReconcileFromOs() { }
     }
 }

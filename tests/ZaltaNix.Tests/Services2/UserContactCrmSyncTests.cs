@@ -1,10 +1,8 @@
 using System.Net;
-using System.Text;
 using Microsoft.Extensions.Logging.Abstractions;
-using Refit;
 using ZaltaNix.Data.Entities;
-using ZaltaNix.Serialization;
 using ZaltaNix.Services;
+using ZaltaNix.Tests.Services;
 
 namespace ZaltaNix.Tests.Services2;
 
@@ -26,11 +24,10 @@ public sealed class UserContactCrmSyncTests : IDisposable
         await db.SaveChangesAsync();
     }
 
-    private UserContactCrmSyncService Service(SyncServer server, TimeSpan? maxWait = null)
+    /// <summary>The service against <paramref name="server"/>, whose first reply answers the start call and the rest each status poll.</summary>
+    private UserContactCrmSyncService Service(ScriptedServer server, TimeSpan? maxWait = null)
     {
-        var http = new HttpClient(server) { BaseAddress = new Uri("https://api.test") };
-        var api = RestService.ForGenerated<IUserContactCrmSyncApi>(http, new RefitSettings(new SystemTextJsonContentSerializer(ApiJsonOptions.Create())));
-        return new UserContactCrmSyncService(api, _db.Factory, FakeSettings.Create(_settings), NullLogger<UserContactCrmSyncService>.Instance)
+        return new UserContactCrmSyncService(server.Api<IUserContactCrmSyncApi>(), _db.Factory, FakeSettings.Create(_settings), NullLogger<UserContactCrmSyncService>.Instance)
         {
             PollInterval = TimeSpan.FromMilliseconds(1),
             MaxWait = maxWait ?? TimeSpan.FromMinutes(1),
@@ -41,7 +38,7 @@ public sealed class UserContactCrmSyncTests : IDisposable
     public async Task UpdateContacts_StartsTheSync_PollsUntilItSucceeds_ThenDownloads()
     {
         await AddTeam("Salesforce");
-        var server = new SyncServer("""{"state":"queued"}""", """{"state":"running"}""", """{"state":"succeeded"}""");
+        var server = ScriptedServer.Json("{}", """{"state":"queued"}""", """{"state":"running"}""", """{"state":"succeeded"}""");
         var service = Service(server);
         var session = new UserContactCrmUpdateSession();
         var downloads = 0;
@@ -49,8 +46,8 @@ public sealed class UserContactCrmSyncTests : IDisposable
 
         await session.RunAsync(service.FindSalesforceTeamAsync, service.WaitAsync, _ => { downloads++; return Task.CompletedTask; }, alerts.Add, default);
 
-        Assert.Equal("/api/users/7/v4/crm/sync?startAt=1700000000", server.Requests[0]);
-        Assert.Equal(3, server.Requests.Count(r => r == "/api/users/7/v4/crm/sync/status"));
+        Assert.Equal("/api/users/7/v4/crm/sync?startAt=1700000000", server.Requests[0].PathAndQuery);
+        Assert.Equal(3, server.Requests.Count(r => r.PathAndQuery == "/api/users/7/v4/crm/sync/status"));
         Assert.Equal("SF Prod", session.DisplayName);
         Assert.Equal((1, true), (downloads, session.DidDownload));
         Assert.Empty(alerts);
@@ -60,10 +57,10 @@ public sealed class UserContactCrmSyncTests : IDisposable
     public async Task NoSalesforceTeam_MeansNothingToWaitFor()
     {
         await AddTeam("hubspot");
-        Assert.Null(await Service(new SyncServer()).FindSalesforceTeamAsync(default));
+        Assert.Null(await Service(new ScriptedServer()).FindSalesforceTeamAsync(default));
 
         _settings.Remove("UserId");
-        Assert.Null(await Service(new SyncServer()).FindSalesforceTeamAsync(default));
+        Assert.Null(await Service(new ScriptedServer()).FindSalesforceTeamAsync(default));
     }
 
     [Fact]
@@ -71,7 +68,7 @@ public sealed class UserContactCrmSyncTests : IDisposable
     {
         var team = new UserContactCrmTeam(7, "SF");
 
-        var result = await Service(new SyncServer("""{"state":"FAILED","reason":"token_expired","message":" Reconnect Salesforce "}""")).WaitAsync(team, default);
+        var result = await Service(ScriptedServer.Json("{}", """{"state":"FAILED","reason":"token_expired","message":" Reconnect Salesforce "}""")).WaitAsync(team, default);
 
         Assert.Equal(UserContactCrmSyncFollowUp.Download, result.FollowUp);
         Assert.Equal("Syncing contacts from SF failed: Reconnect Salesforce", result.Alert);
@@ -82,43 +79,23 @@ public sealed class UserContactCrmSyncTests : IDisposable
     {
         var team = new UserContactCrmTeam(7, "SF");
 
-        var down = await Service(new SyncServer { StartStatus = HttpStatusCode.InternalServerError }).WaitAsync(team, default);
+        var down = await Service(new ScriptedServer((HttpStatusCode.InternalServerError, "{}"))).WaitAsync(team, default);
         Assert.Equal((UserContactCrmSyncFollowUp.Download, "Could not start syncing contacts from SF."), (down.FollowUp, down.Alert));
 
-        var signedOut = await Service(new SyncServer { StartStatus = HttpStatusCode.Unauthorized }).WaitAsync(team, default);
+        var signedOut = await Service(new ScriptedServer((HttpStatusCode.Unauthorized, "{}"))).WaitAsync(team, default);
         Assert.Equal((UserContactCrmSyncFollowUp.Stop, null), (signedOut.FollowUp, signedOut.Alert));
 
-        var running = new SyncServer("""{"state":"completed"}""") { StartStatus = HttpStatusCode.Conflict };
+        var running = new ScriptedServer((HttpStatusCode.Conflict, "{}"), (HttpStatusCode.OK, """{"state":"completed"}"""));
         Assert.Null((await Service(running).WaitAsync(team, default)).Alert);
-        Assert.Contains("/api/users/7/v4/crm/sync/status", running.Requests);
+        Assert.Contains(running.Requests, r => r.PathAndQuery == "/api/users/7/v4/crm/sync/status");
     }
 
     [Fact]
     public async Task ASyncStillRunningPastTheWait_DownloadsWhatIsThere_WithANote()
     {
-        var result = await Service(new SyncServer("""{"state":"running"}"""), TimeSpan.Zero).WaitAsync(new UserContactCrmTeam(7, "SF"), default);
+        var result = await Service(ScriptedServer.Json("{}", """{"state":"running"}"""), TimeSpan.Zero).WaitAsync(new UserContactCrmTeam(7, "SF"), default);
 
         Assert.Equal(UserContactCrmSyncFollowUp.Download, result.FollowUp);
         Assert.StartsWith("SF is still syncing", result.Alert);
-    }
-
-    /// <summary>Answers the start call with StartStatus and each status poll with the next scripted reply (the last repeats).</summary>
-    private sealed class SyncServer(params string[] statusReplies) : HttpMessageHandler
-    {
-        private int _polls;
-        public HttpStatusCode StartStatus { get; init; } = HttpStatusCode.OK;
-        public List<string> Requests { get; } = new();
-
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            Requests.Add(request.RequestUri!.PathAndQuery);
-            var isStatus = request.Method == HttpMethod.Get;
-            var reply = isStatus ? statusReplies[Math.Min(_polls++, statusReplies.Length - 1)] : "{}";
-            return Task.FromResult(new HttpResponseMessage(isStatus ? HttpStatusCode.OK : StartStatus)
-            {
-                RequestMessage = request,
-                Content = new StringContent(reply, Encoding.UTF8, "application/json"),
-            });
-        }
     }
 }
