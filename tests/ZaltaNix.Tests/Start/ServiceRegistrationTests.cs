@@ -21,6 +21,21 @@ public class ServiceRegistrationTests
         typeof(IServiceProvider), typeof(IDbContextFactory<>), typeof(DbContextOptions<>), typeof(ILogger<>), typeof(ILogger),
     ];
 
+    /// <summary>
+    /// The registered types this test can't inspect, their constructors followed by reading the code instead: those
+    /// that load a WPF type (or are one: pages, windows) and those of other assemblies. One more is one more unchecked.
+    /// </summary>
+    private static readonly string[] CannotInspect =
+    [
+        "ContactsPage", "LoginPage", "MainShell", "MainWindow", "SettingsPage",
+        "AttendeeListViewModel", "CampaignDetailViewModel", "CampaignsListViewModel", "CongressesViewModel",
+        "ConversationDetailViewModel", "EmailListDetailViewModel", "EmailListMembersViewModel", "EmailListsViewModel",
+        "HaystackViewModel", "MessagingViewModel", "PresentationViewerViewModel", "SentEmailDetailViewModel",
+        "SentEmailsListViewModel", "IShellPageFactory", "ShellPageFactory", "PresentationDownloadOrchestrator",
+        "PresentationExportService", "TeamSwitchService", "TransientSuccessFeedback", "UserInteractionModeWatcher",
+        "ContentDialogService", "IContentDialogService", "SnackbarService", "ISnackbarService", "ILoggerProvider",
+    ];
+
     private static readonly HashSet<string> Registered = Regex
         .Matches(AppSource, @"typeof\((\w+)\)|Add(?:Singleton|Transient|RefitGeneratedClient)<(\w+)(?:,\s*(\w+))?>")
         .SelectMany(m => m.Groups.Values.Skip(1).Where(g => g.Success).Select(g => g.Value))
@@ -53,18 +68,20 @@ public class ServiceRegistrationTests
         }
 
         var missing = new List<string>();
-        foreach (var name in Registered)
+        var skipped = new List<string>();
+        foreach (var name in Registered.Where(n => !types.Any(t => t is not null && t.Name == n && (t.IsInterface || t.IsAbstract))))
         {
-            var type = types.FirstOrDefault(t => t is not null && t.Name == name && !t.IsInterface && !t.IsAbstract);
+            var type = types.FirstOrDefault(t => t is not null && t.Name == name);
             ConstructorInfo[] ctors;
             try
             {
-                ctors = type?.GetConstructors() ?? [];
+                ctors = type?.GetConstructors() ?? throw new TypeLoadException(name);
                 _ = ctors.SelectMany(c => c.GetParameters()).Select(p => p.ParameterType.Name).ToList();
             }
             catch (Exception ex) when (ex is FileNotFoundException or TypeLoadException)
             {
-                continue; // loads a WPF type: followed by reading the code instead
+                skipped.Add(name);
+                continue;
             }
 
             var ctor = ctors.OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
@@ -79,6 +96,7 @@ public class ServiceRegistrationTests
         }
 
         Assert.Empty(missing);
+        Assert.Equal(CannotInspect.Order(), skipped.Order());
     }
 
     private static string FindSrc()
