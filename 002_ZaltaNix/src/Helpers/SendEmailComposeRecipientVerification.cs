@@ -21,14 +21,14 @@ public static class SendEmailComposeRecipientVerification
         (email ?? string.Empty).Trim().ToLowerInvariant();
 
     public static bool IsBlockedForSend(EmailDeliverabilityKind? kind) =>
-        kind is EmailDeliverabilityKind.Invalid or EmailDeliverabilityKind.Disposable;
+        kind is EmailDeliverabilityKind.Invalid or EmailDeliverabilityKind.RejectedAtSend;
 
     /// <summary>
-    /// Catch-all counts as uncertain alongside Tbd and Unknown, so those recipients get a warning
+    /// Accepted counts as uncertain alongside Tbd and Unknown, so those recipients get a warning
     /// but are not blocked.
     /// </summary>
     public static bool IsUncertainDeliverability(EmailDeliverabilityKind? kind) =>
-        kind is EmailDeliverabilityKind.Tbd or EmailDeliverabilityKind.Unknown or EmailDeliverabilityKind.Catchall;
+        kind is EmailDeliverabilityKind.Tbd or EmailDeliverabilityKind.Unknown or EmailDeliverabilityKind.Accepted;
 
     /// <summary>
     /// Order matters: a failed or missing verify and verification not being allowed all allow the

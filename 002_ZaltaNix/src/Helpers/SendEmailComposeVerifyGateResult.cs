@@ -11,7 +11,7 @@ public abstract record SendEmailComposeVerifyGateResult
     public sealed record Accept(EmailDeliverabilityKind? Deliverability) : SendEmailComposeVerifyGateResult;
 
     /// <summary>
-    /// Always holds Invalid or Disposable when built by EvaluateGate.
+    /// Always holds Invalid or RejectedAtSend when built by EvaluateGate.
     /// </summary>
     public sealed record HardBlockWillBounce(EmailDeliverabilityKind Deliverability) : SendEmailComposeVerifyGateResult;
 
