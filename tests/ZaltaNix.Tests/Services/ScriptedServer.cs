@@ -10,10 +10,18 @@ namespace ZaltaNix.Tests.Services;
 internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)[] replies) : HttpMessageHandler
 {
     private int _next;
+    private readonly List<(string Path, string Body)> _routes = new();
 
     public List<(string PathAndQuery, string? Body, HttpMethod Method)> Requests { get; } = new();
 
     public static ScriptedServer Json(params string[] bodies) => new(bodies.Select(b => (HttpStatusCode.OK, b)).ToArray());
+
+    /// <summary>Answers the first request whose path starts with <paramref name="path"/> with <paramref name="body"/>, ahead of the scripted replies, so calls made at the same time each get their own.</summary>
+    public ScriptedServer Route(string path, string body)
+    {
+        _routes.Add((path, body));
+        return this;
+    }
 
     public IZaltaNixApi Api() => RestService.ForGenerated<IZaltaNixApi>(
         new HttpClient(this) { BaseAddress = new Uri("https://api.test") },
@@ -21,9 +29,22 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
-        Requests.Add((request.RequestUri!.PathAndQuery,
-            request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken), request.Method));
-        var (status, body) = replies[Math.Min(_next++, replies.Length - 1)];
+        var path = request.RequestUri!.PathAndQuery;
+        var content = request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
+        HttpStatusCode status;
+        string body;
+        lock (Requests)
+        {
+            Requests.Add((path, content, request.Method));
+            var route = _routes.FindIndex(r => path.StartsWith(r.Path, StringComparison.Ordinal));
+            if (route >= 0)
+            {
+                (status, body) = (HttpStatusCode.OK, _routes[route].Body);
+                _routes.RemoveAt(route);
+            }
+            else
+                (status, body) = replies[Math.Min(_next++, replies.Length - 1)];
+        }
         return new HttpResponseMessage(status)
         {
             RequestMessage = request,
