@@ -11,6 +11,7 @@ namespace ZaltaNix.Tests.Services;
 internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)[] replies) : HttpMessageHandler
 {
     private int _next;
+    private readonly List<(string Path, string Body)> _routes = new();
 
     public List<(string PathAndQuery, string? Body, HttpMethod Method)> Requests { get; } = new();
 
@@ -21,6 +22,14 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
     public List<HttpRequestHeaders> Headers { get; } = new();
 
     public static ScriptedServer Json(params string[] bodies) => new(bodies.Select(b => (HttpStatusCode.OK, b)).ToArray());
+
+    /// <summary>Answers the first request whose path starts with <paramref name="path"/> with <paramref name="body"/>, once, ahead of the scripted replies, so paged calls made at the same time each get their own.</summary>
+    public ScriptedServer Route(string path, string body)
+    {
+        lock (Requests)
+            _routes.Add((path, body));
+        return this;
+    }
 
     public IZaltaNixApi Api() => Api<IZaltaNixApi>();
 
@@ -36,15 +45,25 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
+        var path = request.RequestUri!.PathAndQuery;
         var sent = request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
+        HttpStatusCode status;
+        string body;
         lock (Requests)
         {
             Headers.Add(request.Headers);
-            Requests.Add((request.RequestUri!.PathAndQuery, sent, request.Method));
+            Requests.Add((path, sent, request.Method));
+            var route = _routes.FindIndex(r => path.StartsWith(r.Path, StringComparison.Ordinal));
+            if (route >= 0)
+            {
+                (status, body) = (HttpStatusCode.OK, _routes[route].Body);
+                _routes.RemoveAt(route);
+            }
+            else
+                (status, body) = ByPath.TryGetValue(request.RequestUri.AbsolutePath, out var routed)
+                    ? routed
+                    : replies[Math.Min(_next++, replies.Length - 1)];
         }
-        var (status, body) = ByPath.TryGetValue(request.RequestUri.AbsolutePath, out var routed)
-            ? routed
-            : replies[Math.Min(Interlocked.Increment(ref _next) - 1, replies.Length - 1)];
         return new HttpResponseMessage(status)
         {
             RequestMessage = request,
