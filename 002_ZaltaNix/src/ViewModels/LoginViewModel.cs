@@ -238,6 +238,8 @@ public sealed partial class LoginViewModel : BaseViewModel
             {
                 _settings.ApiToken = response.ApiToken;
                 _settings.UserId = response.Id;
+                // Saves the user row and team and confirms the session, as a password sign-in does.
+                await _authService.ValidateTokenAsync();
 
                 // SSO has no opt-in checkbox, so the view is asked to prompt instead of storing
                 // credentials directly.
