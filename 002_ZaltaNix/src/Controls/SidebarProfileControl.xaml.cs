@@ -23,6 +23,8 @@ public partial class SidebarProfileControl : UserControl
         InitializeComponent();
         ViewModel = App.GetService<SidebarProfileViewModel>();
         DataContext = ViewModel;
+        // Read on load too, so the identity shows before the first sync ends, and offline.
+        Loaded += (_, _) => _ = ViewModel.RefreshAsync();
         // The view model listens to a static photo-changed event; disposing it on unload lets a
         // replaced shell's footer go.
         Unloaded += (_, _) => ViewModel.Dispose();
