@@ -109,12 +109,14 @@ public partial class App : Application
         base.OnExit(e);
     }
 
-    /// <summary>A stored token opens the shell and is checked against the server; without one, login.</summary>
+    /// <summary>
+    /// A stored token opens the shell and is checked against the server. Without one, or with a saved Windows Hello
+    /// sign-in (the login page unlocks and checks the stored token), login opens and its sign-in settles the check.
+    /// </summary>
     private async Task CheckStartupSessionAsync(MainWindow window, ISettingsService settings)
     {
-        if (!settings.HasApiToken)
+        if (!settings.HasApiToken || GetService<WindowsHelloService>().HasStoredCredentials())
         {
-            await GetService<IAuthenticationService>().ValidateTokenAsync();
             window.NavigateToLogin();
             return;
         }
@@ -183,25 +185,16 @@ public partial class App : Application
         services.AddSingleton<LogEnvironmentContext>(logEnvironment);
         services.AddSingleton(Current.Dispatcher);
         services.AddSingleton(TimeProvider.System);
-        services.AddLogging(logging =>
-        {
-            logging.SetMinimumLevel(LogLevel.Debug);
-            logging.AddProvider(new JsonlFileLoggerProvider(
-                ZaltaNixPaths.BeginNewSessionLog(), logEnvironment, ZaltaNixPaths.PrepareVisualStudioRepoLog()));
-        });
-        services.AddSingleton<ILoggerProvider>(sp =>
-            new DatabaseLoggerProvider(sp.GetRequiredService<IDbContextFactory<ZaltaNixDbContext>>(), logEnvironment));
-
-        services.AddDbContextFactory<ZaltaNixDbContext>(options =>
-            options.UseSqlite($"Data Source={ZaltaNixPaths.DatabasePath}"));
+        AppSetup.AddLoggingAndDatabase(services, logEnvironment, new JsonlFileLoggerProvider(
+            ZaltaNixPaths.BeginNewSessionLog(), logEnvironment, ZaltaNixPaths.PrepareVisualStudioRepoLog()), ZaltaNixPaths.DatabasePath);
         services.AddTransient<ZaltaNixDbContext>(sp => sp.GetRequiredService<IDbContextFactory<ZaltaNixDbContext>>().CreateDbContext());
 
         services.AddHttpClient();
         services.AddTransient<AuthHeaderHandler>();
         services.AddTransient<LoggingHandler>();
         services.AddTransient<OfflineFailFastHandler>();
-        AddApiClient(services.AddRefitGeneratedClient<IZaltaNixApi>(ApiSettings));
-        AddApiClient(services.AddRefitGeneratedClient<IUserContactCrmSyncApi>(ApiSettings));
+        AppSetup.AddApiClient(services.AddRefitGeneratedClient<IZaltaNixApi>(AppSetup.ApiSettings));
+        AppSetup.AddApiClient(services.AddRefitGeneratedClient<IUserContactCrmSyncApi>(AppSetup.ApiSettings));
 
         // Services and their contracts.
         services.AddSingleton<ISettingsService, SettingsService>();
@@ -280,22 +273,4 @@ public partial class App : Application
         services.AddTransient<SettingsPage>();
         services.AddTransient<ContactsPage>();
     }
-
-    private static RefitSettings ApiSettings(IServiceProvider _) => new()
-    {
-        ContentSerializer = new SystemTextJsonContentSerializer(ApiJsonOptions.Create())
-    };
-
-    /// <summary>The API clients' pipeline: base address and timeout from the settings, then logging, auth, offline and resilience handlers.</summary>
-    private static void AddApiClient(IHttpClientBuilder client) => client
-        .ConfigureHttpClient((sp, http) =>
-        {
-            var settings = sp.GetRequiredService<ISettingsService>();
-            http.BaseAddress = new Uri(settings.ApiEndpoint);
-            http.Timeout = TimeSpan.FromSeconds(settings.DefaultTimeout);
-        })
-        .AddHttpMessageHandler<LoggingHandler>()
-        .AddHttpMessageHandler<AuthHeaderHandler>()
-        .AddHttpMessageHandler<OfflineFailFastHandler>()
-        .AddStandardResilienceHandler(HttpResiliencePolicy.Configure);
 }
