@@ -7,13 +7,14 @@ using Microsoft.Extensions.Logging;
 namespace ZaltaNix.Tests.Start;
 
 /// <summary>
-/// App (a WPF type) can't start on Linux, so its container is checked from its source: every type the code asks
+/// App (a WPF type) can't start on Linux, so its container is checked from its source (App and AppSetup): every type the code asks
 /// App.GetService for is registered, and so is every constructor parameter of the registered services that load here.
 /// </summary>
 public class ServiceRegistrationTests
 {
     private static readonly string Src = FindSrc();
-    private static readonly string AppSource = File.ReadAllText(Path.Combine(Src, "App.xaml.cs"));
+    private static readonly string AppSource =
+        File.ReadAllText(Path.Combine(Src, "App.xaml.cs")) + File.ReadAllText(Path.Combine(Src, "AppSetup.cs"));
 
     private static readonly Type[] FrameworkServices =
     [
