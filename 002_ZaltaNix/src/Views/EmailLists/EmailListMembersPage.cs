@@ -30,6 +30,12 @@ public partial class EmailListMembersPage : System.Windows.Controls.Page
     InitializeComponent();
     ViewModel = App.GetService<EmailListMembersViewModel>();
     DataContext = ViewModel;
+    // Entering or leaving select mode starts from an empty selection, on screen as in the view model.
+    ViewModel.PropertyChanged += (_, e) =>
+    {
+      if (e.PropertyName == nameof(ViewModel.IsSelectMode))
+        ClearListSelection();
+    };
 
     Loaded += async (_, _) =>
     {
