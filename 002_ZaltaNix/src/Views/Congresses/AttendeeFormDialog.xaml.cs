@@ -106,7 +106,7 @@ public partial class AttendeeFormDialog : FluentWindow
         // report the provider scan as orphaned.
         Closing += (_, _) =>
         {
-            // A completed save closes with DialogResult true, so only cancelled or deleted closes
+            // A completed save or delete closes with DialogResult true, so only cancelled closes
             // ask the gate whether the provider scan should be discarded.
             if (DialogResult == true) return;
             // Null when no form loaded or the load failed; then Completion is null and HasRequired
