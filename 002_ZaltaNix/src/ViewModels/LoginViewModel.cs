@@ -197,6 +197,9 @@ public sealed partial class LoginViewModel : BaseViewModel
             }
             else
             {
+                // A rejected token signs out, as at start, so the sign-in that follows settles a
+                // fresh startup check instead of the one this check just settled as false.
+                await _authService.LogoutAsync();
                 CurrentState = LoginState.EmailInput;
                 SetError("Your session expired. Please sign in again.");
             }
