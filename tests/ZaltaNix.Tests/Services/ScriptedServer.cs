@@ -3,7 +3,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using Refit;
 using ZaltaNix.Contracts.Api;
-using ZaltaNix.Serialization;
 
 namespace ZaltaNix.Tests.Services;
 
@@ -39,8 +38,7 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
         if (front is not null)
             front.InnerHandler = this;
         return RestService.ForGenerated<T>(
-            new HttpClient(front ?? (HttpMessageHandler)this) { BaseAddress = new Uri("https://api.test") },
-            new RefitSettings(new SystemTextJsonContentSerializer(ApiJsonOptions.Create())));
+            new HttpClient(front ?? (HttpMessageHandler)this) { BaseAddress = new Uri("https://api.test") }, AppSetup.ApiSettings(null!));
     }
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)

@@ -2,14 +2,16 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
-using ZaltaNix.Models.Requests;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
 using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Sharing;
 
-/// <summary>Quick Share by email and the QR share link, through the pieces their dialogs send by.</summary>
+/// <summary>
+/// Quick Share by email and the QR share link, through the pieces their dialogs send by (QuickShareDialog builds its
+/// share request itself and loads WPF, so that request is not tested here).
+/// </summary>
 public sealed class QuickShareTests : IDisposable
 {
     private readonly TempDb _db = new();
@@ -17,7 +19,7 @@ public sealed class QuickShareTests : IDisposable
     public void Dispose() => _db.Dispose();
 
     [Fact]
-    public async Task QuickShare_KeepsEachAddressOnce_IsHeldBackForAMissingUsState_ThenPostsTheShare()
+    public async Task QuickShare_KeepsEachAddressOnce_AndIsHeldBackForAMissingUsState()
     {
         await using (var db = _db.NewContext())
         {
@@ -26,28 +28,18 @@ public sealed class QuickShareTests : IDisposable
                 new UserContactEntity { Id = 2, Name = "Bo", Email = "bo@acme.test", Country = "US" });
             await db.SaveChangesAsync();
         }
-        var server = ScriptedServer.Json("{}");
-        var contacts = new UserContactDataService(server.Api(), FakeSettings.Create(new()), _db.Factory, NullLogger<UserContactDataService>.Instance);
+        var contacts = new UserContactDataService(new ScriptedServer().Api(), FakeSettings.Create(new()), _db.Factory, NullLogger<UserContactDataService>.Instance);
         var audience = new QuickShareRecipientList();
         Assert.True(audience.Add(" ann@acme.test "));
         Assert.False(audience.Add("ANN@acme.test"));
         Assert.True(audience.Add("bo@acme.test"));
         var emails = new List<string>();
         audience.CopyEmails(emails);
+        Assert.Equal(["ann@acme.test", "bo@acme.test"], emails);
 
         Assert.Equal("Add a US state for bo@acme.test before sending.",
             await QuickShareAudience.BlockMessageAsync(contacts, emails, requiresUsState: true, NullLogger.Instance));
         Assert.Null(await QuickShareAudience.BlockMessageAsync(contacts, emails, requiresUsState: false, NullLogger.Instance));
-        await server.Api().QuickShareAsync(new QuickShareRequest
-        {
-            PresentationIds = [30],
-            ShareTemplateId = 4,
-            Recipients = emails.Select(e => new QuickShareRecipient { Email = e }).ToList()
-        });
-
-        var (path, body, method) = Assert.Single(server.Requests);
-        Assert.Equal(("/api/presentations/quick-share", "POST"), (path, method.Method));
-        Assert.Equal("""{"presentation_ids":[30],"share_template_id":4,"recipients":[{"email":"ann@acme.test"},{"email":"bo@acme.test"}]}""", body);
     }
 
     [Fact]
