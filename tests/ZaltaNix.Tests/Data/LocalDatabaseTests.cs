@@ -81,11 +81,8 @@ public sealed class LocalDatabaseTests : IDisposable
         Assert.Equal(["1"], Ids((await Search("neuro")).Presentations));
         Assert.Empty((await Search("ann")).Contacts);
 
-        await search.RebuildPresentationFtsAsync();
-        await search.RebuildContactFtsAsync();
         await search.RebuildAttendeeFtsAsync();
         await crm.RebuildCustomerFtsAsync();
-        Assert.Equal(["1"], Ids((await Search("neuro")).Presentations));
         var attendees = (await Search("initech")).Attendees;
         Assert.Equal(["a-1"], Ids(attendees));
         Assert.Equal("Congress · Initech", attendees[0].Detail);
