@@ -99,6 +99,8 @@ public partial class PlaylistNameWindow : FluentWindow
         try
         {
             await _save(name);
+            // Cleared first: the Closing handler refuses to close while a save is in flight.
+            _saving = false;
             DialogResult = true;
             Close();
         }
