@@ -94,8 +94,15 @@ public sealed partial class ContentViewModel : BaseViewModel
             return;
 
         // Same double await as the success path. The cached library is reloaded after a failure so
-        // the screen still shows local data, and this only runs when there is data to show.
+        // the screen still shows local data, and this only runs when there is data to show. The
+        // reload clears the error, so the failure's message is set again for the open bar.
+        var message = ErrorMessage;
         await (await _dispatcher.InvokeAsync(ReloadFromDbAsync)).ConfigureAwait(false);
+        await RunOnUIThreadAsync(() =>
+        {
+            SetError(message);
+            SyncIsEmpty();
+        }).ConfigureAwait(false);
     }
 
     /// <summary>

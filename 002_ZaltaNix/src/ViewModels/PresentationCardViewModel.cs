@@ -148,7 +148,7 @@ public sealed partial class PresentationCardViewModel : ObservableObject
         RefreshDownloadLifecycleProperties();
     }
 
-    /// <summary>Swaps the backing entity (e.g. force-stream payload merge) and notifies only changed display properties to avoid Thumbnail <c>%TEMP%</c> WPF churn.</summary>
+    /// <summary>Swaps the backing entity (e.g. force-stream payload merge), announces it, and notifies only changed display properties to avoid Thumbnail <c>%TEMP%</c> WPF churn.</summary>
     public void RebindEntity(PresentationEntity entity)
     {
         ArgumentNullException.ThrowIfNull(entity);
@@ -157,6 +157,7 @@ public sealed partial class PresentationCardViewModel : ObservableObject
         // fields side by side.
         var old = Presentation;
         Presentation = entity;
+        OnPropertyChanged(nameof(Presentation));
         RaiseEntityDeltas(old, entity);
     }
 
