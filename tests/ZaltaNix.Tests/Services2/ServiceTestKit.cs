@@ -68,6 +68,9 @@ public class FakeSettings : DispatchProxy
             case "SetValueAsync":
                 Values[(string)args![0]!] = args[1];
                 return Task.CompletedTask;
+            case "ClearApiTokenAsync":
+                Values.Remove("ApiToken");
+                return Task.CompletedTask;
             case "GetUserContactsSyncedAt":
                 return Values.TryGetValue("UserContactsSyncedAt", out var at) ? at : 0L;
         }

@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Refit;
 using ZaltaNix.Contracts;
 using ZaltaNix.Contracts.Api;
+using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Helpers.Logging;
 using ZaltaNix.Services;
@@ -12,13 +13,21 @@ using ZaltaNix.ViewModels;
 
 namespace ZaltaNix.Tests.Start;
 
-/// <summary>Signing in through AuthenticationService and LoginViewModel, and where the API client sends its requests.</summary>
+/// <summary>Signing in and out through AuthenticationService and LoginViewModel, and where the API client sends its requests.</summary>
+[Collection(nameof(ZaltaNixPaths))]
 public sealed class SignInTests : IDisposable
 {
+    private readonly string _root = Directory.CreateTempSubdirectory().FullName;
     private readonly TempDb _db = new();
     private readonly Dictionary<string, object?> _settings = new();
 
-    public void Dispose() => _db.Dispose();
+    public SignInTests() => ZaltaNixPaths.Configure(_root, force: true);
+
+    public void Dispose()
+    {
+        _db.Dispose();
+        Directory.Delete(_root, recursive: true);
+    }
 
     [Fact]
     public async Task PasswordSignIn_StoresTheSessionAndUser_AndConfirmsTheStartupCheck()
@@ -64,6 +73,34 @@ public sealed class SignInTests : IDisposable
         Assert.True(await auth.WhenStartupSessionChecked);
     }
 
+    /// <summary>
+    /// Sign-out from Settings or the sidebar (SessionSignOut) ends the session through LogoutAsync; SessionSignOut
+    /// itself returns the window to login through App, so it is not called here.
+    /// </summary>
+    [Fact]
+    public async Task SignOut_SendsTheLogout_ClearsTheSessionAndToken_AndEmptiesTheTablesAndSearch()
+    {
+        var server = ScriptedServer.Json("""{"id":7,"api_token":"tok","current_team_id":3}""", "{}");
+        var auth = Auth(server);
+        await auth.LoginAsync("ada@x.test", "pw");
+        await using (var db = _db.NewContext())
+        {
+            db.Presentations.Add(new PresentationEntity { Id = 1, Name = "Cardiology" });
+            db.UserContacts.Add(new UserContactEntity { Id = 2, Name = "Cardio Ann" });
+            await db.SaveChangesAsync();
+        }
+
+        await auth.LogoutAsync();
+
+        Assert.Equal(("/api/app/logout", "POST"), (server.Requests[^1].PathAndQuery, server.Requests[^1].Method.Method));
+        Assert.False(_settings.ContainsKey("ApiToken"));
+        Assert.False(auth.IsStartupSessionConfirmed || auth.WhenStartupSessionChecked.IsCompleted);
+        var found = await new SearchService(_db.Factory, NullLogger<SearchService>.Instance).SearchAsync("cardio");
+        Assert.Equal((0, 0), (found.PresentationTotal, found.ContactTotal));
+        await using var check = _db.NewContext();
+        Assert.Empty(check.Users);
+    }
+
     [Fact]
     public async Task ApiClient_SendsRequestsToTheRegionPickedAfterItWasBuilt()
     {
@@ -87,6 +124,7 @@ public sealed class SignInTests : IDisposable
     }
 
     private AuthenticationService Auth(ScriptedServer server) => new(
-        server.Api(), FakeSettings.Create(_settings), _db.NewContext(), null!, null!, null!, new FixedConnectivity(true),
+        server.Api(), FakeSettings.Create(_settings), _db.NewContext(), null!,
+        new ThumbnailPrefetchService(_db.Factory, null!, NullLogger<ThumbnailPrefetchService>.Instance), new EmailFragmentThumbnailCache(), new FixedConnectivity(true),
         NullLogger<AuthenticationService>.Instance, new LogEnvironmentContext());
 }

@@ -1,4 +1,7 @@
+using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Helpers;
+using ZaltaNix.Services;
+using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Start;
 
@@ -27,5 +30,24 @@ public class SingleInstanceTests
         owner.Dispose();
         using var next = new SingleInstance();
         Assert.True(next.TryOwn([]));
+    }
+
+    [Fact]
+    public void LaunchDeepLink_IsQueuedOnce_AndHandedToTheShellOnceSignedIn()
+    {
+        const string link = "zaltanix://x-callback-url/open-presentation?presentation_id=12";
+        var settings = new Dictionary<string, object?>();
+        var auth = new AuthenticationService(null!, FakeSettings.Create(settings), null!, null!, null!, null!, null!, null!, null!);
+        var pending = new PendingDeepLinkService(auth, null!, TimeProvider.System, NullLogger<PendingDeepLinkService>.Instance);
+
+        Assert.True(pending.TryQueueFromArgs(["--data-root", link]));
+        Assert.False(pending.TryQueueFromArgs([link]));
+        // Signed out, the link stays queued for the shell's drain after sign-in.
+        Assert.False(pending.TryBeginExecute(out _));
+        settings["HasApiToken"] = true;
+        Assert.True(pending.TryBeginExecute(out var taken));
+        Assert.Equal(("open-presentation", 12), (taken.Action, taken.PresentationId));
+        pending.CompleteExecute(actionExecuted: true);
+        Assert.False(pending.TryBeginExecute(out _));
     }
 }
