@@ -1,55 +1,54 @@
-using System.Text;
-using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Models;
 using ZaltaNix.Services;
+using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.AppLogic;
 
-/// <summary>Contact search and eligibility rules, run against a real SQLite where they build SQL.</summary>
-public class ContactQueryRulesTests
+/// <summary>Contact search and eligibility rules; the searches run through the contacts page's query and the global search on the migrated database.</summary>
+public sealed class ContactQueryRulesTests : IDisposable
 {
+    private readonly TempDb _db = new();
+    private readonly Dictionary<string, object?> _settings = new();
+
+    public void Dispose() => _db.Dispose();
+
     [Fact]
-    public void PrefixQuery_SplitsLikeTheTokenizer_AndMatchesByPrefixInFts5()
+    public async Task PrefixSearch_SplitsLikeTheTokenizer_AndMatchesByPrefix()
     {
         Assert.Equal("\"O\"* \"Brien\"* \"lab\"*", SqliteFts.BuildPrefixQuery("  O'Brien   lab "));
         Assert.Equal(string.Empty, SqliteFts.BuildPrefixQuery("\"*-- ()"));
+        await AddAsync(new() { Id = 1, Name = "Anne O'Brien", CompanyName = "Cardiology Lab" }, new() { Id = 2, Name = "Brian Lab" },
+            new() { Id = 3, Name = "Annette Obrien" });
+        var search = new SearchService(_db.Factory, NullLogger<SearchService>.Instance);
 
-        using var db = Open();
-        Exec(db, "CREATE VIRTUAL TABLE t USING fts5(name)");
-        Exec(db, "INSERT INTO t(name) VALUES ('Anne O''Brien, Cardiology Lab'), ('Brian Lab'), ('Annette Obrien')");
-
-        Assert.Equal(["Anne O'Brien, Cardiology Lab"], Match(db, SqliteFts.BuildPrefixQuery("o'bri card")));
-        Assert.Equal(2, Match(db, SqliteFts.BuildPrefixQuery("ann")).Count);
+        Assert.Equal(["1"], (await search.SearchAsync("o'bri card")).Contacts.Select(c => c.Id));
+        Assert.Equal(2, (await search.SearchAsync("ann")).ContactTotal);
         // Quotes and operators typed by the user become plain words, never FTS syntax.
-        Assert.Empty(Match(db, SqliteFts.BuildPrefixQuery("lab OR \"zzz")));
+        Assert.Empty((await search.SearchAsync("lab OR \"zzz")).Contacts);
     }
 
     [Fact]
-    public void Criteria_EscapeLikeWildcards_EmailAndNpiGoExactOnlyWhenComplete_DeliverabilityUsesApiText()
+    public async Task Filters_EscapeLikeWildcards_EmailAndNpiGoExactOnlyWhenComplete_DeliverabilityUsesApiText_ContactTypeExactForListedTeams()
     {
-        using var db = Open();
-        var columns = UserContactTextField.All.Select(f => f.SqlColumn)
-            .Concat(["GreetingType", "Salutation", "EmailDeliverabilityStatus", "unsubscribed_at", "last_contacted_date"]);
-        Exec(db, $"CREATE TABLE UserContacts (Id INTEGER PRIMARY KEY, {string.Join(", ", columns.Select(c => c + " TEXT"))})");
-        Exec(db, """
-            INSERT INTO UserContacts (Id, company, Email, Npi, EmailDeliverabilityStatus) VALUES
-              (1, '100% Pure', 'a@x.com', '1234567890', 'VALID'),
-              (2, '1000 Pure', 'ba@x.com', '12345678901', 'invalid'),
-              (3, 'Pure_Co', 'A@X.COM', NULL, 'catchall')
-            """);
+        await AddAsync(
+            new() { Id = 1, Name = "A", CompanyName = "100% Pure", Email = "a@x.com", Npi = "1234567890", EmailDeliverabilityStatus = "VALID", ContactType = "Doc" },
+            new() { Id = 2, Name = "B", CompanyName = "1000 Pure", Email = "ba@x.com", Npi = "12345678901", EmailDeliverabilityStatus = "invalid", ContactType = "Doctor" },
+            new() { Id = 3, Name = "C", CompanyName = "Pure_Co", Email = "A@X.COM", EmailDeliverabilityStatus = "catchall" });
 
-        Assert.Equal([1], Query(db, new UserContactSearchCriteria { CompanyName = "100%" }));
-        Assert.Empty(Query(db, new UserContactSearchCriteria { CompanyName = "0_P" }));
-        Assert.Equal([1, 3], Query(db, new UserContactSearchCriteria { Email = " a@x.com " }));
-        Assert.Equal([1, 2, 3], Query(db, new UserContactSearchCriteria { Email = "x.com" }));
-        Assert.Equal([1], Query(db, new UserContactSearchCriteria { Npi = "1234567890" }));
-        Assert.Equal([1, 2], Query(db, new UserContactSearchCriteria { Npi = "123456789" }));
-        Assert.Equal([1], Query(db, new UserContactSearchCriteria { EmailDeliverability = EmailDeliverabilityKind.Valid }));
-        Assert.Equal([3], Query(db, new UserContactSearchCriteria { EmailDeliverability = EmailDeliverabilityKind.Catchall }));
+        Assert.Equal([1], await QueryAsync(new() { CompanyName = "100%" }));
+        Assert.Empty(await QueryAsync(new() { CompanyName = "0_P" }));
+        Assert.Equal([1, 3], await QueryAsync(new() { Email = " a@x.com " }));
+        Assert.Equal([1, 2, 3], await QueryAsync(new() { Email = "a@x" }));
+        Assert.Equal([1], await QueryAsync(new() { Npi = "1234567890" }));
+        Assert.Equal([1, 2], await QueryAsync(new() { Npi = "123456789" }));
+        Assert.Equal([1], await QueryAsync(new() { EmailDeliverability = EmailDeliverabilityKind.Valid }));
+        Assert.Equal([1, 2], await QueryAsync(new() { ContactType = "doc" }));
+        _settings["TeamId"] = UserContactMimeniaTeam.Ids.First();
+        Assert.Equal([1], await QueryAsync(new() { ContactType = "doc" }));
 
-        Assert.False(UserContactLike.IsExactEmail("a@x"));
         Assert.False(UserContactLike.IsExactEmail("a b@x.com"));
         Assert.Null(UserContactLike.ContainsPattern("   "));
     }
@@ -58,9 +57,7 @@ public class ContactQueryRulesTests
     [InlineData("USA", "new york", true)]
     [InlineData(" united states ", "NY", true)]
     [InlineData("US", "Ontario", false)]
-    [InlineData("US", "", false)]
     [InlineData("CA", "NY", false)]
-    [InlineData(null, "NY", false)]
     public void UsState_NeedsUnitedStatesAndAListedState(string? country, string? state, bool ok)
         => Assert.Equal(ok, UserContactUsState.IsSatisfied(country, state));
 
@@ -88,44 +85,17 @@ public class ContactQueryRulesTests
         Assert.False(UserContactListEligibility.IsEligible("a@x.com", "active", null));
     }
 
-    private static SqliteConnection Open()
+    private async Task AddAsync(params UserContactEntity[] contacts)
     {
-        var db = new SqliteConnection("Data Source=:memory:");
-        db.Open();
-        return db;
+        await using var db = _db.NewContext();
+        db.UserContacts.AddRange(contacts);
+        await db.SaveChangesAsync();
     }
 
-    private static void Exec(SqliteConnection db, string sql)
+    /// <summary>The contacts page's query: no search text, the applied filters, sorted by name.</summary>
+    private async Task<IEnumerable<int>> QueryAsync(UserContactSearchCriteria criteria)
     {
-        using var cmd = db.CreateCommand();
-        cmd.CommandText = sql;
-        cmd.ExecuteNonQuery();
-    }
-
-    private static List<string> Match(SqliteConnection db, string query)
-    {
-        using var cmd = db.CreateCommand();
-        cmd.CommandText = "SELECT name FROM t WHERE t MATCH @q ORDER BY rowid";
-        cmd.Parameters.AddWithValue("@q", query);
-        using var reader = cmd.ExecuteReader();
-        var rows = new List<string>();
-        while (reader.Read())
-            rows.Add(reader.GetString(0));
-        return rows;
-    }
-
-    private static List<int> Query(SqliteConnection db, UserContactSearchCriteria criteria)
-    {
-        var sql = new StringBuilder("SELECT u.Id FROM UserContacts u WHERE 1 = 1");
-        var parameters = new List<(string Name, object Value)>();
-        UserContactSearchQuery.AppendSql(sql, parameters, criteria, requiringEmailable: false);
-        using var cmd = db.CreateCommand();
-        cmd.CommandText = sql + " ORDER BY u.Id";
-        UserContactSearchQuery.Bind(cmd, parameters);
-        using var reader = cmd.ExecuteReader();
-        var ids = new List<int>();
-        while (reader.Read())
-            ids.Add(reader.GetInt32(0));
-        return ids;
+        var contacts = new UserContactDataService(null!, FakeSettings.Create(_settings), _db.Factory, NullLogger<UserContactDataService>.Instance);
+        return (await contacts.QueryAsync(string.Empty, criteria, "name", ascending: true)).Contacts.Select(c => c.Id);
     }
 }

@@ -1,34 +1,47 @@
 using System.Text.Json;
+using Microsoft.Extensions.Logging.Abstractions;
+using ZaltaNix.Contracts;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Models.EmailCompose;
 using ZaltaNix.Models.Responses;
+using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
+using ZaltaNix.Tests.Services2;
+using ZaltaNix.ViewModels;
 
 namespace ZaltaNix.Tests.Email;
 
-/// <summary>Send Email compose: the draft the session holds, its build-and-send request and the recipient verification gate.</summary>
-public class ComposeSendTests
+/// <summary>Send Email compose: the view model's send of the draft, and the recipient verification gate.</summary>
+public sealed class ComposeSendTests : IDisposable
 {
+    private readonly TempDb _db = new();
+
+    public void Dispose() => _db.Dispose();
+
     [Fact]
-    public async Task SendNow_PostsBuildAndSendWithRecipientsFilesAndCustomTags()
+    public async Task SendNow_PostsBuildAndSendWithRecipientsFilesAndCustomTags_ThenClearsTheDraft()
     {
-        var server = ScriptedServer.Json("""{"campaign_id":12,"is_queued":true}""");
-        var session = new SendEmailComposeSession();
-        session.AddRecipient(new SendEmailComposeRecipient(1, "Ann Lee", "ann@acme.test"));
-        session.AddRecipient(new SendEmailComposeRecipient(2, "Bo Ray", "bo@acme.test"));
-        session.SelectTemplate(new ShareTemplateResponse { Id = 4, Subject = "Hello", HtmlBody = "<p>[INSERT LINKS HERE]</p>" },
+        var server = ScriptedServer.Json("{}").Route("/api/mailcoach/campaigns/build-and-send", """{"campaign_id":12,"is_queued":true}""");
+        var settings = FakeSettings.Create(new());
+        var shown = new Shown();
+        var compose = new SendEmailComposeViewModel(new FixedConnectivity(true),
+            new UserContactDataService(server.Api(), settings, _db.Factory, NullLogger<UserContactDataService>.Instance), null!, server.Api(), null!,
+            settings, _db.Factory, shown, null!, new TeamCapabilitiesService(_db.Factory, settings, NullLogger<TeamCapabilitiesService>.Instance),
+            NullLogger<SendEmailComposeViewModel>.Instance);
+        compose.Initialize();
+        compose.AddRecipientForTesting(new SendEmailComposeRecipient(1, "Ann Lee", "ann@acme.test"));
+        compose.AddRecipientForTesting(new SendEmailComposeRecipient(2, "Bo Ray", "bo@acme.test"));
+        compose.ApplyTemplateForTesting(new ShareTemplateResponse { Id = 4, Subject = "Hello", HtmlBody = "<p>[INSERT LINKS HERE]</p>" },
             [new() { Id = 7, Slug = "event", TagName = "EVENT", IsRequired = true }, new() { Id = 8, Slug = "owner", IsCrmQuery = true }]);
-        Assert.False(session.CanSend);
-        session.SetCustomTagValue(7, "Expo");
-        session.SetSelectedPresentations([new SendEmailComposePresentationSelection(30, "Deck")]);
-        Assert.True(session.CanSend);
+        compose.ApplyFileSelections([new SendEmailComposePresentationSelection(30, "Deck")]);
+        Assert.False(compose.IsSendEnabled);
+        compose.TagFields.Single().Value = "Expo";
 
-        var response = await server.Api().BuildAndSendCampaignAsync(SendEmailComposeCampaignPayload.SendNow(session.Draft));
+        await compose.SendCommand.ExecuteAsync(null);
 
-        Assert.True(response.IsAccepted);
-        var (path, body, method) = Assert.Single(server.Requests);
-        Assert.Equal(("/api/mailcoach/campaigns/build-and-send", "POST"), (path, method.Method));
+        var (_, body, method) = Assert.Single(server.Requests, r => r.PathAndQuery == "/api/mailcoach/campaigns/build-and-send");
+        Assert.Equal(HttpMethod.Post, method);
         var sent = JsonDocument.Parse(body!).RootElement;
         Assert.Equal((4, "Hello", "<p>{{ shared_links }}</p>", false),
             (sent.GetProperty("template_id").GetInt32(), sent.GetProperty("subject").GetString(), sent.GetProperty("body").GetString(),
@@ -37,6 +50,8 @@ public class ComposeSendTests
         // Only the template's own fields are sent as custom tags; a CRM query tag is filled by the server.
         var tag = Assert.Single(sent.GetProperty("custom_tags").EnumerateArray());
         Assert.Equal((7, "Expo"), (tag.GetProperty("id").GetInt32(), tag.GetProperty("value").GetString()));
+        Assert.Equal(["Email Sent"], shown);
+        Assert.Empty(compose.Session.Recipients);
     }
 
     [Fact]
@@ -56,5 +71,10 @@ public class ComposeSendTests
         Assert.Equal([1, 5], session.WillBounceBlockedRecipients.Select(r => r.Id));
         Assert.Equal(EmailDeliverabilityKind.RejectedAtSend, session.Recipients.Single(r => r.Id == 5).Deliverability);
         Assert.Equal([3], session.CautionDeliverabilityRecipients.Select(r => r.Id));
+    }
+
+    private sealed class Shown : List<string>, ITransientSuccessFeedback
+    {
+        public void ShowSuccess(string message, string? title = null) => Add(message);
     }
 }

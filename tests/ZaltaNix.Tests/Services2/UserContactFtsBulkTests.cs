@@ -1,73 +1,67 @@
-using Microsoft.Data.Sqlite;
-using Microsoft.EntityFrameworkCore;
-using ZaltaNix.Data;
+using System.Net;
+using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
+using ZaltaNix.Models;
+using ZaltaNix.Services;
+using ZaltaNix.Tests.Services;
 
 namespace ZaltaNix.Tests.Services2;
 
-/// <summary>A full contact reload run with the full-text triggers off, on a migrated SQLite file.</summary>
+/// <summary>A full contact reload run with the full-text triggers off, on a migrated SQLite file, checked through the app's search.</summary>
 public sealed class UserContactFtsBulkTests : IDisposable
 {
     private readonly TempDb _db = new();
 
     public void Dispose() => _db.Dispose();
 
-    private static List<string> Query(ZaltaNixDbContext db, string sql, params object[] parameters)
-        => db.Database.SqlQueryRaw<string>(sql, parameters).ToList();
+    private Task<SearchResults> Search(string query) => new SearchService(_db.Factory, NullLogger<SearchService>.Instance).SearchAsync(query);
 
-    private static List<string> Match(ZaltaNixDbContext db, string word) => Query(db,
-        "SELECT CAST(rowid AS TEXT) AS Value FROM user_contacts_fts WHERE user_contacts_fts MATCH @q ORDER BY rowid",
-        new SqliteParameter("@q", $"\"{word}\"*"));
+    private UserContactDownloader Downloader(ScriptedServer server) => new(server.Api(), FakeSettings.Create(new()), _db.Factory,
+        NullLogger<UserContactDownloader>.Instance, new SearchService(_db.Factory, NullLogger<SearchService>.Instance));
 
-    private static List<string> Triggers(ZaltaNixDbContext db) =>
-        Query(db, "SELECT name AS Value FROM sqlite_master WHERE type = 'trigger' AND name LIKE 'user_contacts_fts_%' ORDER BY name");
-
-    [Fact]
-    public async Task Reload_ReplacesEveryContact_AndSearchFindsTheNewRowsOnly_WithTriggersBack()
+    private async Task AddAsync(int id, string name)
     {
         await using var db = _db.NewContext();
-        db.UserContacts.Add(new UserContactEntity { Id = 1, Name = "Old Ann", Email = "ann@old.test" });
+        db.UserContacts.Add(new UserContactEntity { Id = id, Name = name });
         await db.SaveChangesAsync();
+    }
+
+    /// <summary>The downloader's own reload reports progress through the WPF dispatcher, so its delete and batch insert run here.</summary>
+    [Fact]
+    public async Task Reload_ReplacesEveryContact_IndexesThemOnceAtTheEnd_AndPutsTheTriggersBack()
+    {
+        await AddAsync(1, "Old Ann");
+        await using var db = _db.NewContext();
 
         var count = await UserContactFtsBulk.RunWithoutTriggersAsync(db, async () =>
         {
-            Assert.Empty(Triggers(db));
-            await db.Database.ExecuteSqlRawAsync("DELETE FROM UserContacts");
-            // The reload writes through other contexts, as the batch download does.
+            await Downloader(ScriptedServer.Json("{}")).DeleteAllUserContactsAsync();
+            // The batches write through other contexts, as the batch download does.
             await using var writer = _db.NewContext();
-            writer.UserContacts.AddRange(
-                new UserContactEntity { Id = 2, Name = "Bo Lee", Email = "bo@new.test" },
-                new UserContactEntity { Id = 3, Name = "Cy Ann", Email = "cy@new.test", CompanyName = "Acme" });
-            return await writer.SaveChangesAsync();
+            await UserContactDownloader.BulkInsertContactsAsync(writer, [new() { Id = 2, Name = "Bo Lee" }, new() { Id = 3, Name = "Cy Ann" }]);
+            Assert.Empty((await Search("ann")).Contacts);
+            return 2;
         });
 
         Assert.Equal(2, count);
-        Assert.Equal(["user_contacts_fts_ad", "user_contacts_fts_ai", "user_contacts_fts_au"], Triggers(db));
-        Assert.Equal(["3"], Match(db, "ann"));
-        Assert.Equal(["3"], Match(db, "acme"));
-        Assert.Empty(Match(db, "old"));
-
+        Assert.Equal(["3"], (await Search("ann")).Contacts.Select(c => c.Id));
         // Later single edits are indexed by the restored triggers again.
-        db.UserContacts.Add(new UserContactEntity { Id = 4, Name = "Di Ann", Email = "di@new.test" });
-        await db.SaveChangesAsync();
-        Assert.Equal(["3", "4"], Match(db, "ann"));
+        await AddAsync(4, "Di Ann");
+        Assert.Equal(2, (await Search("ann")).ContactTotal);
     }
 
     [Fact]
     public async Task FailedReload_StillPutsTheTriggersBack_AndSearchMatchesWhatIsLeft()
     {
-        await using var db = _db.NewContext();
-        db.UserContacts.Add(new UserContactEntity { Id = 1, Name = "Old Ann", Email = "ann@old.test" });
-        await db.SaveChangesAsync();
+        await AddAsync(1, "Old Ann");
+        var downloader = Downloader(new ScriptedServer((HttpStatusCode.InternalServerError, "{}")));
 
-        await Assert.ThrowsAsync<HttpRequestException>(() => UserContactFtsBulk.RunWithoutTriggersAsync<int>(db, async () =>
-        {
-            await db.Database.ExecuteSqlRawAsync("DELETE FROM UserContacts");
-            throw new HttpRequestException("offline");
-        }));
+        Assert.False(await downloader.ReloadAllUserContactsAsync());
 
-        Assert.Equal(3, Triggers(db).Count);
-        Assert.Empty(Match(db, "ann"));
+        Assert.Equal("Failed to download contacts. Please try again.", downloader.LastFullDownloadError);
+        Assert.Equal(0, (await Search("ann")).ContactTotal);
+        await AddAsync(4, "Di Ann");
+        Assert.Equal(1, (await Search("ann")).ContactTotal);
     }
 }

@@ -1,12 +1,8 @@
+using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
-using GenHTTP.Api.Content;
-using GenHTTP.Api.Infrastructure;
-using GenHTTP.Engine.Internal;
-using GenHTTP.Modules.Files;
-using GenHTTP.Modules.Functional;
-using GenHTTP.Modules.Layouting;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Helpers;
 using ZaltaNix.Services;
@@ -16,40 +12,53 @@ namespace ZaltaNix.Tests.Web;
 
 public class PresentationWebTests
 {
+    /// <summary>
+    /// The server's constructor asks App for the UI dispatcher, which loads WPF, so the server is made without it and
+    /// given the constructor's fields that starting and serving read: the id, content folder, logger, lock and secret.
+    /// </summary>
     [Fact]
-    public async Task LoopbackGuard_RefusesApiWithoutSecret_AcceptsHeaderQueryCookie_PassesFilesThrough()
+    public async Task Server_ServesTheContentCompressed_AndItsApiOnlyWithTheLoopbackSecret()
     {
         var content = Directory.CreateTempSubdirectory();
+        File.WriteAllText(Path.Combine(content.FullName, "index.html"), "<h1>Deck</h1>");
         File.WriteAllText(Path.Combine(content.FullName, "app.js"), "go();");
-        var secret = PresentationLoopbackAuth.CreateSecret();
-        var api = Inline.Create().Get("zaltanix/api/ping/:id", (string id) => new { id });
-        var files = Assets.From(content.FullName);
-        var (host, client) = await StartAsync(Layout.Create().Add(api).Add(files),
-            new PresentationLoopbackAuthBuilder(secret, NullLogger.Instance));
+        var server = Server(content.FullName);
+        Assert.True(await server.StartAsync());
+        var client = new HttpClient { BaseAddress = new Uri(server.BaseUrl) };
+        var secret = server.LoopbackSecret;
         try
         {
-            var refused = await client.GetAsync("/zaltanix/api/ping/7");
+            const string api = "/zaltanix/api?method=screenshot";
+            const string answer = "{\"message\":\"Screenshot is deprecated\"}";
+            var refused = await client.GetAsync(api);
             Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
             Assert.Equal("application/json", refused.Content.Headers.ContentType?.MediaType);
             Assert.Equal("{\"error\":\"unauthorized\"}", await refused.Content.ReadAsStringAsync());
-            Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/zaltanix/api/ping/7?ml_s=" + secret.ToLowerInvariant())).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync($"{api}&{PresentationLoopbackAuth.QueryName}={secret.ToLowerInvariant()}")).StatusCode);
 
-            var byHeader = new HttpRequestMessage(HttpMethod.Get, "/zaltanix/api/ping/7");
+            var byHeader = new HttpRequestMessage(HttpMethod.Get, api);
             byHeader.Headers.Add(PresentationLoopbackAuth.HeaderName, secret);
-            var byCookie = new HttpRequestMessage(HttpMethod.Get, "/zaltanix/api/ping/9");
+            var byCookie = new HttpRequestMessage(HttpMethod.Get, api);
             byCookie.Headers.Add("Cookie", $"other=1; {PresentationLoopbackAuth.CookieName}={secret}");
-            Assert.Equal("{\"id\":\"7\"}", await (await client.SendAsync(byHeader)).Content.ReadAsStringAsync());
-            Assert.Equal("{\"id\":\"8\"}", await client.GetStringAsync($"/zaltanix/api/ping/8?{PresentationLoopbackAuth.QueryName}={secret}"));
-            Assert.Equal("{\"id\":\"9\"}", await (await client.SendAsync(byCookie)).Content.ReadAsStringAsync());
+            Assert.Equal(answer, await (await client.SendAsync(byHeader)).Content.ReadAsStringAsync());
+            Assert.Equal(answer, await client.GetStringAsync($"{api}&{PresentationLoopbackAuth.QueryName}={secret}"));
+            Assert.Equal(answer, await (await client.SendAsync(byCookie)).Content.ReadAsStringAsync());
 
+            var index = new HttpRequestMessage(HttpMethod.Get, "/");
+            index.Headers.AcceptEncoding.ParseAdd("gzip");
+            var page = await client.SendAsync(index);
+            Assert.Equal("gzip", Assert.Single(page.Content.Headers.ContentEncoding));
+            using var unzipped = new StreamReader(new GZipStream(await page.Content.ReadAsStreamAsync(), CompressionMode.Decompress));
+            Assert.Equal("<h1>Deck</h1>", await unzipped.ReadToEndAsync());
             Assert.Equal("go();", await client.GetStringAsync("/app.js"));
         }
         finally
         {
             client.Dispose();
-            await host.StopAsync();
+            await server.StopAsync();
             content.Delete(true);
         }
+        Assert.False(server.IsRunning);
     }
 
     [Fact]
@@ -74,17 +83,15 @@ public class PresentationWebTests
         Assert.Null(none);
     }
 
-    private static async Task<(IServerHost Host, HttpClient Client)> StartAsync(IHandlerBuilder handler, params IConcernBuilder[] concerns)
+    private static PresentationWebServer Server(string contentDirectory)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-
-        var host = Host.Create().Handler(handler);
-        foreach (var concern in concerns)
-            host.Add(concern);
-        await host.Bind(IPAddress.Loopback, (ushort)port).StartAsync();
-        return (host, new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}") });
+        var server = (PresentationWebServer)RuntimeHelpers.GetUninitializedObject(typeof(PresentationWebServer));
+        foreach (var (field, value) in new (string, object)[]
+                 {
+                     ("_presentationId", 42), ("_contentDirectory", contentDirectory), ("_logger", NullLogger<PresentationWebServer>.Instance),
+                     ("_lifecycleLock", new object()), ("<LoopbackSecret>k__BackingField", PresentationLoopbackAuth.CreateSecret()),
+                 })
+            typeof(PresentationWebServer).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(server, value);
+        return server;
     }
 }
