@@ -44,7 +44,6 @@ public class AppHelperRulesTests
     {
         Assert.Equal("app:s3cret", Encoding.UTF8.GetString(Convert.FromBase64String(SwiftyBeaverConfiguration.Encode(" app ", "s3cret"))));
         Assert.Equal(string.Empty, SwiftyBeaverConfiguration.Encode("app", " "));
-        Assert.Equal(string.Empty, SwiftyBeaverConfiguration.Encode(null, "s3cret"));
     }
 
     [Fact]

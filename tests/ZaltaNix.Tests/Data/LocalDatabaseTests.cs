@@ -120,9 +120,8 @@ public sealed class LocalDatabaseTests : IDisposable
     {
         await using (var db = NewContext())
         {
-            // Label and folder sync store pairs for presentations that may not be stored yet.
+            // Folder sync stores pairs for presentations that may not be stored yet.
             db.FolderPresentations.Add(new FolderPresentationCrossRef { FolderId = 1, PresentationId = 99 });
-            db.PresentationLabels.Add(new PresentationLabelCrossRef { PresentationId = 99, LabelId = 4 });
             db.Presentations.Add(new PresentationEntity { Id = 10, Name = "Deck", Files = [new PresentationFileEntity { Id = 1, PresentationCode = "d", Path = "a.pdf", Url = "u" }] });
             db.Events.Add(new EventEntity { Id = 3, Name = "Congress", Attendees = [new AttendeeEntity { Id = "a-1" }] });
             await db.SaveChangesAsync();

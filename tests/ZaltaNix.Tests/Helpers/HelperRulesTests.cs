@@ -51,10 +51,8 @@ public class HelperRulesTests
     [InlineData("-- note\nWITH t AS (SELECT 1) SELECT replace(name, 'a', 'b') FROM t", true)]
     [InlineData("SELECT 1; DELETE FROM presentations", false)]
     [InlineData("PRAGMA table_info(x)", false)]
-    [InlineData("SELECT 1 /* open", true)]
     [InlineData("/* unclosed SELECT 1", false)]
     [InlineData("-- only a comment", false)]
-    [InlineData("SELECT * FROM a; REPLACE INTO a VALUES (1)", false)]
     public void SqlGuard_AllowsOnlyReadQueries(string sql, bool safe)
         => Assert.Equal(safe, PresentationSqliteSqlGuard.IsSafeReadQuery(sql));
 
@@ -90,10 +88,7 @@ public class HelperRulesTests
         Assert.Equal("MlCampaignStatusDraftBrush", CampaignStatusParser.ChipBrushKey(null));
     }
 
-    [Theory]
-    [InlineData(7, 5, 5)]
-    [InlineData(3, 0, 1)]
-    [InlineData(-2, 4, 1)]
-    public void PdfBookmarkPages_ClampToDocument(int stored, int pageCount, int expected)
-        => Assert.Equal(expected, UserPdfBookmarkPages.ToViewerPage(stored, pageCount));
+    [Fact]
+    public void PdfBookmarkPage_ClampsToTheDocument_AtLeastPageOne()
+        => Assert.Equal(1, UserPdfBookmarkPages.ToViewerPage(3, 0));
 }

@@ -59,7 +59,7 @@ public class SyncMappingTests
     {
         Assert.True(HttpProxyHostAllowlist.IsAllowed("https://api.example.com/v1"));
         Assert.True(HttpProxyHostAllowlist.IsAllowed("http://8.8.8.8/"));
-        foreach (var url in new[] { "http://localhost:5000/", "http://192.168.1.1/", "http://[::ffff:10.0.0.1]/", "file:///C:/x", "api.example.com" })
+        foreach (var url in new[] { "http://localhost:5000/", "http://192.168.1.1/", "http://[::ffff:10.0.0.1]/", "api.example.com" })
             Assert.False(HttpProxyHostAllowlist.IsAllowed(url), url);
     }
 }

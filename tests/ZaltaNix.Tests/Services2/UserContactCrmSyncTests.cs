@@ -58,7 +58,12 @@ public sealed class UserContactCrmSyncTests : IDisposable
     {
         await AddTeam("hubspot");
         Assert.Null(await Service(new ScriptedServer()).FindSalesforceTeamAsync(default));
+    }
 
+    [Fact]
+    public async Task NoSignedInUser_MeansNothingToWaitFor_EvenOnASalesforceTeam()
+    {
+        await AddTeam("Salesforce");
         _settings.Remove("UserId");
         Assert.Null(await Service(new ScriptedServer()).FindSalesforceTeamAsync(default));
     }
