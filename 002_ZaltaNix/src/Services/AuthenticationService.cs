@@ -284,8 +284,11 @@ ORDER BY name";
                     {
                         using var ftsCommand = connection.CreateCommand();
                         // Each FTS table is cleared on its own, so one that is missing does not
-                        // stop the others.
-                        ftsCommand.CommandText = $"INSERT INTO {ftsTable}({ftsTable}) VALUES('delete-all')";
+                        // stop the others. 'delete-all' takes only the external-content indexes;
+                        // attendees_fts and customers_fts hold their own rows.
+                        ftsCommand.CommandText = ftsTable is "attendees_fts" or "customers_fts"
+                            ? $"DELETE FROM {ftsTable}"
+                            : $"INSERT INTO {ftsTable}({ftsTable}) VALUES('delete-all')";
                         ftsCommand.ExecuteNonQuery();
                     }
                     catch

@@ -87,16 +87,19 @@ public sealed class SignInTests : IDisposable
         {
             db.Presentations.Add(new PresentationEntity { Id = 1, Name = "Cardiology" });
             db.UserContacts.Add(new UserContactEntity { Id = 2, Name = "Cardio Ann" });
+            db.Events.Add(new EventEntity { Id = 4, Name = "Congress", Attendees = [new AttendeeEntity { Id = "a-1", Company = "Cardio Labs" }] });
             await db.SaveChangesAsync();
         }
+        var search = new SearchService(_db.Factory, NullLogger<SearchService>.Instance);
+        await search.RebuildAttendeeFtsAsync();
 
         await auth.LogoutAsync();
 
         Assert.Equal(("/api/app/logout", "POST"), (server.Requests[^1].PathAndQuery, server.Requests[^1].Method.Method));
         Assert.False(_settings.ContainsKey("ApiToken"));
         Assert.False(auth.IsStartupSessionConfirmed || auth.WhenStartupSessionChecked.IsCompleted);
-        var found = await new SearchService(_db.Factory, NullLogger<SearchService>.Instance).SearchAsync("cardio");
-        Assert.Equal((0, 0), (found.PresentationTotal, found.ContactTotal));
+        var found = await search.SearchAsync("cardio");
+        Assert.Equal((0, 0, 0), (found.PresentationTotal, found.ContactTotal, found.AttendeeTotal));
         await using var check = _db.NewContext();
         Assert.Empty(check.Users);
     }
