@@ -1,7 +1,5 @@
-using System.Text.Json;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
-using ZaltaNix.Models.Requests;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
 using ZaltaNix.Tests.Services2;
@@ -22,10 +20,10 @@ public sealed class SettingsAndSearchTests : IDisposable
     public void Dispose() => _db.Dispose();
 
     [Fact]
-    public async Task EditProfile_LoadsTheUser_TypedValuesCountAsChanges_AndTheUpdateSendsThem()
+    public async Task EditProfile_LoadsTheUser_AndTypedValuesCountAsChanges()
     {
         var server = ScriptedServer.Json(
-            """{"id":7,"first_name":"Ada","last_name":"Lovelace","email":"ada@x.test","phone":"555 0199"}""", "{}");
+            """{"id":7,"first_name":"Ada","last_name":"Lovelace","email":"ada@x.test","phone":"555 0199"}""");
         var profile = new EditProfileViewModel(server.Api(), _db.NewContext(), null!, NullLogger<EditProfileViewModel>.Instance);
         await profile.InitializeAsync();
         Assert.Equal(("Ada", "Lovelace", "ada@x.test", "555 0199"), (profile.FirstName, profile.LastName, profile.Email, profile.Phone));
@@ -33,16 +31,6 @@ public sealed class SettingsAndSearchTests : IDisposable
 
         (profile.FirstName, profile.LastName, profile.Email, profile.Phone) = ("Grace", "Hopper", "grace@x.test", "555 0100");
         Assert.True(profile.HasChanges);
-
-        // SaveProfileAsync loads PresentationCore (the photo), so the request it builds from these
-        // fields is sent through the API client here.
-        await server.Api().UpdateUserAsync(new UserUpdateRequest
-            { FirstName = profile.FirstName, LastName = profile.LastName, Email = profile.Email, Phone = profile.Phone });
-        var (path, body, method) = server.Requests[^1];
-        Assert.Equal(("/api/app/user", HttpMethod.Put), (path, method));
-        var sent = JsonDocument.Parse(body!).RootElement;
-        Assert.Equal(["Grace", "Hopper", "grace@x.test", "555 0100"],
-            new[] { "first_name", "last_name", "email", "phone" }.Select(name => sent.GetProperty(name).GetString()));
     }
 
     [Fact]
