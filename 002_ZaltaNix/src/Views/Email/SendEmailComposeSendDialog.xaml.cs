@@ -4,6 +4,7 @@ using ZaltaNix.Contracts;
 using ZaltaNix.Helpers;
 using ZaltaNix.Models.EmailCompose;
 using ZaltaNix.Models.Requests;
+using ZaltaNix.Services;
 using ZaltaNix.ViewModels;
 
 namespace ZaltaNix.Views.Email;
@@ -52,13 +53,11 @@ public partial class SendEmailComposeSendDialog : FluentWindow
         }
         catch (SendEmailComposeCampaignPayload.BuildException ex)
         {
-            var dialogs = App.GetService<IAppDialogs>();
-            await dialogs.AlertAsync("Can't send", ex.Message);
+            await AppDialogs.ShowAlertOnHostAsync(DialogHost, "Can't send", ex.Message);
         }
         catch (Exception ex)
         {
-            var dialogs = App.GetService<IAppDialogs>();
-            await dialogs.AlertAsync("Can't send", ex.Message);
+            await AppDialogs.ShowAlertOnHostAsync(DialogHost, "Can't send", ex.Message);
         }
     }
 }

@@ -62,7 +62,7 @@ public partial class AddToEmailListDialog : FluentWindow
         }
         catch (Exception ex)
         {
-            await App.GetService<ZaltaNix.Contracts.IAppDialogs>().AlertAsync(
+            await AppDialogs.ShowAlertOnHostAsync(DialogHost,
                 "Email Lists",
                 ex.Message);
         }
@@ -126,7 +126,7 @@ public partial class AddToEmailListDialog : FluentWindow
         // reconnect.
         if (!_emailLists.IsOnline)
         {
-            await App.GetService<ZaltaNix.Contracts.IAppDialogs>().AlertAsync(
+            await AppDialogs.ShowAlertOnHostAsync(DialogHost,
                 "Offline",
                 "Connect to the internet to change list membership.");
             return;
@@ -143,7 +143,7 @@ public partial class AddToEmailListDialog : FluentWindow
         }
         catch (Exception ex)
         {
-            await App.GetService<ZaltaNix.Contracts.IAppDialogs>().AlertAsync(
+            await AppDialogs.ShowAlertOnHostAsync(DialogHost,
                 "Add to Email List",
                 ex.Message);
             // On failure the dialog stays open with the selection intact, and Add is enabled again
