@@ -36,7 +36,9 @@ public class StartupTests
                 new SqliteConnectionStringBuilder(db.Database.GetConnectionString()).DataSource);
             using var provider = services.BuildServiceProvider();
             provider.GetRequiredService<ILoggerFactory>().CreateLogger("Startup").LogInformation("started");
-            await Task.Delay(TimeSpan.FromSeconds(1));
+            // The writer thread saves in the background; disposing the provider then drains what else it queued.
+            for (var wait = 0; wait < 300 && !db.LogEntries.Any(); wait++)
+                await Task.Delay(100);
         }
 
         using var check = temp.NewContext();
