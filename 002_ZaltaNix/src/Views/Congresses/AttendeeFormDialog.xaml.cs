@@ -5,6 +5,7 @@ using ZaltaNix.Contracts;
 using ZaltaNix.Data;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
+using ZaltaNix.Localization;
 using ZaltaNix.Services;
 using ZaltaNix.ViewModels;
 using Microsoft.EntityFrameworkCore;
@@ -477,7 +478,8 @@ public partial class AttendeeFormDialog : FluentWindow
 
     private async void Delete_Click(object sender, RoutedEventArgs e)
     {
-        var confirmed = await App.GetService<IAppDialogs>().ConfirmDeleteAttendeeAsync();
+        var confirmed = await AppDialogs.ShowConfirmOnHostAsync(DialogHost, Strings.Dialog_DeleteAttendee_Title,
+            Strings.Dialog_DeleteAttendee_Message, Strings.Common_Delete, Strings.Common_Cancel, destructive: true);
         if (!confirmed) return;
 
         // The row is deleted as AttendeeDetailPage deletes it; the dialog then closes with

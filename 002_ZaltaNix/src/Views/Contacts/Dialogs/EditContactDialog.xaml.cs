@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using ZaltaNix.Data.Entities;
-using ZaltaNix.Contracts;
+using ZaltaNix.Localization;
+using ZaltaNix.Services;
 using ZaltaNix.ViewModels;
 using Wpf.Ui.Controls;
 
@@ -53,11 +54,12 @@ public partial class EditContactDialog : FluentWindow
 
     private async void Delete_Click(object sender, System.Windows.RoutedEventArgs e)
     {
-        var dialogs = App.GetService<IAppDialogs>();
-        var confirmed = await dialogs.ConfirmAsync(
+        var confirmed = await AppDialogs.ShowConfirmOnHostAsync(
+            DialogHost,
             "Delete Contact",
             "Delete this contact? This cannot be undone.",
             "Delete",
+            Strings.Common_Cancel,
             destructive: true);
         if (!confirmed)
         {
@@ -89,11 +91,12 @@ public partial class EditContactDialog : FluentWindow
         // The close has to be cancelled before the first await, because WPF reads e.Cancel as soon
         // as the handler yields; once discard is confirmed, the dialog calls Close again itself.
         e.Cancel = true;
-        var dialogs = App.GetService<IAppDialogs>();
-        var discard = await dialogs.ConfirmAsync(
+        var discard = await AppDialogs.ShowConfirmOnHostAsync(
+            DialogHost,
             "Discard Changes",
             "You have unsaved changes. Are you sure you want to discard them?",
             "Discard",
+            Strings.Common_Cancel,
             destructive: true);
         if (!discard)
         {
