@@ -632,6 +632,7 @@ public sealed class UserContactDataService
             }
 
             _logger.LogInformation("Contact deleted successfully: {Id}", id);
+            ContactUpdated?.Invoke(this, id);
             return true;
         }
         catch (Exception ex)

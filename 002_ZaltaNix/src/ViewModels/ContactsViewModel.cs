@@ -500,6 +500,9 @@ public sealed partial class ContactsViewModel : BaseViewModel
                 pageSize: PageSize,
                 includeEmailableCount: includeEmailable,
                 ct);
+            // A create, edit or delete refreshes through this search, so the store's count is read
+            // again for the empty state.
+            await UpdateTotalContactsCountAsync();
 
             // The query may ignore the token, so a search superseded while awaiting must stop here
             // and not overwrite the newer results.

@@ -1,5 +1,7 @@
 using System.Text.Json;
 using Microsoft.Extensions.Logging.Abstractions;
+using ZaltaNix.Contracts;
+using ZaltaNix.Contracts.Api;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
 using ZaltaNix.Tests.Services2;
@@ -14,15 +16,16 @@ public sealed class ContactFormTests : IDisposable
 
     public void Dispose() => _db.Dispose();
 
-    private UserContactFormViewModel Form(ScriptedServer server)
+    private readonly ISettingsService _settings = FakeSettings.Create(new() { ["UserId"] = 5, ["TeamId"] = 7 });
+
+    private UserContactFormViewModel Form(ScriptedServer server, UserContactDataService? contacts = null)
     {
-        var settings = FakeSettings.Create(new() { ["UserId"] = 5, ["TeamId"] = 7 });
         var api = server.Api();
         return new UserContactFormViewModel(
-            new UserContactDataService(api, settings, _db.Factory, NullLogger<UserContactDataService>.Instance),
-            new TeamCapabilitiesService(_db.Factory, settings, NullLogger<TeamCapabilitiesService>.Instance),
+            contacts ?? new UserContactDataService(api, _settings, _db.Factory, NullLogger<UserContactDataService>.Instance),
+            new TeamCapabilitiesService(_db.Factory, _settings, NullLogger<TeamCapabilitiesService>.Instance),
             NullLogger<UserContactFormViewModel>.Instance,
-            new ContactSalutationService(api, settings, _db.Factory, NullLogger<ContactSalutationService>.Instance));
+            new ContactSalutationService(api, _settings, _db.Factory, NullLogger<ContactSalutationService>.Instance));
     }
 
     [Fact]
@@ -65,5 +68,42 @@ public sealed class ContactFormTests : IDisposable
 
         Assert.Equal(("First name is required.", true), (form.ApiError, form.HasApiError));
         Assert.Empty(server.Requests);
+    }
+
+    [Fact]
+    public async Task FirstContact_LeavesTheEmptyList_ThenDeleteSendsDelete_DropsTheRow_AndRaisesContactUpdated()
+    {
+        var server = ScriptedServer.Json(
+            """{"id":41,"user_id":5,"team_id":7,"status":"Active","first_name":"Ann","last_name":"Lee","email":"ann@acme.test"}""", "");
+        var contacts = new UserContactDataService(server.Api(), _settings, _db.Factory, NullLogger<UserContactDataService>.Instance);
+        var offline = new FixedConnectivity(false);
+        var list = new ContactsViewModel(contacts,
+            new UserContactDownloader(server.Api(), _settings, _db.Factory, NullLogger<UserContactDownloader>.Instance, new SearchService(_db.Factory, NullLogger<SearchService>.Instance)),
+            _settings, new TeamCapabilitiesService(_db.Factory, _settings, NullLogger<TeamCapabilitiesService>.Instance), offline,
+            new EmailListDataService(server.Api(), _db.Factory, offline, NullLogger<EmailListDataService>.Instance),
+            new UserContactSearchFilterService(server.Api(), _settings, _db.Factory, NullLogger<UserContactSearchFilterService>.Instance), null!, null!,
+            new UserContactCrmSyncService(server.Api<IUserContactCrmSyncApi>(), _db.Factory, _settings, NullLogger<UserContactCrmSyncService>.Instance),
+            NullLogger<ContactsViewModel>.Instance);
+        List<int> updated = [];
+        contacts.ContactUpdated += (_, id) => updated.Add(id);
+        await list.InitializeAsync();
+        Assert.True(list.ShowEmptyState);
+
+        var create = Form(server, contacts);
+        await create.InitializeAsync(null);
+        (create.FirstName, create.LastName, create.Email) = ("Ann", "Lee", "ann@acme.test");
+        Assert.True(await create.SaveContactAsync(), create.ApiError);
+        // ContactsPage answers ContactUpdated with this search.
+        await list.SearchContactsCommand.ExecuteAsync(null);
+        Assert.Equal((1, true), (list.TotalContactsCount, list.ShowContactList));
+
+        var edit = Form(server, contacts);
+        await edit.InitializeAsync(create.SavedContact);
+        Assert.True(await edit.DeleteContactAsync(), edit.ApiError);
+
+        Assert.Equal(("/api/user/user-contacts/41", HttpMethod.Delete), (server.Requests[^1].PathAndQuery, server.Requests[^1].Method));
+        Assert.Equal([41, 41], updated);
+        await using var db = _db.NewContext();
+        Assert.Empty(db.UserContacts);
     }
 }
