@@ -110,13 +110,13 @@ public class FormQuestionData
 
             FormQuestionType.Matrix or FormQuestionType.Matrixdropdown
                 => new FormQuestionConfiguration.Matrix(
-                    Columns: json["columns"]?.AsArray().Select(c => c?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty).ToList() ?? [],
+                    Columns: json["columns"]?.AsArray().Select(c => (c as JsonObject)?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty).ToList() ?? [],
                     Rows: ParseChoices(json["rows"]),
                     ChoiceItems: ParseChoices(json["choices"])),
 
             FormQuestionType.Matrixdynamic
                 => new FormQuestionConfiguration.Matrixdynamic(
-                    Columns: json["columns"]?.AsArray().Select(c => c?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty).ToList() ?? [],
+                    Columns: json["columns"]?.AsArray().Select(c => (c as JsonObject)?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty).ToList() ?? [],
                     RowCount: json["rowCount"]?.GetValue<int>() ?? 2),
 
             FormQuestionType.Slider
@@ -148,8 +148,8 @@ public class FormQuestionData
         return node.AsArray().Select(c =>
         {
             // Tries the object form first, then treats the element itself as a string.
-            var value = c?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty;
-            var text = c?["text"]?.GetValue<string>() ?? value;
+            var value = (c as JsonObject)?["value"]?.GetValue<string>() ?? c?.GetValue<string>() ?? string.Empty;
+            var text = (c as JsonObject)?["text"]?.GetValue<string>() ?? value;
             return new FormChoiceData(value, text);
         }).ToList();
     }

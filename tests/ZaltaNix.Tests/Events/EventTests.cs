@@ -41,6 +41,26 @@ public sealed class EventTests : IDisposable
     }
 
     [Fact]
+    public void FormDefinition_TakesPlainStringAndObjectChoices_WithTheirValuesAndTexts()
+    {
+        var form = FormData.FromJson(9, "Qualify", """
+            {"pages":[{"name":"p1","elements":[
+              {"type":"radiogroup","name":"plain","choices":["Yes","No"]},
+              {"type":"checkbox","name":"objects","choices":[{"value":"a","text":"Alpha"},{"value":"b"}]},
+              {"type":"matrix","name":"grid","columns":["Low","High"],"rows":["Price"]}]}]}
+            """);
+
+        var questions = Assert.Single(form!.Pages).Questions;
+        Assert.Equal([new FormChoiceData("Yes", "Yes"), new FormChoiceData("No", "No")],
+            Assert.IsType<FormQuestionConfiguration.Choices>(questions[0].Configuration).Items);
+        Assert.Equal([new FormChoiceData("a", "Alpha"), new FormChoiceData("b", "b")],
+            Assert.IsType<FormQuestionConfiguration.Choices>(questions[1].Configuration).Items);
+        var grid = Assert.IsType<FormQuestionConfiguration.Matrix>(questions[2].Configuration);
+        Assert.Equal(["Low", "High"], grid.Columns);
+        Assert.Equal([new FormChoiceData("Price", "Price")], grid.Rows);
+    }
+
+    [Fact]
     public async Task FormSubmit_CachesTheResponseUnderItsEvent_WhereTheSummaryReadsIt()
     {
         var form = FormData.FromJson(9, "Qualify", """{"pages":[{"name":"p1","elements":[{"type":"text","name":"interest"}]}]}""")!;
