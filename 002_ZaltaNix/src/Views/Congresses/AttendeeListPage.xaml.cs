@@ -20,8 +20,6 @@ namespace ZaltaNix.Views.Congresses;
 /// </summary>
 public partial class AttendeeListPage : Page
 {
-    private bool _responsesBound;
-
     public AttendeeListViewModel ViewModel { get; }
 
     public AttendeeListPage()
@@ -96,9 +94,6 @@ public partial class AttendeeListPage : Page
     private async void ResponsesSegment_Click(object sender, RoutedEventArgs e)
     {
         ViewModel.SelectedSegment = EventListSegment.Responses;
-        if (_responsesBound)
-            return;
-        _responsesBound = true;
         try
         {
             await ResponsesPanel.BindAsync(ViewModel.Event);
