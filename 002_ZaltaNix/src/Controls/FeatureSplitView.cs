@@ -48,6 +48,9 @@ public sealed class FeatureSplitView : Grid
     private readonly Frame _detailFrame;
     private readonly EmptyStatePanel _emptyDetail;
     private Page? _currentDetail;
+    private bool _drainAfterNavigation;
+    private bool _syncAfterNavigation;
+    private Action<Page?>? _afterBack;
     /// <summary>
     /// Last finite, positive height this view was measured or sized at; used in place of an
     /// infinite height constraint.
@@ -183,6 +186,24 @@ public sealed class FeatureSplitView : Grid
         SetColumn(detailHost, 2);
         Children.Add(detailHost);
 
+        _detailFrame.Navigated += (_, e) =>
+        {
+            if (_drainAfterNavigation)
+            {
+                _drainAfterNavigation = false;
+                DrainJournal();
+            }
+            if (_syncAfterNavigation)
+            {
+                _syncAfterNavigation = false;
+                _currentDetail = e.Content as Page;
+                _emptyDetail.Visibility = _currentDetail is null ? Visibility.Visible : Visibility.Collapsed;
+                var afterBack = _afterBack;
+                _afterBack = null;
+                afterBack?.Invoke(_currentDetail);
+            }
+        };
+
         Loaded += (_, _) => ApplyListColumnMetrics();
         // Only positive heights are kept, so a collapsed pass never replaces a usable pinned
         // height with zero.
@@ -234,13 +255,14 @@ public sealed class FeatureSplitView : Grid
     }
 
     /// <summary>
-    /// Replaces the detail and empties the back journal first, so CanGoBack is false afterwards and
-    /// TryGoBack returns false.
+    /// Replaces the detail and empties the back journal once the navigation completes, so CanGoBack
+    /// is then false and TryGoBack returns false.
     /// </summary>
     public void ShowDetail(Page page, string? detail = null)
     {
         ArgumentNullException.ThrowIfNull(page);
         DrainJournal();
+        _drainAfterNavigation = true;
         _currentDetail = page;
         _emptyDetail.Visibility = Visibility.Collapsed;
         NavigationLog.To(page.GetType(), detail);
@@ -265,16 +287,17 @@ public sealed class FeatureSplitView : Grid
             _detailFrame.Navigate(page);
     }
 
-    public bool TryGoBack()
+    /// <param name="afterBack">Runs with the page shown once the back navigation completes.</param>
+    public bool TryGoBack(Action<Page?>? afterBack = null)
     {
         if (!_detailFrame.CanGoBack)
             return false;
 
-        // Content is read straight after GoBack; if the journal entry holds no Page, the empty
-        // panel is shown again.
+        // Content is read once the back navigation completes; if the journal entry holds no Page,
+        // the empty panel is shown again.
+        _syncAfterNavigation = true;
+        _afterBack = afterBack;
         _detailFrame.GoBack();
-        _currentDetail = _detailFrame.Content as Page;
-        _emptyDetail.Visibility = _currentDetail is null ? Visibility.Visible : Visibility.Collapsed;
         return true;
     }
 
@@ -285,6 +308,9 @@ public sealed class FeatureSplitView : Grid
     public void ClearDetail()
     {
         DrainJournal();
+        // Clearing navigates too, journaling the old page; drained once that completes. With no
+        // content there is no navigation, so no flag is left behind.
+        _drainAfterNavigation = _detailFrame.Content is not null;
         _currentDetail = null;
         _detailFrame.Content = null;
         _emptyDetail.Visibility = Visibility.Visible;

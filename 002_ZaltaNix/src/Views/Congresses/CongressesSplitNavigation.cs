@@ -42,13 +42,13 @@ internal static class CongressesSplitNavigation
     public static bool TryGoBackAndRefreshList(DependencyObject from)
     {
         var split = FindSplit(from);
-        if (split is null || !split.TryGoBack()) return false;
-
-        // Refresh the list so its rows reflect changes made on the popped page.
-        if (split.CurrentDetail is AttendeeListPage list)
-            _ = list.ViewModel.LoadAttendeesAsync();
-
-        return true;
+        // Refresh the list so its rows reflect changes made on the popped page; back navigation
+        // is asynchronous, so the shown page is known only once it completes.
+        return split is not null && split.TryGoBack(page =>
+        {
+            if (page is AttendeeListPage list)
+                _ = list.ViewModel.LoadAttendeesAsync();
+        });
     }
 
     /// <summary>
