@@ -21,7 +21,8 @@ public static class ApiValidationMessages
             if (!TryGetErrors(doc.RootElement, out var errors))
             {
                 // A message that is an array contributes only its first non-blank string.
-                var flat = doc.RootElement.TryGetProperty("message", out var mEl) ? FirstText(mEl) : null;
+                var flat = doc.RootElement.ValueKind == JsonValueKind.Object &&
+                           doc.RootElement.TryGetProperty("message", out var mEl) ? FirstText(mEl) : null;
                 return !string.IsNullOrWhiteSpace(flat) ? [flat] : [];
             }
 
@@ -45,7 +46,8 @@ public static class ApiValidationMessages
             using var doc = JsonDocument.Parse(json);
             if (!TryGetErrors(doc.RootElement, out var errors))
             {
-                var flat = doc.RootElement.TryGetProperty("message", out var mEl) ? FirstText(mEl) : null;
+                var flat = doc.RootElement.ValueKind == JsonValueKind.Object &&
+                           doc.RootElement.TryGetProperty("message", out var mEl) ? FirstText(mEl) : null;
                 return new FieldRead(null, !string.IsNullOrWhiteSpace(flat) ? [flat] : []);
             }
 
