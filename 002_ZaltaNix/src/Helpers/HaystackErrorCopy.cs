@@ -122,7 +122,8 @@ public static class HaystackErrorCopy
             using var doc = JsonDocument.Parse(json);
             // Also covers a root that is not an object: TryGetProperty throws
             // InvalidOperationException there, which the JsonException catch does not handle.
-            if (!doc.RootElement.TryGetProperty("errors", out var errors) ||
+            if (doc.RootElement.ValueKind != JsonValueKind.Object ||
+                !doc.RootElement.TryGetProperty("errors", out var errors) ||
                 errors.ValueKind != JsonValueKind.Object)
                 return TryApiMessage(json);
 
