@@ -81,7 +81,7 @@ internal sealed class OpenTelemetryExporterDiagnostics : EventListener
         try
         {
             if (!string.IsNullOrEmpty(eventData.Message) && eventData.Payload.Count > 0)
-                return string.Format(eventData.Message, eventData.Payload.ToArray());
+                return string.Format(eventData.Message, eventData.Payload.Select(v => (object)Redact(v)).ToArray());
         }
         catch
         {
