@@ -27,13 +27,20 @@ public sealed class PlaylistPlayback
     /// </summary>
     public int CurrentId { get; }
 
-    /// <summary>Where <see cref="CurrentId"/> first sits in <see cref="PresentationIds"/>, or null.</summary>
+    private int? Position { get; init; }
+
+    /// <summary>Where <see cref="CurrentId"/> sits in <see cref="PresentationIds"/>, or null.</summary>
     public int? CurrentIndex
     {
         get
         {
-            // Duplicates are allowed, so the first occurrence is used, e.g. ids [4, 7, 4] with
-            // current 4 give index 0.
+            if (Position is { } position)
+            {
+                return position;
+            }
+
+            // Duplicates are allowed, so without a known position the first occurrence is used,
+            // e.g. ids [4, 7, 4] with current 4 give index 0.
             for (int i = 0; i < PresentationIds.Count; i++)
             {
                 if (PresentationIds[i] == CurrentId)
@@ -109,10 +116,43 @@ public sealed class PlaylistPlayback
     /// This session moved to <paramref name="presentationId"/>, or null when the playlist
     /// does not contain it.
     /// </summary>
-    public PlaylistPlayback? MovingTo(int presentationId) =>
+    /// <param name="index">
+    /// The slot stepped to, e.g. <see cref="CurrentIndex"/> + 1 for next; it decides which copy of a
+    /// repeated id is meant.
+    /// </param>
+    public PlaylistPlayback? MovingTo(int presentationId, int? index = null) =>
         Contains(PresentationIds, presentationId)
             ? new PlaylistPlayback(LocalId, PresentationIds, presentationId)
+            {
+                Position = index is >= 0 && index < PresentationIds.Count && PresentationIds[index.Value] == presentationId
+                    ? index
+                    : PositionFor(presentationId)
+            }
             : null;
+
+    private int? PositionFor(int presentationId)
+    {
+        // Without a slot, moving to the id already playing keeps the current copy.
+        if (presentationId == CurrentId)
+        {
+            return CurrentIndex;
+        }
+
+        if (CurrentIndex is { } index)
+        {
+            if (index + 1 < PresentationIds.Count && PresentationIds[index + 1] == presentationId)
+            {
+                return index + 1;
+            }
+
+            if (index > 0 && PresentationIds[index - 1] == presentationId)
+            {
+                return index - 1;
+            }
+        }
+
+        return null;
+    }
 
     /// <summary>
     /// The stored value, trimmed, when it is a D-form GUID in any letter case; otherwise null.

@@ -466,14 +466,21 @@ public sealed class PresentationOpenService
     /// A playable item replaces the host's content in place; everything else falls back to a
     /// normal open, which focuses an existing window.
     /// </summary>
-    public async Task AdvancePlaylistAsync(PresentationViewerWindow window, int presentationId)
+    public async Task AdvancePlaylistAsync(PresentationViewerWindow window, int presentationId, int? index = null)
     {
         ArgumentNullException.ThrowIfNull(window);
 
-        PlaylistPlayback? playback = window.Playlist?.MovingTo(presentationId);
-        // Moving to the item already showing does nothing.
-        if (playback is null || presentationId == window.Playlist?.CurrentId)
+        PlaylistPlayback? playback = window.Playlist?.MovingTo(presentationId, index);
+        if (playback is null)
         {
+            return;
+        }
+
+        // Moving to the item already showing reloads nothing; a repeated copy only moves the position.
+        if (presentationId == window.Playlist?.CurrentId)
+        {
+            if (playback.CurrentIndex != window.Playlist.CurrentIndex)
+                window.AttachPlaylist(playback);
             return;
         }
 

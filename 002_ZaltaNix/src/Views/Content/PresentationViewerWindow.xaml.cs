@@ -176,7 +176,7 @@ public sealed partial class PresentationViewerWindow : FluentWindow
     {
         if (Playlist?.PreviousId is { } previous)
         {
-            App.GetService<PresentationOpenService>().AdvancePlaylistAsync(this, previous);
+            App.GetService<PresentationOpenService>().AdvancePlaylistAsync(this, previous, Playlist.CurrentIndex - 1);
         }
     }
 
@@ -184,7 +184,7 @@ public sealed partial class PresentationViewerWindow : FluentWindow
     {
         if (Playlist?.NextId is { } next)
         {
-            App.GetService<PresentationOpenService>().AdvancePlaylistAsync(this, next);
+            App.GetService<PresentationOpenService>().AdvancePlaylistAsync(this, next, Playlist.CurrentIndex + 1);
         }
     }
 
