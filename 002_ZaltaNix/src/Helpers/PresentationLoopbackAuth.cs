@@ -75,7 +75,7 @@ internal static class PresentationLoopbackAuth
         + "  if (typeof origFetch==='function'){\r\n"
         + "    window.fetch=function(input,init){\r\n"
         + "      init=init||{};\r\n"
-        + "      var headers=new Headers(init.headers||{});\r\n"
+        + "      var headers=new Headers(init.headers||(input&&typeof input!=='string'&&input.headers)||{});\r\n"
         + "      var url=typeof input==='string'?input:(input&&input.url)||'';\r\n"
         + "      if (String(url).indexOf('/zaltanix/api')!==-1)\r\n"
         + "        headers.set('X-ML-LOOPBACK',s);\r\n"
