@@ -2,6 +2,7 @@ namespace ZaltaNix.Helpers;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 
@@ -146,7 +147,7 @@ public static class PresentationSearchAnalytics
     public static string Iso8601FromMilliseconds(long ms)
     {
         var dto = DateTimeOffset.FromUnixTimeMilliseconds(ms).ToUniversalTime();
-        return dto.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+        return dto.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
     }
 
     public sealed class OpenFromSearchContext
