@@ -26,11 +26,23 @@ public static class PresentationUpdateStaging
         if (string.IsNullOrWhiteSpace(code))
         {
             // An id fallback keeps codeless packs in their own folder. A supplied code is used
-            // unchanged.
+            // as a single folder name, with separator and invalid characters replaced.
             return presentationId.ToString();
         }
 
-        return code;
+        string key = code;
+        foreach (char invalid in Path.GetInvalidFileNameChars())
+        {
+            key = key.Replace(invalid, '_');
+        }
+
+        key = key.Replace(Path.DirectorySeparatorChar, '_').Replace(Path.AltDirectorySeparatorChar, '_');
+        if (key.Trim('.').Length == 0)
+        {
+            return presentationId.ToString();
+        }
+
+        return key;
     }
 
     /// <summary>Root directory that holds all staging trees.</summary>
