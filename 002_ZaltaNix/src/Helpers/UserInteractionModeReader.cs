@@ -42,8 +42,18 @@ public static class UserInteractionModeReader
             // Copied into a local because GetForWindow takes the IID by ref and a static readonly
             // field cannot be passed that way.
             var iid = IidUiViewSettings;
-            var viewSettings = settings.GetForWindow(hwnd, ref iid) as UIViewSettings;
-            return viewSettings is not null && viewSettings.UserInteractionMode == UserInteractionMode.Touch;
+            var ptr = settings.GetForWindow(hwnd, ref iid);
+            if (ptr == IntPtr.Zero)
+                return false;
+            try
+            {
+                var viewSettings = UIViewSettings.FromAbi(ptr);
+                return viewSettings is not null && viewSettings.UserInteractionMode == UserInteractionMode.Touch;
+            }
+            finally
+            {
+                Marshal.Release(ptr);
+            }
         }
         catch
         {
@@ -75,10 +85,14 @@ public static class UserInteractionModeReader
 
     [ComImport]
     [Guid("3694dbf9-8f68-44be-8ff5-195c98ede8a6")]
-    [InterfaceType(ComInterfaceType.InterfaceIsIInspectable)]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     private interface IUIViewSettingsInterop
     {
-        [return: MarshalAs(UnmanagedType.IInspectable)]
-        object GetForWindow(nint hwnd, [In] ref Guid iid);
+        // IInspectable slots; present only to keep the vtable layout.
+        void GetIids();
+        void GetRuntimeClassName();
+        void GetTrustLevel();
+
+        nint GetForWindow(nint hwnd, [In] ref Guid iid);
     }
 }
