@@ -105,11 +105,23 @@ public static class VisibleIfEvaluator
     {
         var depth = 0;
         var inBrace = false;
+        var quote = '\0';
         // The scan stops at Length - op.Length, so an operator at the very end is never found.
         // Unbalanced ')' makes depth negative and hides the operators that follow.
         for (var i = 0; i <= expr.Length - op.Length; i++)
         {
             var c = expr[i];
+            if (quote != '\0')
+            {
+                if (c == quote) quote = '\0';
+                continue;
+            }
+            if (!inBrace && (c == '\'' || c == '"') &&
+                (i == 0 || char.IsWhiteSpace(expr[i - 1]) || expr[i - 1] == '=' || expr[i - 1] == '>'))
+            {
+                quote = c;
+                continue;
+            }
             if (c == '(') depth++;
             else if (c == ')') depth--;
             else if (c == '{') inBrace = true;
