@@ -48,7 +48,9 @@ public readonly struct WebPresentationNavigationPolicy(string localServerUrl)
         var decision = Decision(url);
         return decision is
             WebPresentationNavigationKind.AllowInWebView or
-            WebPresentationNavigationKind.OpenBrowser;
+            WebPresentationNavigationKind.OpenBrowser ||
+            (decision is WebPresentationNavigationKind.OpenPdf &&
+             IsRemoteWebsite(url.IsAbsoluteUri ? url.AbsoluteUri : url.OriginalString));
     }
 
     public static bool HasPdfPath(Uri url)
