@@ -395,6 +395,9 @@ public sealed class SendEmailComposeDraft
             return;
         }
 
+        AttachedLists = [];
+        PrefillListId = null;
+
         // Preserve names already resolved from suggestions so the chip list keeps the
         // right labels when the user navigates back through the wizard.
         var existingById = Recipients.ToDictionary(r => r.Id);
