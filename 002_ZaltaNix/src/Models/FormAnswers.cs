@@ -231,13 +231,16 @@ public class FormAnswers
             _storage[questionName] = grid;
         }
 
-        // The row dictionary is created on first use; clearing the last cell leaves an empty row
-        // dictionary, so the question still counts as answered while the grid has any row key.
+        // The row dictionary is created on first use; clearing the last cell removes the row
+        // dictionary again, so the question counts as answered only while a row holds a value.
         if (!grid.ContainsKey(row))
             grid[row] = [];
 
         if (string.IsNullOrEmpty(value))
+        {
             grid[row].Remove(column);
+            if (grid[row].Count == 0) grid.Remove(row);
+        }
         else
             grid[row][column] = value;
     }
