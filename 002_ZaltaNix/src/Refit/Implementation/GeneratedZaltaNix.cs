@@ -123,7 +123,7 @@ namespace Refit.Implementation
             {
                 this.Client = client;
                 // Every method reads _settings on its first line and dereferences it right away.
-                this._settings = settings;
+                this._settings = settings ?? new global::Refit.RefitSettings();
             }
 
             /// <inheritdoc />
