@@ -56,12 +56,12 @@ public sealed class AppNotificationService : ObservableObject
         if (_dbFactory is null) return;
         try
         {
-            await using var db = await _dbFactory.CreateDbContextAsync(ct).ConfigureAwait(false);
+            await using var db = await _dbFactory.CreateDbContextAsync(ct);
             // Newest first, matching Add which inserts at index 0.
             var entries = await db.AppNotifications.AsNoTracking()
                 .OrderByDescending(n => n.CreatedAtUtc)
                 .Take(MaxStored)
-                .ToListAsync(ct).ConfigureAwait(false);
+                .ToListAsync(ct);
 
             // Loading replaces the in-memory list, so anything added before LoadAsync is dropped
             // from view though it may still be in the DB.
