@@ -126,7 +126,7 @@ public sealed class CameraPreviewSession : IAsyncDisposable
             try
             {
                 // Bounded wait so a blocked native Read cannot hang shutdown; after the timeout
-                // the capture is disposed regardless.
+                // the capture is disposed once the abandoned loop has exited.
                 await loop.WaitAsync(TimeSpan.FromSeconds(2)).ConfigureAwait(false);
             }
             catch
@@ -134,6 +134,9 @@ public sealed class CameraPreviewSession : IAsyncDisposable
                 // Loop is wedged inside a long native Read() — give up cleanly so the caller
                 // can still release the camera later. The abandoned loop will exit on its next
                 // IsCancellationRequested check or when Read() returns.
+                var abandonedCapture = _capture;
+                _capture = null;
+                _ = loop.ContinueWith(_ => abandonedCapture?.Dispose(), TaskScheduler.Default);
             }
         }
 
