@@ -337,8 +337,8 @@ public sealed class CrmDataService
         var startAt = await GetSyncWatermarkAsync(db, objectName);
         string? minId = null;
         int total = 0;
-        // Cancellation ends the loop quietly instead of throwing, and the watermark below is still
-        // advanced. Any records not yet fetched stay behind the new watermark until a cache reset.
+        // Cancellation ends the loop quietly instead of throwing. The watermark below then stays
+        // where it was, so records not yet fetched are requested again on the next sync.
         while (total < PageMax && !ct.IsCancellationRequested)
         {
             var batch = await fetchPage(minId, startAt);
@@ -351,8 +351,9 @@ public sealed class CrmDataService
         }
 
         // The watermark advances even when zero rows arrive or the PageMax cap cut the fetch
-        // short.
-        await SetSyncWatermarkAsync(db, objectName, syncAt);
+        // short, but not when cancellation did.
+        if (!ct.IsCancellationRequested)
+            await SetSyncWatermarkAsync(db, objectName, syncAt);
         return total;
     }
 
@@ -387,7 +388,8 @@ public sealed class CrmDataService
             onBatchSaved?.Invoke(batch.Count);
         }
 
-        await SetSyncWatermarkAsync(db, watermark, syncAt);
+        if (!ct.IsCancellationRequested)
+            await SetSyncWatermarkAsync(db, watermark, syncAt);
         return total;
     }
 
@@ -584,11 +586,10 @@ public sealed class CrmDataService
 
         if (!string.IsNullOrWhiteSpace(query))
         {
-            // The index is asked for offset + limit hits only. TotalCount is therefore capped by
-            // that figure rather than by every match. For example, offset 50 and limit 50 count at
-            // most 100 matches.
-            var ftsIds = await FtSearchCustomersAsync(db, query, limit + offset, ct);
-            q = q.Where(c => ftsIds.Contains(c.Id));
+            // The index is asked for every hit, so TotalCount counts all matches and each page is
+            // cut from the same sorted set. The ids go as one parameter, however many there are.
+            var ftsIds = await FtSearchCustomersAsync(db, query, int.MaxValue, ct);
+            q = q.Where(c => EF.Parameter(ftsIds).Contains(c.Id));
         }
 
         var total = await q.CountAsync(ct);
@@ -745,9 +746,9 @@ public sealed class CrmDataService
 
     private static async Task SetCurrentCustomerInContextAsync(ZaltaNixDbContext db, CustomerEntity customer, CancellationToken ct)
     {
-        // Clears every current flag in SQL first. That is what makes the selection single, because
-        // the flag is then set on just this customer.
-        await db.Customers.Where(c => c.IsCurrent)
+        // Clears every other current flag in SQL first. That is what makes the selection single,
+        // because the flag is then set on just this customer.
+        await db.Customers.Where(c => c.IsCurrent && c.Id != customer.Id)
             .ExecuteUpdateAsync(s => s.SetProperty(c => c.IsCurrent, false), ct);
         customer.IsCurrent = true;
         customer.LastUsedAt = DateTime.UtcNow;
