@@ -149,6 +149,10 @@ public sealed class PlaylistEditor
         await using var tx = await db.Database.BeginTransactionAsync(ct);
 
         var playlist = await RequirePersonalAsync(db, localId, ct);
+        await db.PlaylistPresentations
+            .Where(p => p.PlaylistId == localId)
+            .ExecuteDeleteAsync(ct);
+        db.Playlists.Remove(playlist);
         db.PlaylistPendingEdits.Add(Edit(localId, "delete", new PlaylistPendingEditPayload { PlaylistUuid = playlist.Uuid }));
         await db.SaveChangesAsync(ct);
         await tx.CommitAsync(ct);
@@ -239,7 +243,10 @@ public sealed class PlaylistEditor
         }
         else
         {
-            entries[from].OrderColumn = newIndex;
+            for (var i = 0; i < entries.Count; i++)
+            {
+                entries[i].OrderColumn = i;
+            }
         }
 
         // The edit records newIndex exactly as passed in.
