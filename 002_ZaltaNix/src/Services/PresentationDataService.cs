@@ -1553,6 +1553,7 @@ public sealed class PresentationDataService : IPresentationCatalogQueries
                         }
                     }
 
+                    db.ChangeTracker.DetectChanges();
                     _ = await db.SaveChangesAsync();
                 }
                 finally
