@@ -197,7 +197,7 @@ public sealed class PresentationDownloadService : IPresentationDownloadService
     public static string GetRelativePath(PresentationFileEntity file)
     {
         var manifestPath = file.Path?.Replace('\\', '/').Trim().TrimStart('/');
-        if (!string.IsNullOrEmpty(manifestPath) && !manifestPath.Contains("..", StringComparison.Ordinal))
+        if (!string.IsNullOrEmpty(manifestPath) && !manifestPath.Contains("..", StringComparison.Ordinal) && !Path.IsPathRooted(manifestPath))
             return manifestPath.Replace('/', Path.DirectorySeparatorChar);
 
         var url = file.Url ?? string.Empty;
