@@ -428,7 +428,7 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
 				model = Environment.MachineName,
 				isTablet = false,
 				isPhone = false,
-				isDesktop = false,
+				isDesktop = true,
 				isTV = false
 			},
 			orientation = SystemParameters.PrimaryScreenWidth >=
