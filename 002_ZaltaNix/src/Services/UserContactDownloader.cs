@@ -82,9 +82,8 @@ public sealed partial class UserContactDownloader : ObservableObject
     /// </summary>
     public async Task<bool> ReloadAllUserContactsAsync(IProgress<int>? progress = null)
     {
-        // Only one full reload may run at a time. An incremental update that is already running is
-        // not checked here.
-        if (IsDownloadingUserContacts)
+        // Only one full reload may run at a time, and not while an incremental update is running.
+        if (IsDownloadingUserContacts || IsUpdatingUserContacts)
         {
             _logger.LogWarning("Download already in progress");
             return false;
@@ -219,9 +218,9 @@ public sealed partial class UserContactDownloader : ObservableObject
             // was dropped.
             ReportDownloadedCount(downloaded, isFullDownload, progress, force: true);
 
-            // If every batch failed while the server reported contacts, the watermark stays put
-            // and the next incremental run retries the same range.
-            if (ShouldAdvanceSyncStamp(serverTotal, downloaded))
+            // If any batch failed, the watermark stays put and the next incremental run retries
+            // the same range.
+            if (failedBatches == 0 && ShouldAdvanceSyncStamp(serverTotal, downloaded))
                 await _settings.SetUserContactsSyncedAtAsync(syncStartedAt);
 
             // Fire-and-forget: the rebuild is not awaited and its exceptions are not observed
