@@ -245,7 +245,7 @@ public sealed partial class AttendeeFormViewModel : BaseViewModel
                     ["zip"] = TrimToNull(PostalCode) ?? string.Empty,
                     ["country"] = TrimToNull(Country) ?? string.Empty,
                 };
-                await _contactScanner.ResolveAsync(scanId, editedFields).ConfigureAwait(false);
+                await _contactScanner.ResolveAsync(scanId, editedFields);
             }
             catch (Exception ex)
             {
