@@ -29,7 +29,7 @@ public sealed partial class BulkDownloadItemViewModel : ObservableObject
     };
 
     /// <summary>
-    /// SortOrder also depends on Status but is not raised here, so bindings to it will not refresh
+    /// SortOrder also depends on Status and is raised here, so bindings to it refresh
     /// on status changes.
     /// </summary>
     partial void OnStatusChanged(BulkItemStatus value)
@@ -38,6 +38,7 @@ public sealed partial class BulkDownloadItemViewModel : ObservableObject
         OnPropertyChanged(nameof(IsDownloading));
         OnPropertyChanged(nameof(IsCompleted));
         OnPropertyChanged(nameof(IsFailed));
+        OnPropertyChanged(nameof(SortOrder));
     }
 
     [ObservableProperty] private string _name = string.Empty;
