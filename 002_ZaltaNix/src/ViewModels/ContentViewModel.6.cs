@@ -30,6 +30,8 @@ public sealed partial class ContentViewModel : BaseViewModel
         public bool Wrote { get; set; }
     }
 
+    private int _refreshGeneration;
+
     /// <summary>
     /// preferRebindOnly marks a quiet refresh over data already on screen. clearSearch drops any
     /// active search first.
@@ -42,6 +44,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         // The log scope id is captured before any await so timing and error logs name the scope
         // that was asked for, even if navigation changes it mid-load.
         var scopeId = CurrentFolder?.Id ?? CurrentSpecialFolderId ?? -1;
+        var generation = ++_refreshGeneration;
         if (!IsPlaylistScope)
             _playlistLibraryCurrent = false;
 
@@ -97,6 +100,9 @@ public sealed partial class ContentViewModel : BaseViewModel
 
                 queryMs = queryTimer.ElapsedMilliseconds;
 
+                if (generation != _refreshGeneration)
+                    return;
+
                 _allPresentations = presentations;
                 // Folders are cleared because every query branch returns presentations only.
                 _allFolders = [];
@@ -115,6 +121,9 @@ public sealed partial class ContentViewModel : BaseViewModel
                     await RefreshLabelsAsync();
                     labelsMs = labelsTimer.ElapsedMilliseconds;
                 }
+
+                if (generation != _refreshGeneration)
+                    return;
 
                 var uiTimer = System.Diagnostics.Stopwatch.StartNew();
                 // Bound collections and breadcrumbs must change on the UI thread. Running them as
@@ -139,7 +148,8 @@ public sealed partial class ContentViewModel : BaseViewModel
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error loading content scope {Id}", scopeId);
-                SetError("Failed to load content.");
+                if (generation == _refreshGeneration)
+                    SetError("Failed to load content.");
             }
         }
         finally
