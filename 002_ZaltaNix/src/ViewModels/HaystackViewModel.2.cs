@@ -31,7 +31,9 @@ public sealed partial class HaystackViewModel : BaseViewModel
         nameof(ShowHistoryList),
         nameof(ShowHistoryEmpty),
         nameof(CanAsk),
-        nameof(CanClear))]
+        nameof(CanClear),
+        nameof(ShowNoAnswerGuidance),
+        nameof(IsCompleteMiss))]
     [NotifyCanExecuteChangedFor(
         nameof(AskQuestionCommand),
         nameof(ResetFormCommand))]
@@ -289,9 +291,9 @@ public sealed partial class HaystackViewModel : BaseViewModel
         }
 
         IsLoadingHistory = true;
+        var scope = HistoryShowTeam ? "all" : "mine";
         try
         {
-            var scope = HistoryShowTeam ? "all" : "mine";
             var items = await _api.GetHaystackHistoryAsync(scope, "desc", 50);
             // A null result is treated as an empty history.
             _historyRaw = items ?? new List<HaystackResponse>();
@@ -308,6 +310,12 @@ public sealed partial class HaystackViewModel : BaseViewModel
         finally
         {
             IsLoadingHistory = false;
+        }
+
+        // A scope switch made while this load ran was skipped above, so it is loaded now.
+        if (scope != (HistoryShowTeam ? "all" : "mine"))
+        {
+            await LoadHistoryAsync();
         }
     }
 
