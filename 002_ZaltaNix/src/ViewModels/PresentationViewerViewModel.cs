@@ -23,6 +23,7 @@ public sealed partial class PresentationViewerViewModel : BaseViewModel
     private string? _sessionId;
     private PresentationWebServer? _webServer;
     private IPresentationWebServerDelegate? _pendingDelegate;
+    private int _closeCount;
 
     public IPresentationWebServerDelegate? WebServerDelegate
     {
@@ -252,6 +253,7 @@ public sealed partial class PresentationViewerViewModel : BaseViewModel
         // Cleared before stopping the server so work that finishes during shutdown skips session
         // logging.
         _sessionId = null;
+        _closeCount++;
         if (_webServer != null)
         {
             await _webServer.StopAsync();
@@ -396,6 +398,7 @@ public sealed partial class PresentationViewerViewModel : BaseViewModel
 
     private async Task LoadHtmlAsync(PresentationEntity presentation, PresentationFileEntity? file)
     {
+        var closeCount = _closeCount;
         // An external URL bypasses downloading and the local server entirely.
         if (!string.IsNullOrEmpty(presentation.ExternalUrl))
         {
@@ -462,6 +465,12 @@ public sealed partial class PresentationViewerViewModel : BaseViewModel
 
         if (await server.StartAsync())
         {
+            if (closeCount != _closeCount)
+            {
+                await server.StopAsync();
+                server.Dispose();
+                return;
+            }
             _webServer = server;
             LoopbackSecret = server.LoopbackSecret;
             if (_pendingDelegate != null)
