@@ -156,6 +156,12 @@ public abstract partial class SendEmailComposeMultiSelectPickerViewModel : BaseV
 
     protected void ReplaceCatalog(IEnumerable<SendEmailComposeMultiSelectItem> items)
     {
+        HashSet<int> previousIds = new(_catalog.Count);
+        foreach (SendEmailComposeMultiSelectItem item in _catalog)
+        {
+            previousIds.Add(item.Id);
+        }
+
         _catalog.Clear();
         _catalog.AddRange(items);
 
@@ -165,10 +171,10 @@ public abstract partial class SendEmailComposeMultiSelectPickerViewModel : BaseV
             catalogIds.Add(item.Id);
         }
 
-        // Drops selected ids that the refreshed catalog no longer contains, so SelectedCount and
-        // the confirm button only count items the user can see or find. Ids kept for fallback must
+        // Drops selected ids that the refreshed catalog no longer contains; ids that no catalog has
+        // held yet (such as an initial selection) are kept. Ids kept for fallback must
         // be resolved from the initial list in ResolveSelected.
-        SelectedIds.IntersectWith(catalogIds);
+        SelectedIds.RemoveWhere(id => previousIds.Contains(id) && !catalogIds.Contains(id));
     }
 
     /// <summary>
