@@ -1176,6 +1176,10 @@ public sealed partial class SendEmailComposeViewModel : BaseViewModel
         Session.ResetAfterSend();
         // The flag is set so that the cleared draft is not refilled from the prefill of this open.
         _didHydratePrefill = true;
+        _previewCts?.Cancel();
+        _previewCts?.Dispose();
+        _previewCts = null;
+        Interlocked.Increment(ref _previewGeneration);
         LastRender = null;
         PreviewHtml = null;
         HasPreviewHtml = false;
