@@ -193,6 +193,9 @@ public sealed partial class SentEmailDetailViewModel : BaseViewModel
             // A blank body counts as loaded and shows the unavailable notice rather than retrying.
             _didLoadContent = true;
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+        }
         catch (Exception ex)
         {
             _logger.LogWarning(ex, "Raw HTML load failed for {Id}", _messageId);
@@ -204,6 +207,10 @@ public sealed partial class SentEmailDetailViewModel : BaseViewModel
         {
             IsLoadingHtml = false;
         }
+
+        // A superseded load leaves content unloaded; the current load fetches it instead.
+        if (!_didLoadContent && ct.IsCancellationRequested && _loadCts is { IsCancellationRequested: false } current)
+            await LoadHtmlAsync(current.Token);
     }
 
     public async Task LoadHistoryAsync(CancellationToken ct = default, bool force = false)
