@@ -67,6 +67,10 @@ public partial class CrmCustomersPage : Page
 
     private async void OnPageLoaded(object sender, RoutedEventArgs e)
     {
+        ViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+        ViewModel.PropertyChanged += OnViewModelPropertyChanged;
+        ViewModel.ConnectCrmRequested -= OnConnectCrmRequested;
+        ViewModel.ConnectCrmRequested += OnConnectCrmRequested;
         // The array is filled on Loaded rather than in the constructor, and until then it is
         // empty, so a SelectedScope change before Loaded updates no buttons.
         _scopeButtons = [ScopeAll, ScopeAccounts, ScopeHcps, ScopeContacts, ScopeRecent, ScopeSelected];
