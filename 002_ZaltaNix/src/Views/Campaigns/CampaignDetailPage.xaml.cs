@@ -66,12 +66,18 @@ namespace ZaltaNix.Views.Campaigns
     /// Loading is driven from Loaded, so the view model is initialized only once the page is in the
     /// visual tree; the seed lets it show list data before any fetch.
     /// </summary>
-    private async void OnLoaded(object sender, RoutedEventArgs e) =>
+    private async void OnLoaded(object sender, RoutedEventArgs e)
+    {
+      ViewModel.PropertyChanged -= OnVmPropertyChanged;
+      ViewModel.PropertyChanged += OnVmPropertyChanged;
+      Unloaded -= OnUnloaded;
+      Unloaded += OnUnloaded;
       await ViewModel.InitializeAsync(CampaignId, _seed).ConfigureAwait(true);
+    }
 
     /// <summary>
     /// Detaching here ends the page's subscription to the view model; the handler also removes
-    /// itself, so a later Unloaded does not run it again.
+    /// itself, and the next Loaded attaches both again.
     /// </summary>
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
