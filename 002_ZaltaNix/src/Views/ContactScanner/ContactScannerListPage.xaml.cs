@@ -31,6 +31,10 @@ public partial class ContactScannerListPage : Page
 
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
+        ViewModel.PropertyChanged -= _listChanged;
+        ViewModel.PropertyChanged += _listChanged;
+        Unloaded -= OnUnloaded;
+        Unloaded += OnUnloaded;
         ScreenTracker.SetScreen("contact_scanner");
         await ViewModel.InitializeAsync();
         UpdateFilterChrome();
