@@ -62,6 +62,17 @@ public partial class ContactsPage : Page
 
         Loaded += async (_, _) =>
         {
+            // OnUnloaded removes these and itself; a page shown again (journal back) re-adds them.
+            _contactService.ContactUpdated -= _contactUpdatedHandler;
+            _contactService.ContactUpdated += _contactUpdatedHandler;
+            _presentations.TeamChanged -= OnTeamChanged;
+            _presentations.TeamChanged += OnTeamChanged;
+            _teamSwitch.StateChanged -= OnTeamSwitchState;
+            _teamSwitch.StateChanged += OnTeamSwitchState;
+            ViewModel.PropertyChanged -= _selectModeHandler;
+            ViewModel.PropertyChanged += _selectModeHandler;
+            Unloaded -= OnUnloaded;
+            Unloaded += OnUnloaded;
             await ViewModel.InitializeAsync();
             // Runs after InitializeAsync so the list's selection mode matches the view model's
             // IsSelectMode before anything is shown.
@@ -70,6 +81,8 @@ public partial class ContactsPage : Page
         };
         Unloaded += OnUnloaded;
         _contactService.ContactUpdated += _contactUpdatedHandler;
+        _presentations.TeamChanged += OnTeamChanged;
+        _teamSwitch.StateChanged += OnTeamSwitchState;
         // Kept in a field for the same reason as _contactUpdatedHandler: OnUnloaded must remove
         // this exact instance.
         _selectModeHandler = (_, e) =>
