@@ -489,6 +489,18 @@ public sealed partial class ContentViewModel : BaseViewModel
         _downloadOverlayIds.Clear();
     }
 
+    /// <summary>
+    /// Hooks the service events again that <see cref="Detach"/> removed, for a page that is shown
+    /// again; each is removed first, so the first load does not add them twice.
+    /// </summary>
+    public void Attach()
+    {
+        _orchestrator.StateChanged -= OnOrchestratorStateChanged;
+        _orchestrator.StateChanged += OnOrchestratorStateChanged;
+        _dataService.RecentlyUpdatedCleared -= OnRecentlyUpdatedCleared;
+        _dataService.RecentlyUpdatedCleared += OnRecentlyUpdatedCleared;
+    }
+
     public static int ComputeGridColumns(double availableWidth)
     {
         // NaN, infinity and zero widths happen before layout runs; at least one column is always

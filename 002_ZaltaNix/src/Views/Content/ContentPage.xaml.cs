@@ -705,6 +705,13 @@ namespace ZaltaNix.Views.Content
                 _playlists.LibraryChanged += OnPlaylistLibraryChanged;
             }
 
+            if (ViewModel != null)
+            {
+                ViewModel.Attach();
+                ViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+                ViewModel.PropertyChanged += OnViewModelPropertyChanged;
+            }
+
             try
             {
                 // The perf snapshot and auto sync run only after the initial load finishes without
