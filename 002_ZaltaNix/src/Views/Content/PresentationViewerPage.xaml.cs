@@ -135,7 +135,9 @@ public sealed partial class PresentationViewerPage : Page, IPresentationWebServe
                 view = video;
                 break;
             case ViewerContentType.Image:
-                view = new ImagePresentationView(ViewModel.LocalFilePath!);
+                var image = new ImagePresentationView(ViewModel.LocalFilePath!);
+                image.Failed += OnViewFailed;
+                view = image;
                 break;
             case ViewerContentType.Office:
                 // When the native app can open the file, the Office prompt offers it instead of

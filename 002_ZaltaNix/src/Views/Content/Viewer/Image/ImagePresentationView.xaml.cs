@@ -22,9 +22,8 @@ public partial class ImagePresentationView : UserControl
         }
         catch (Exception ex)
         {
-            // Raised during construction, so only handlers attached before this point would see
-            // it.
-            Failed?.Invoke(this, ex.Message);
+            // Raised after construction returns, so handlers attached by the caller see it.
+            Dispatcher.BeginInvoke(new Action(() => Failed?.Invoke(this, ex.Message)));
         }
     }
 
