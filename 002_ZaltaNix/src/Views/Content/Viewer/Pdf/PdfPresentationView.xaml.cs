@@ -60,7 +60,14 @@ public sealed partial class PdfPresentationView
 
         _viewModel.PropertyChanged += ViewModel_PropertyChanged;
         PdfViewer.AnnotationAddedByUser += PdfViewer_AnnotationAddedByUser;
-        Loaded += (_, _) => _ = OpenDocumentAsync();
+        Loaded += (_, _) =>
+        {
+            _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+            PdfViewer.AnnotationAddedByUser -= PdfViewer_AnnotationAddedByUser;
+            PdfViewer.AnnotationAddedByUser += PdfViewer_AnnotationAddedByUser;
+            _ = OpenDocumentAsync();
+        };
         Unloaded += OnUnloaded;
     }
 
