@@ -167,8 +167,9 @@ public partial class WebPresentationView : UserControl
         // Document-start shim that replaces window.localStorage with an in-memory Map kept in step
         // with the local server. It seeds the Map from native storage, then lets prefetched
         // entries overwrite it. Native keys absent from the prefetch are posted to the server and
-        // removed natively only after the post succeeds. Native storage is then cleared, so reads
-        // never wait on the network. Writes update the Map first and post in the background, with
+        // removed natively only after the post succeeds. Native keys already in the prefetch are
+        // then removed natively; reads never wait on the network, since they are served from the
+        // Map. Writes update the Map first and post in the background, with
         // failures ignored.
         await AddDocumentCreatedScriptAsync("""
 (function() {
@@ -190,6 +191,7 @@ public partial class WebPresentationView : UserControl
         store.set(prefetch[j].key, prefetch[j].value);
     }
     var prefetchKeys = new Set(prefetch.map(function(e) { return e.key; }));
+    var syncedKeys = [];
     for (var m = 0; m < nativeLen; m++) {
         var nk = _nativeKey(m);
         if (nk !== null && !prefetchKeys.has(nk)) {
@@ -198,11 +200,15 @@ public partial class WebPresentationView : UserControl
                     method: 'POST',
                     headers: { 'Content-Type': 'application/json' },
                     body: JSON.stringify({ key: key, value: val })
-                }).then(function() { try { _nativeRemoveItem(key); } catch(e) {} }).catch(function() {});
+                }).then(function(r) { if (r.ok) { try { _nativeRemoveItem(key); } catch(e) {} } }).catch(function() {});
             })(nk, _nativeGetItem(nk));
+        } else if (nk !== null) {
+            syncedKeys.push(nk);
         }
     }
-    try { _nativeClear(); } catch(e) {}
+    for (var s = 0; s < syncedKeys.length; s++) {
+        try { _nativeRemoveItem(syncedKeys[s]); } catch(e) {}
+    }
     var proxy = {
         getItem: function(key) { return store.has(String(key)) ? store.get(String(key)) : null; },
         setItem: function(key, value) {
@@ -217,10 +223,12 @@ public partial class WebPresentationView : UserControl
         removeItem: function(key) {
             var k = String(key);
             store.delete(k);
+            try { _nativeRemoveItem(k); } catch(e) {}
             fetch(BASE_URL + '/item?key=' + encodeURIComponent(k), { method: 'DELETE' }).catch(function() {});
         },
         clear: function() {
             store.clear();
+            try { _nativeClear(); } catch(e) {}
             fetch(BASE_URL, { method: 'DELETE' }).catch(function() {});
         },
         get length() { return store.size; },
