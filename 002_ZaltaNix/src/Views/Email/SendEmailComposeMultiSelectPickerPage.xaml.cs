@@ -64,6 +64,10 @@ public partial class SendEmailComposeMultiSelectPickerPage : Page
         _listViewport?.Dispose();
         // The viewport cap reports the available width to the view model so the cards fit the page.
         _listViewport = ListViewportCap.Attach(this, PickerViewport, PickerGrid, ViewModel.UpdateLayoutForWidth);
+        ViewModel.RequestCancel -= CloseEditor;
+        ViewModel.RequestCancel += CloseEditor;
+        ViewModel.RequestConfirm -= OnConfirm;
+        ViewModel.RequestConfirm += OnConfirm;
         await ViewModel.InitializeAsync();
     }
 
