@@ -30,6 +30,10 @@ public partial class SendEmailComposeTemplatesPage : Page
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
         ScreenTracker.SetScreen("email");
+        ViewModel.RequestClose -= CloseEditor;
+        ViewModel.RequestClose += CloseEditor;
+        ViewModel.RequestShowDetails -= OnRequestShowDetails;
+        ViewModel.RequestShowDetails += OnRequestShowDetails;
         // Disposes any earlier viewport handle first, because Loaded can fire again after
         // Unloaded, and attaching twice would leave two handlers.
         _listViewport?.Dispose();
@@ -41,8 +45,8 @@ public partial class SendEmailComposeTemplatesPage : Page
     {
         _listViewport?.Dispose();
         _listViewport = null;
-        // The handlers are removed on unload, yet the constructor is the only place that adds
-        // them, so once unloaded and reloaded this page no longer gets close or details requests.
+        // The handlers are removed on unload and added again in OnLoaded, so once unloaded and
+        // reloaded this page still gets close or details requests.
         ViewModel.RequestClose -= CloseEditor;
         ViewModel.RequestShowDetails -= OnRequestShowDetails;
         ViewModel.CancelPendingWork();
