@@ -152,10 +152,11 @@ public partial class EmailListDetailPage : System.Windows.Controls.Page
     // false they are swallowed.
     try
     {
-      if (ViewModel.DeleteListCommand.CanExecute(null))
-        await ViewModel.DeleteListCommand.ExecuteAsync(null);
+      if (!ViewModel.DeleteListCommand.CanExecute(null))
+        return;
+      await ViewModel.DeleteListCommand.ExecuteAsync(null);
 
-      // The host is told even when CanExecute refused the delete.
+      // A failed delete throws (the view model rethrows), so the host is told only after success.
       if (_host is not null)
         await _host.OnDeleted();
     }
