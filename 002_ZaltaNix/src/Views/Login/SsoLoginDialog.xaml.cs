@@ -88,8 +88,8 @@ public partial class SsoLoginDialog : FluentWindow
 		var query = uri[(queryStart + 1)..];
 		foreach (var param in query.Split('&'))
 		{
-			// A value containing '=' splits into more than two parts and is skipped.
-			var parts = param.Split('=');
+			// Only the first '=' separates name from value, so a value may itself contain '='.
+			var parts = param.Split('=', 2);
 			if (parts.Length == 2 && parts[0].Equals("token", StringComparison.OrdinalIgnoreCase))
 			{
 				return Uri.UnescapeDataString(parts[1]);
