@@ -51,6 +51,10 @@ public sealed partial class MessagingPage : Page
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
         ScreenTracker.SetScreen("messaging");
+        ViewModel.PropertyChanged -= _listChanged;
+        ViewModel.PropertyChanged += _listChanged;
+        Unloaded -= OnUnloaded;
+        Unloaded += OnUnloaded;
         await ViewModel.InitializeAsync();
         SyncDetailPane();
 
