@@ -204,6 +204,12 @@ public partial class NewConversationDialog : FluentWindow
             DialogResult = true;
             Close();
         }
+        catch (Exception ex)
+        {
+            ErrorBar.Message = UserFacingNetworkMessage.ForFailure(
+                ex, "Could not start a conversation. Check your connection and try again.");
+            ErrorBar.IsOpen = true;
+        }
         finally
         {
             LoadingRing.Visibility = Visibility.Collapsed;
