@@ -45,6 +45,10 @@ public partial class SentEmailsPage : Page
     /// </summary>
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
+        ViewModel.PropertyChanged -= _listChanged;
+        ViewModel.PropertyChanged += _listChanged;
+        Unloaded -= OnUnloaded;
+        Unloaded += OnUnloaded;
         await ViewModel.InitializeAsync();
         ApplyFilterButtonChrome();
         if (ViewModel.SelectedMessage is null) ShowEmptyDetail();
