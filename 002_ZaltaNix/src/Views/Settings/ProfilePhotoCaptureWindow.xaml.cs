@@ -25,10 +25,11 @@ public sealed partial class ProfilePhotoCaptureWindow : FluentWindow
     {
         // The session reports preview frames through the dispatcher, so OnPreviewFrame can touch
         // Preview directly.
-        _camera = new CameraPreviewSession(Dispatcher, OnPreviewFrame, 20);
+        var camera = new CameraPreviewSession(Dispatcher, OnPreviewFrame, 20);
+        _camera = camera;
         // On success the window stays on the live preview; on failure Capture is disabled and the
         // session released.
-        if (await _camera.StartAsync(0, 1280, 720))
+        if (await camera.StartAsync(0, 1280, 720) || _camera != camera)
             return;
 
         UnavailablePanel.Visibility = Visibility.Visible;
