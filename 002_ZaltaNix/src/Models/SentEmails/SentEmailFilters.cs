@@ -285,8 +285,8 @@ public sealed class SentEmailFilters
         var request = new SentEmailSearchRequest
         {
             SenderId = SenderId,
-            StartAt = StartDate?.ToString("yyyy-MM-dd"),
-            EndAt = EndDate?.ToString("yyyy-MM-dd"),
+            StartAt = StartDate?.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
+            EndAt = EndDate?.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
             Status = Status is { } statusFilter ? SentEmailStatusParser.ToApiValue(statusFilter) : null,
             Recipient = Trim(Recipient),
             Subject = Trim(Subject),
