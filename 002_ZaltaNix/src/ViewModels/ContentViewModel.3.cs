@@ -215,7 +215,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         // A blank code is skipped, so the id key is always tried and a whitespace key is never
         // combined into the path.
         if (!string.IsNullOrWhiteSpace(presentation.Code))
-            yield return presentation.Code;
+            yield return PresentationUpdateStaging.PackKey(presentation.Code, presentation.Id);
         yield return presentation.Id.ToString();
     }
 
