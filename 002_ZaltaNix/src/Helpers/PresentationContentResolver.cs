@@ -99,7 +99,7 @@ public static class PresentationContentResolver
     {
         ArgumentNullException.ThrowIfNull(presentation);
         var main = Normalize(presentation.MainPath);
-        if (main.Length == 0 || string.IsNullOrEmpty(presentationsDir) || main.Split('/').Contains(".."))
+        if (main.Length == 0 || string.IsNullOrEmpty(presentationsDir) || main.Split('/').Contains("..") || Path.IsPathRooted(main))
             return null;
         return Path.Combine(presentationsDir, main.Replace('/', Path.DirectorySeparatorChar));
     }
@@ -114,7 +114,7 @@ public static class PresentationContentResolver
             return null;
 
         var main = Normalize(mainPath);
-        if (main.Length > 0 && !main.Split('/').Contains(".."))
+        if (main.Length > 0 && !main.Split('/').Contains("..") && !Path.IsPathRooted(main))
         {
             var full = Path.Combine(presentationsDir, main.Replace('/', Path.DirectorySeparatorChar));
             if (File.Exists(full))
