@@ -48,6 +48,10 @@ namespace ZaltaNix.Views.Campaigns
 
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
+      ViewModel.PropertyChanged -= _listChanged;
+      ViewModel.PropertyChanged += _listChanged;
+      Unloaded -= OnUnloaded;
+      Unloaded += OnUnloaded;
       // Detail sync waits for the first load, so the pane reflects the loaded selection and empty
       // state.
       await ViewModel.InitializeAsync().ConfigureAwait(true);

@@ -47,6 +47,10 @@ public partial class EmailListsPage : Page
         Loaded += async (_, _) =>
         {
             ScreenTracker.SetScreen("email_lists");
+            ViewModel.PropertyChanged -= _emptyCopyHandler;
+            ViewModel.PropertyChanged += _emptyCopyHandler;
+            Unloaded -= OnUnloaded;
+            Unloaded += OnUnloaded;
             await ViewModel.InitializeAsync();
             // Runs after initialization so the pane reflects the loaded lists rather than the
             // empty state before loading.
