@@ -24,6 +24,18 @@ public class AppHelperRulesTests
     }
 
     [Fact]
+    public void ValidationMessages_OfABodyThatIsAnArray_AreEmpty()
+    {
+        const string body = """["Name is required"]""";
+
+        Assert.Empty(ApiValidationMessages.Read(body));
+        var field = ApiValidationMessages.ReadField(body, "name");
+        Assert.Null(field.Field);
+        Assert.Empty(field.Others);
+        Assert.Null(HaystackErrorCopy.FirstValidationMessage(body));
+    }
+
+    [Fact]
     public async Task CrmQueryBridge_KeepsServerMeaning_NetworkIs503_RestIs500()
     {
         Assert.Equal(401, CrmQueryBridge.MapException(await Api(HttpStatusCode.Forbidden, "{\"message\":\"expired\"}")).Status);
