@@ -1,3 +1,4 @@
+using System.Globalization;
 using ZaltaNix.Helpers;
 using ZaltaNix.Helpers.Logging;
 using ZaltaNix.Models.Campaigns;
@@ -86,6 +87,25 @@ public class HelperRulesTests
         Assert.False(CampaignStatusParser.CanCancel(CampaignStatus.Sent));
         Assert.True(CampaignStatusParser.CanDelete(CampaignStatus.Canceled));
         Assert.Equal("MlCampaignStatusDraftBrush", CampaignStatusParser.ChipBrushKey(null));
+    }
+
+    [Fact]
+    public void PackKey_OfACodeWithASlash_IsOneFolderName()
+        => Assert.Equal("Q1_2024", PresentationUpdateStaging.PackKey("Q1/2024", 5));
+
+    [Fact]
+    public void SearchAnalyticsStamp_IsGregorianIso8601_UnderAThaiCulture()
+    {
+        var previous = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            Assert.Equal("2025-03-04T05:06:07.008Z", PresentationSearchAnalytics.Iso8601FromMilliseconds(1741064767008));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = previous;
+        }
     }
 
     [Fact]
