@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Models.SentEmails;
@@ -27,6 +28,22 @@ public class SentEmailsServiceTests
         Assert.False(request.TryGetProperty("campaign_id", out _));
         Assert.Equal([41, 40], page.Data.Select(m => m.Id));
         Assert.Equal(("c2", (int?)3), (page.NextCursor, page.Total));
+    }
+
+    [Fact]
+    public void DateFilters_AreSentAsGregorianDates_UnderAThaiCulture()
+    {
+        var previous = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            var request = new SentEmailFilters { StartDate = new DateOnly(2025, 3, 4), EndDate = new DateOnly(2025, 3, 9) }.ToSearchRequest(null);
+            Assert.Equal(("2025-03-04", "2025-03-09"), (request.StartAt, request.EndAt));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = previous;
+        }
     }
 
     [Fact]
