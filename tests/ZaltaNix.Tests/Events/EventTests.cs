@@ -1,6 +1,7 @@
 using System.Net;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
+using ZaltaNix.Helpers;
 using ZaltaNix.Models;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
@@ -58,6 +59,18 @@ public sealed class EventTests : IDisposable
         var grid = Assert.IsType<FormQuestionConfiguration.Matrix>(questions[2].Configuration);
         Assert.Equal(["Low", "High"], grid.Columns);
         Assert.Equal([new FormChoiceData("Price", "Price")], grid.Rows);
+    }
+
+    [Fact]
+    public void FormAnswers_QuotedValueWithAnOperatorWordMatches_AndAClearedGridCellLeavesNoAnswer()
+    {
+        var answers = new FormAnswers([new FormQuestionData { Name = "q" }, new FormQuestionData { Name = "grid", Type = FormQuestionType.Matrixdropdown }]);
+        answers.SetString("q", "cats and dogs");
+        Assert.True(VisibleIfEvaluator.Evaluate("{q} == 'cats and dogs'", answers));
+
+        answers.SetMatrixDropdownCell("grid", "Price", "Level", "High");
+        answers.SetMatrixDropdownCell("grid", "Price", "Level", "");
+        Assert.False(answers.HasAnswer("grid"));
     }
 
     [Fact]
