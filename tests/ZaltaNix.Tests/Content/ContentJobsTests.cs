@@ -173,6 +173,70 @@ public sealed class ContentJobsTests : IDisposable
         Assert.Equal((12, null), (second.PreviousId, second.NextId));
     }
 
+    [Fact]
+    public void PlaylistWithARepeatedItem_NextReachesTheLaterItems_AndPreviousTheEarlierCopy()
+    {
+        // The window passes the slot it steps to: CurrentIndex + 1 for Next, CurrentIndex - 1 for Previous.
+        static PlaylistPlayback Next(PlaylistPlayback p) => p.MovingTo(p.NextId!.Value, p.CurrentIndex + 1)!;
+        static PlaylistPlayback Previous(PlaylistPlayback p) => p.MovingTo(p.PreviousId!.Value, p.CurrentIndex - 1)!;
+
+        var last = Next(Next(Next(PlaylistPlayback.Session(1, [4, 7, 4, 9], 4)!)));
+        Assert.Equal((9, 3), (last.CurrentId, last.CurrentIndex));
+
+        var first = Previous(Next(PlaylistPlayback.Session(1, [4, 7, 4], 4)!));
+        Assert.Equal((4, 0, 7), (first.CurrentId, first.CurrentIndex, first.NextId));
+    }
+
+    [Fact]
+    public async Task PersonalPlaylist_Deleted_LeavesNoPlaylistOrEntriesLocally()
+    {
+        await SeedAsync(new UserEntity { Id = 5, TeamId = 2 }, new TeamEntity { Id = 2, Name = "Sales", PlaylistsEnabled = true },
+            new PresentationEntity { Id = 11, Name = "Cardio" });
+        var editor = new PlaylistEditor(_db.Factory, _settings);
+        var playlist = await editor.CreateAsync("Visit");
+        await editor.AddAsync(playlist.Id, 11);
+
+        await editor.DeleteAsync(playlist.Id);
+
+        await using var db = _db.NewContext();
+        Assert.Empty(await db.Playlists.ToListAsync());
+        Assert.Empty(await db.PlaylistPresentations.ToListAsync());
+    }
+
+    [Fact]
+    public async Task Playlist_ItemMovedToItsOwnIndexAfterRemovals_KeepsTheOrder()
+    {
+        await SeedAsync(new UserEntity { Id = 5, TeamId = 2 }, new TeamEntity { Id = 2, Name = "Sales", PlaylistsEnabled = true },
+            new PresentationEntity { Id = 11, Name = "A" }, new PresentationEntity { Id = 12, Name = "B" },
+            new PresentationEntity { Id = 13, Name = "C" }, new PresentationEntity { Id = 14, Name = "D" });
+        var editor = new PlaylistEditor(_db.Factory, _settings);
+        var playlist = await editor.CreateAsync("Visit");
+        foreach (var id in new[] { 11, 12, 13, 14 })
+            await editor.AddAsync(playlist.Id, id);
+        await editor.RemoveAsync(playlist.Id, 11);
+        await editor.RemoveAsync(playlist.Id, 12);
+
+        await editor.MoveAsync(playlist.Id, 14, 1); // 14 already is the second item
+
+        await using var db = _db.NewContext();
+        Assert.Equal([13, 14], await db.PlaylistPresentations.Where(p => p.PlaylistId == playlist.Id)
+            .OrderBy(p => p.OrderColumn).ThenBy(p => p.Id).Select(p => p.PresentationId).ToListAsync());
+    }
+
+    [Fact]
+    public async Task FolderSync_SavesTheNewNameAndParentOfAFolderAlreadyStored()
+    {
+        await SeedAsync(new FolderEntity { Id = 3, Name = "Old", Slug = "old", Description = "", TeamId = 2 });
+        var server = ScriptedServer.Json("""[{"id":3,"name":"New","slug":"new","team_id":2,"parent_id":9,"presentation_ids":[7]}]""");
+
+        Assert.True(await Catalog(server).SyncFoldersAsync());
+
+        await using var db = _db.NewContext();
+        var folder = await db.Folders.SingleAsync();
+        Assert.Equal(("New", 9), (folder.Name, folder.ParentId));
+        Assert.Equal([7], await db.FolderPresentations.Where(f => f.FolderId == 3).Select(f => f.PresentationId).ToListAsync());
+    }
+
     /// <summary>The catalog service as App's container builds it, over the scripted server.</summary>
     private PresentationDataService Catalog(ScriptedServer server)
     {
