@@ -1,4 +1,6 @@
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging.Abstractions;
+using ZaltaNix.Data.Entities;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
 using ZaltaNix.Tests.Services2;
@@ -41,5 +43,59 @@ public sealed class CrmCustomersTests : IDisposable
         Assert.Equal(["Acme Clinic"], await Names(null, "selected"));
         Assert.Equal(["Acme Clinic"], await Names(null, "recent"));
         Assert.True(changed);
+    }
+
+    private CrmDataService Crm(ScriptedServer server) =>
+        new(server.Api(), _db.Factory, FakeSettings.Create(new() { ["CrmProvider"] = "hubspot" }), NullLogger<CrmDataService>.Instance);
+
+    private async Task SeedAsync(params CustomerEntity[] customers)
+    {
+        await using var db = _db.NewContext();
+        db.Customers.AddRange(customers);
+        await db.SaveChangesAsync();
+    }
+
+    [Fact]
+    public async Task Search_CountsEveryMatch_NotOnlyThoseUpToThePage()
+    {
+        await SeedAsync(new() { ObjectId = "a1", Object = "Account", Name = "Acme Clinic", Slug = "acme clinic" },
+            new() { ObjectId = "a2", Object = "Account", Name = "Acme Labs", Slug = "acme labs" },
+            new() { ObjectId = "a3", Object = "Account", Name = "Acme Park", Slug = "acme park" });
+        var crm = Crm(ScriptedServer.Json("[]"));
+        await crm.RebuildCustomerFtsAsync();
+
+        var (items, total) = await crm.SearchCustomersAsync("acme", "all", offset: 0, limit: 1);
+
+        Assert.Equal((1, 3), (items.Count, total));
+    }
+
+    [Fact]
+    public async Task DeepLink_ToTheCustomerAlreadyCurrent_KeepsItCurrent()
+    {
+        await SeedAsync(new CustomerEntity { ObjectId = "a1", Object = "Account", Name = "Acme Clinic", Slug = "acme clinic", IsCurrent = true });
+        var crm = Crm(ScriptedServer.Json("[]"));
+
+        await crm.ResolveAndSelectCustomerAsync("Account", "a1", null);
+
+        Assert.Equal("Acme Clinic", Assert.Single(await crm.GetCurrentCustomersAsync()).Name);
+    }
+
+    private sealed class CancelOnReport(CancellationTokenSource cts) : IProgress<int>
+    {
+        public void Report(int value) => cts.Cancel();
+    }
+
+    [Fact]
+    public async Task Sync_CancelledAfterTheFirstPage_KeepsTheWatermark_SoTheRestIsFetchedNextTime()
+    {
+        var server = ScriptedServer.Json("[]")
+            .Route("/api/hubspot/contacts", """[{"id":"c1","name":"Ann Lee","slug":"ann lee"}]""");
+        using var cts = new CancellationTokenSource();
+
+        await Crm(server).SyncCustomersAsync(new CancelOnReport(cts), ct: cts.Token);
+
+        await using var db = _db.NewContext();
+        Assert.Equal("Ann Lee", (await db.Customers.SingleAsync()).Name);
+        Assert.Null(await db.CrmSyncState.FindAsync("contacts"));
     }
 }
