@@ -64,4 +64,17 @@ public sealed class UserContactFtsBulkTests : IDisposable
         await AddAsync(4, "Di Ann");
         Assert.Equal(1, (await Search("ann")).ContactTotal);
     }
+
+    [Fact]
+    public async Task Reload_WhileAnUpdateRuns_IsRefused_AndKeepsTheStoredContacts()
+    {
+        await AddAsync(1, "Ann Lee");
+        var downloader = Downloader(ScriptedServer.Json("""{"total_count":0,"batches":[]}"""));
+        downloader.IsUpdatingUserContacts = true;
+
+        Assert.False(await downloader.ReloadAllUserContactsAsync());
+
+        await using var db = _db.NewContext();
+        Assert.Equal("Ann Lee", Assert.Single(db.UserContacts).Name);
+    }
 }
