@@ -73,6 +73,18 @@ public sealed class ComposeSendTests : IDisposable
         Assert.Equal([3], session.CautionDeliverabilityRecipients.Select(r => r.Id));
     }
 
+    [Fact]
+    public async Task SpacesPicker_KeepsAnAttachedSpaceTheLoadedCatalogDoesNotList()
+    {
+        var picker = new SendEmailComposeSpacesPickerViewModel(
+            () => Task.FromResult(new List<SpaceResponse> { new() { Id = 1, Name = "Cardiology" } }), NullLogger.Instance);
+        picker.Configure(null, [new SendEmailComposeSpaceSelection(99, "Booth visit")]);
+
+        await picker.InitializeAsync();
+
+        Assert.Equal([99], picker.BuildSelections().Select(s => s.Id));
+    }
+
     private sealed class Shown : List<string>, ITransientSuccessFeedback
     {
         public void ShowSuccess(string message, string? title = null) => Add(message);
