@@ -1,244 +1,641 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using ZaltaNix.Contracts;
+using ZaltaNix.Contracts.Api;
+using ZaltaNix.Data;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
+using ZaltaNix.Localization;
+using ZaltaNix.Models.Requests;
 using ZaltaNix.Models.Responses;
 
 namespace ZaltaNix.ViewModels;
 
-/// <summary>
-/// One row in the list of recent questions. Carries the pre-computed display
-/// fields (Question, Preview, RelativeTime) alongside the full
-/// <see cref="HaystackResponse"/> it was built from.
-/// </summary>
-public sealed class HaystackRecentItem
+public sealed partial class HaystackViewModel : BaseViewModel
 {
-    /// <summary>The response this row was built from.</summary>
-    public required HaystackResponse Response { get; init; }
+    public const string ShowOnlyMineSettingsKey = "haystackShowOnlyMine";
+    public const string DefaultDisclaimer = "AI can make mistakes. Please double-check responses.";
+    public const string HelpArticleUrl = "https://help.example/article/329-what-is-the-ai-assistant";
+    public const string LiveProcessing = "Processing your question...";
+    public const string LiveAnswerReceived = "Answer received";
 
-    /// <summary>The asker's original question text.</summary>
-    public required string Question { get; init; }
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(
+        nameof(ShowSearching),
+        nameof(ShowEmpty),
+        nameof(ShowAnswer),
+        nameof(ShowRecent),
+        nameof(ShowHistoryList),
+        nameof(ShowHistoryEmpty),
+        nameof(CanAsk),
+        nameof(CanClear),
+        nameof(ShowNoAnswerGuidance),
+        nameof(IsCompleteMiss))]
+    [NotifyCanExecuteChangedFor(
+        nameof(AskQuestionCommand),
+        nameof(ResetFormCommand))]
+    private bool _isAsking;
 
-    /// <summary>True when the server found the answer.</summary>
-    public required bool AnswerFound { get; init; }
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(
+        nameof(ShowHistoryList),
+        nameof(ShowHistoryEmpty))]
+    private bool _isLoadingHistory;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(
+        nameof(ShowRecent),
+        nameof(ShowHistoryList),
+        nameof(ShowHistoryEmpty),
+        nameof(ShowEmpty),
+        nameof(ShowAnswer),
+        nameof(ShowSearching))]
+    private bool _showHistory;
+
+    [ObservableProperty]
+    private bool _historyShowTeam;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(
+        nameof(AskQuestionCommand),
+        nameof(ResetFormCommand))]
+    private string _question = string.Empty;
+
+    [ObservableProperty]
+    private string _historySearch = string.Empty;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(
+        nameof(HasAnswer),
+        nameof(HasAnswerText),
+        nameof(ShowEmpty),
+        nameof(ShowAnswer),
+        nameof(ShowSearching),
+        nameof(IsCompleteMiss),
+        nameof(ShowNoAnswerGuidance),
+        nameof(HeaderLabel),
+        nameof(ShowPlainAnswer),
+        nameof(CanClear))]
+    [NotifyCanExecuteChangedFor(nameof(ResetFormCommand))]
+    private HaystackResponse? _currentResponse;
+
+    [ObservableProperty]
+    private bool _answerFound;
+
+    [ObservableProperty]
+    private string _answerPlain = string.Empty;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ConfidenceAutomationName))]
+    private string _confidenceText = string.Empty;
+
+    [ObservableProperty]
+    private bool _hasSources;
+
+    [ObservableProperty]
+    private string _disclaimerText = DefaultDisclaimer;
+
+    [ObservableProperty]
+    private string _liveStatus = string.Empty;
+
+    [ObservableProperty]
+    private ObservableCollection<HaystackSourceItem> _sources = new();
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ShowPlainAnswer))]
+    private ObservableCollection<HaystackMarkdownBlock> _markdownBlocks = new();
+
+    [ObservableProperty]
+    private bool _copiedFeedback;
+
+    [ObservableProperty]
+    private int? _currentRating;
+
+    [ObservableProperty]
+    private ObservableCollection<HaystackRecentItem> _history = new();
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(
+        nameof(ShowHistoryList),
+        nameof(ShowHistoryEmpty))]
+    private bool _historyIsEmpty;
 
     /// <summary>
-    /// Pre-computed answer preview — answer text truncated to 100 chars, or
-    /// "Answer not found" when <see cref="AnswerFound"/> is false.
+    /// The unfiltered server result is kept so that typing in the search box re-filters locally
+    /// without another request.
     /// </summary>
-    public required string Preview { get; init; }
+    private List<HaystackResponse> _historyRaw = new();
 
-    /// <summary>True when the asker's name should be shown on this row.</summary>
-    public required bool ShowAskerName { get; init; }
+    public bool HasAnswer => CurrentResponse is not null;
 
-    /// <summary>Asker's username.</summary>
-    public string? AskerName { get; init; }
+    public bool HasAnswerText =>
+        !string.IsNullOrWhiteSpace(CurrentResponse?.AnswerMarkdown ?? CurrentResponse?.Answer ?? string.Empty);
+
+    public bool ShowSearching => IsAsking && CurrentResponse is null && !ShowHistory;
+
+    public bool ShowRecent => ShowHistory && !IsAsking;
+
+    public bool ShowHistoryList => ShowRecent && !IsLoadingHistory && !HistoryIsEmpty;
+
+    public bool ShowHistoryEmpty => ShowRecent && !IsLoadingHistory && HistoryIsEmpty;
+
+    public bool ShowAnswer => HasAnswer && !ShowHistory && !IsAsking;
 
     /// <summary>
-    /// Pre-formatted relative time string for this row, produced by
-    /// <see cref="HaystackRelativeTime.Format"/>.
+    /// This is the fallback state whenever none of the other three panels applies.
     /// </summary>
-    public string RelativeTime { get; init; } = string.Empty;
+    public bool ShowEmpty => !ShowSearching && !ShowRecent && !ShowAnswer;
 
     /// <summary>
-    /// Convert a wire-shape <see cref="HaystackResponse"/> into a precomputed
-    /// display row.
+    /// Guidance appears only when there is neither a found answer nor any usable source.
     /// </summary>
-    public static HaystackRecentItem From(HaystackResponse response, bool showAskerName)
+    public bool ShowNoAnswerGuidance => ShowAnswer && !AnswerFound && !HasSources;
+
+    public bool IsCompleteMiss => ShowNoAnswerGuidance && !HasAnswerText;
+
+    /// <summary>
+    /// Plain text is shown only when the markdown produced no blocks.
+    /// </summary>
+    public bool ShowPlainAnswer => HasAnswerText && MarkdownBlocks.Count == 0;
+
+    public string HeaderLabel =>
+        AnswerFound
+            ? Strings.Haystack_AnswerFound
+            : HasSources
+                ? Strings.Haystack_RelatedFiles
+                : Strings.Haystack_LimitedInformation;
+
+    /// <summary>
+    /// For example, "High" is read as "High confidence", and an empty value stays empty so nothing
+    /// is announced.
+    /// </summary>
+    public string ConfidenceAutomationName =>
+        string.IsNullOrEmpty(ConfidenceText)
+            ? string.Empty
+            : ConfidenceText + " confidence";
+
+    public bool CanAsk => !IsAsking && !string.IsNullOrWhiteSpace(Question);
+
+    public bool CanClear => !IsAsking && (!string.IsNullOrWhiteSpace(Question) || CurrentResponse is not null);
+
+    private readonly IZaltaNixApi _api;
+    private readonly ILogger<HaystackViewModel> _logger;
+    private readonly System.Windows.Threading.Dispatcher _dispatcher;
+    private readonly ISettingsService _settings;
+    private readonly IDbContextFactory<ZaltaNixDbContext> _dbFactory;
+
+    public HaystackViewModel(
+        IZaltaNixApi api,
+        ILogger<HaystackViewModel> logger,
+        System.Windows.Threading.Dispatcher dispatcher,
+        ISettingsService settings,
+        IDbContextFactory<ZaltaNixDbContext> dbFactory)
     {
-        // Answers that are not found show a fixed label instead of the answer text.
-        var preview = response.AnswerFound ? Truncate(response.Answer) : "Answer not found";
-        return new HaystackRecentItem
+        _api = api;
+        _logger = logger;
+        _dispatcher = dispatcher;
+        _settings = settings;
+        _dbFactory = dbFactory;
+        Title = "AI Assistant";
+        // The stored setting means "only mine" and defaults to true, so the team view starts off
+        // and the value is inverted on the way in.
+        HistoryShowTeam = !_settings.GetValue<bool>(ShowOnlyMineSettingsKey, true);
+    }
+
+    public async Task InitializeAsync(CancellationToken ct = default)
+    {
+        await LoadDisclaimerAsync(ct);
+    }
+
+    [RelayCommand(CanExecute = nameof(CanAsk))]
+    public async Task AskQuestionAsync()
+    {
+        var q = Question.Trim();
+        // A question that is only whitespace is ignored. IsAsking is rechecked because the method
+        // can also be called directly, not only through the command.
+        if (string.IsNullOrEmpty(q) || IsAsking)
         {
-            Response        = response,
-            Question        = response.Question,
-            AnswerFound     = response.AnswerFound,
-            Preview         = preview,
-            ShowAskerName   = showAskerName && !string.IsNullOrWhiteSpace(response.UserName),
-            AskerName       = response.UserName,
-            RelativeTime    = HaystackRelativeTime.Format(response.CreatedAt)
+            return;
+        }
+
+        IsAsking = true;
+        ShowHistory = false;
+        // The response is cleared before the chrome so ShowSearching becomes true while the
+        // request runs.
+        CurrentResponse = null;
+        ClearAnswerChrome();
+        ClearError();
+        Announce(LiveProcessing);
+
+        try
+        {
+            var response = await _api.HaystackAskAsync(new HaystackAskRequest { Question = q });
+            await ApplyResponseAsync(response);
+            Announce(LiveAnswerReceived);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Haystack ask error");
+            SetError(HaystackErrorCopy.FromException(ex));
+        }
+        finally
+        {
+            // IsAsking is always reset so the ask and clear commands become usable again after
+            // success or failure.
+            IsAsking = false;
+        }
+    }
+
+    [RelayCommand]
+    public void ToggleHistory()
+    {
+        ShowHistory = !ShowHistory;
+        // History loads lazily on first open; later toggles reuse the cached list until the scope
+        // changes.
+        if (ShowHistory && _historyRaw.Count == 0)
+        {
+            _ = LoadHistoryAsync();
+        }
+    }
+
+    [RelayCommand]
+    public async Task SetHistoryScopeAsync(bool showTeam)
+    {
+        if (HistoryShowTeam == showTeam)
+        {
+            // Choosing the scope that is already active still loads if nothing has been fetched
+            // yet, for example after an earlier failure.
+            if (_historyRaw.Count == 0)
+            {
+                await LoadHistoryAsync();
+            }
+            return;
+        }
+
+        HistoryShowTeam = showTeam;
+        // Persisted inverted to match the "only mine" meaning of the key.
+        await _settings.SetValueAsync(ShowOnlyMineSettingsKey, !showTeam);
+        await LoadHistoryAsync();
+    }
+
+    [RelayCommand]
+    public async Task LoadHistoryAsync()
+    {
+        // This prevents overlapping loads from racing to assign _historyRaw.
+        if (IsLoadingHistory)
+        {
+            return;
+        }
+
+        IsLoadingHistory = true;
+        var scope = HistoryShowTeam ? "all" : "mine";
+        try
+        {
+            var items = await _api.GetHaystackHistoryAsync(scope, "desc", 50);
+            // A null result is treated as an empty history.
+            _historyRaw = items ?? new List<HaystackResponse>();
+            RebuildHistoryRows();
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "History load error");
+            // On failure the list is cleared rather than left stale, so the empty-history state
+            // shows.
+            _historyRaw = new List<HaystackResponse>();
+            RebuildHistoryRows();
+        }
+        finally
+        {
+            IsLoadingHistory = false;
+        }
+
+        // A scope switch made while this load ran was skipped above, so it is loaded now.
+        if (scope != (HistoryShowTeam ? "all" : "mine"))
+        {
+            await LoadHistoryAsync();
+        }
+    }
+
+    [RelayCommand]
+    public async Task SelectRecentAsync(HaystackRecentItem? item)
+    {
+        if (item is null)
+        {
+            return;
+        }
+
+        Question = item.Response.Question;
+        ShowHistory = false;
+        await ApplyResponseAsync(item.Response);
+    }
+
+    [RelayCommand(CanExecute = nameof(CanClear))]
+    public void ResetForm()
+    {
+        Question = string.Empty;
+        CurrentResponse = null;
+        ClearAnswerChrome();
+        ClearError();
+        LiveStatus = string.Empty;
+    }
+
+    /// <summary>
+    /// Thumbs up and down map to the ends of a 1–5 scale.
+    /// </summary>
+    [RelayCommand]
+    public async Task RateUpAsync() => await SubmitRatingAsync(5);
+
+    [RelayCommand]
+    public async Task RateDownAsync() => await SubmitRatingAsync(1);
+
+    public bool TryGetCopyText(out string text)
+    {
+        // The copy text comes from the plain answer, not the markdown.
+        text = CurrentResponse?.Answer ?? string.Empty;
+        return !string.IsNullOrWhiteSpace(text);
+    }
+
+    public void MarkCopied() => CopiedFeedback = true;
+
+    public void Announce(string message) => LiveStatus = message;
+
+    private async Task SubmitRatingAsync(int rating)
+    {
+        if (CurrentResponse is null)
+        {
+            return;
+        }
+
+        ClearError();
+        try
+        {
+            var updated = await _api.RateHaystackResponseAsync(
+                CurrentResponse.Id,
+                new HaystackRatingRequest { Rating = rating });
+            // The server returns the rated response, which is reapplied so CurrentRating and any
+            // other changed fields refresh.
+            await ApplyResponseAsync(updated);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Rating error");
+            SetError(HaystackErrorCopy.FromException(ex));
+        }
+    }
+
+    private async Task ApplyResponseAsync(HaystackResponse response)
+    {
+        CurrentResponse = response;
+        AnswerFound = response.AnswerFound;
+        AnswerPlain = response.Answer ?? string.Empty;
+        CurrentRating = response.Rating;
+        ApplyConfidence(response.Confidence);
+        ApplyMarkdown(response);
+        await RebuildValidSourcesAsync(response);
+
+        // AnswerFound and HasSources do not notify these derived properties through attributes, so
+        // they are raised by hand after both have been set.
+        OnPropertyChanged(nameof(HasAnswerText));
+        OnPropertyChanged(nameof(HeaderLabel));
+        OnPropertyChanged(nameof(ShowNoAnswerGuidance));
+        OnPropertyChanged(nameof(IsCompleteMiss));
+    }
+
+    private void ApplyMarkdown(HaystackResponse response)
+    {
+        var md = response.AnswerMarkdown;
+        var blocks = string.IsNullOrWhiteSpace(md)
+            ? Array.Empty<HaystackMarkdownBlock>()
+            : HaystackMarkdown.Parse(md);
+        MarkdownBlocks = new ObservableCollection<HaystackMarkdownBlock>(blocks);
+    }
+
+    private void ApplyConfidence(string? confidence)
+    {
+        // Case is ignored when matching; anything other than high, medium or low shows no
+        // confidence label.
+        ConfidenceText = confidence?.ToLowerInvariant() switch
+        {
+            "high" => "High",
+            "medium" => "Medium",
+            "low" => "Low",
+            _ => string.Empty
         };
     }
 
     /// <summary>
-    /// Keeps at most the first 100 characters after trimming; e.g. a 250-character answer yields a
-    /// 100-character preview. Blank or null answers give an empty string.
+    /// Resolves sources against the local DB (authorization + documentName lookup).
     /// </summary>
-    private static string Truncate(string? answer)
+    private async Task RebuildValidSourcesAsync(HaystackResponse response)
     {
-        if (string.IsNullOrWhiteSpace(answer)) return string.Empty;
-        var trimmed = answer.Trim();
-        return trimmed.Length > 100 ? trimmed[..100] : trimmed;
-    }
-}
-
-/// <summary>
-/// One source row of an answer, with its display texts precomputed and the
-/// locally-cached presentation it refers to, if any.
-/// </summary>
-public sealed class HaystackSourceItem
-{
-    public required int PresentationId { get; init; }
-    public required string PresentationName { get; init; }
-    public string? PresentationType { get; init; }
-    public int? PageNumber { get; init; }
-    public string Relevance { get; init; } = string.Empty;
-    public double? VideoDuration { get; init; }
-    public int? SpeakerCount { get; init; }
-    public string? TranscriptFormat { get; init; }
-    public double? Confidence { get; init; }
-
-    /// <summary>The locally-cached presentation row, or null when there is none.</summary>
-    public ZaltaNix.Data.Entities.PresentationEntity? Presentation { get; init; }
-
-    /// <summary>True when a local presentation is available to open.</summary>
-    public bool CanOpen => Presentation is not null;
-
-    /// <summary>Drives the Quick Share button's IsEnabled in the source template.</summary>
-    public bool CanQuickShare { get; init; }
-
-    public bool CanSendEmail { get; init; }
-
-    public bool CanCreateQr { get; init; }
-
-    /// <summary>True when this source row is a video.</summary>
-    public bool IsVideo { get; init; }
-
-    /// <summary>
-    /// Relevance label ("Direct" / "Supporting" / "Tangential" / "Unknown").
-    /// </summary>
-    public string RelevanceText { get; init; } = string.Empty;
-
-    /// <summary>
-    /// Detail line. Video: type/duration; non-video: type/Page N.
-    /// </summary>
-    public string DetailText { get; init; } = string.Empty;
-
-    /// <summary>
-    /// Accessible name for the row.
-    /// </summary>
-    public string AutomationName { get; init; } = string.Empty;
-
-    /// <summary>
-    /// Screen-reader summary for video sources (speaker count, transcript
-    /// format, duration, confidence); null for other sources.
-    /// </summary>
-    public string? VideoAccessibilityDetail { get; init; }
-
-    /// <summary>
-    /// Build a precomputed source row, working out the relevance, detail and
-    /// automation strings once.
-    /// </summary>
-    public static HaystackSourceItem From(
-        HaystackSourceResponse source,
-        PresentationEntity? presentation,
-        bool canQuickShare,
-        bool canSendEmail,
-        bool canCreateQr)
-    {
-        // The locally cached name wins; the server's name is used only when the local one is
-        // missing or blank, then a fixed fallback label.
-        var name = presentation?.Name;
-        if (string.IsNullOrWhiteSpace(name))
+        var items = new List<HaystackSourceItem>();
+        if (response.Sources.Count > 0)
         {
-            name = string.IsNullOrWhiteSpace(source.PresentationName)
-                ? "Unknown Presentation"
-                : source.PresentationName;
+            await using var db = await _dbFactory.CreateDbContextAsync();
+
+            // The set collapses repeated presentation ids before they go into the database query.
+            var ids = new HashSet<int>();
+            foreach (var s in response.Sources)
+            {
+                ids.Add(s.PresentationId);
+            }
+
+            var presentations = await db.Presentations
+                .AsNoTracking()
+                .Where(p => ids.Contains(p.Id))
+                .ToListAsync();
+
+            var byId = presentations.ToDictionary(p => p.Id);
+
+            // The team stays null when no team id is set or the row is missing, and every share
+            // flag then falls back to false.
+            TeamFlags? team = null;
+            if (_settings.TeamId.HasValue)
+            {
+                var tid = _settings.TeamId.Value;
+                var teamEntity = await db.Teams.AsNoTracking().FirstOrDefaultAsync(t => t.Id == tid);
+                if (teamEntity is not null)
+                {
+                    team = new TeamFlags(
+                        teamEntity.QuickshareAppEnabled,
+                        teamEntity.QuickshareLinkEnabled,
+                        teamEntity.HaystackDisclaimer);
+                }
+            }
+
+            // Only a non-blank team disclaimer replaces the current text; otherwise the previous
+            // one stays.
+            if (!string.IsNullOrWhiteSpace(team?.Disclaimer))
+            {
+                DisclaimerText = team.Disclaimer;
+            }
+
+            foreach (var s in response.Sources)
+            {
+                // Sources whose presentation is not in the local database are dropped, so the user
+                // only sees files present locally.
+                if (!byId.TryGetValue(s.PresentationId, out var p))
+                {
+                    continue;
+                }
+
+                // Emailing from the team path needs three things: the team flag, the user's email
+                // permission and the presentation's own flag. With no team loaded this is always
+                // false.
+                var canEmailTeam = (team?.QuickshareAppEnabled ?? false)
+                    && _settings.CanSendEmails
+                    && p.CanBeSharedViaEmail;
+                var canEmailAccess = ShellNavigationAccess.CanBeSentViaEmail(_settings, p.CanBeSharedViaEmail);
+                var canShare = (team?.QuickshareLinkEnabled ?? false) && p.CanBeSharedViaLink;
+
+                items.Add(HaystackSourceItem.From(s, p, canEmailTeam, canEmailAccess, canShare));
+            }
         }
 
-        // The server's type takes precedence over the cached presentation's type; a type of
-        // "Video" in any letter case marks the row as a video.
-        var type = source.PresentationType ?? presentation?.Type;
-        var isVideo = string.Equals(type, "Video", StringComparison.OrdinalIgnoreCase);
-        var relevanceText = RelevanceDisplay(source.Relevance);
-        var detailText = BuildDetail(isVideo, type, source.PageNumber, source.VideoDuration);
-        var videoAccessibility = BuildVideoAccessibility(
-            isVideo, source.SpeakerCount, source.TranscriptFormat, source.VideoDuration, source.Confidence);
-        // The accessible name is the relevance, then the video summary if there is one, otherwise
-        // the detail line, e.g. "Direct source: Deck. Slides · Page 4".
-        var automationName = relevanceText + " source: " + name;
-        if (!string.IsNullOrEmpty(videoAccessibility))
-            automationName += ". " + videoAccessibility;
-        else if (!string.IsNullOrEmpty(detailText))
-            automationName += ". " + detailText;
-
-        return new HaystackSourceItem
+        // After the database awaits this may not be on the UI thread, so the bound collection is
+        // replaced and the derived flags are raised through the dispatcher.
+        await _dispatcher.InvokeAsync(() =>
         {
-            PresentationId        = source.PresentationId,
-            PresentationName      = name,
-            PresentationType      = type,
-            PageNumber            = source.PageNumber,
-            Relevance             = source.Relevance ?? string.Empty,
-            VideoDuration         = source.VideoDuration,
-            SpeakerCount          = source.SpeakerCount,
-            TranscriptFormat      = source.TranscriptFormat,
-            Confidence            = source.Confidence,
-            Presentation          = presentation,
-            IsVideo               = isVideo,
-            RelevanceText         = relevanceText,
-            DetailText            = detailText,
-            AutomationName        = automationName,
-            VideoAccessibilityDetail = videoAccessibility,
-            CanQuickShare         = canQuickShare,
-            CanSendEmail          = canSendEmail,
-            CanCreateQr           = canCreateQr
-        };
+            Sources = new ObservableCollection<HaystackSourceItem>(items);
+            HasSources = Sources.Count > 0;
+            OnPropertyChanged(nameof(HeaderLabel));
+            OnPropertyChanged(nameof(ShowNoAnswerGuidance));
+            OnPropertyChanged(nameof(IsCompleteMiss));
+        });
+    }
+
+    private void RebuildHistoryRows()
+    {
+        var filtered = FilterAndDedupe(_historyRaw, HistorySearch);
+        // The scope is captured once so every row in this rebuild uses the same team/mine layout.
+        var teamMode = HistoryShowTeam;
+        var rows = new List<HaystackRecentItem>(filtered.Count);
+        foreach (var item in filtered)
+        {
+            rows.Add(HaystackRecentItem.From(item, teamMode));
+        }
+
+        // Rows are built on the calling thread and only the swap is posted. The call is not
+        // awaited, so HistoryIsEmpty can lag briefly behind the return.
+        _dispatcher.BeginInvoke(() =>
+        {
+            History = new ObservableCollection<HaystackRecentItem>(rows);
+            HistoryIsEmpty = History.Count == 0;
+        });
     }
 
     /// <summary>
-    /// Case-insensitive match on the three known values; anything else, including null, shows as
-    /// "Unknown".
+    /// Keeps one row per question, compared trimmed and case-insensitively, and the first
+    /// occurrence fixes its position. A later duplicate replaces it only if the later one found an
+    /// answer and the kept one did not. History is requested newest first, so for [Q "x" no answer,
+    /// Q "X " answer, Q "x" answer] the result is one row holding the second item.
     /// </summary>
-    public static string RelevanceDisplay(string? relevance)
+    public static IReadOnlyList<HaystackResponse> FilterAndDedupe(
+        IEnumerable<HaystackResponse> items,
+        string? search)
     {
-        if (string.Equals(relevance, "direct", StringComparison.OrdinalIgnoreCase)) return "Direct";
-        if (string.Equals(relevance, "supporting", StringComparison.OrdinalIgnoreCase)) return "Supporting";
-        if (string.Equals(relevance, "tangential", StringComparison.OrdinalIgnoreCase)) return "Tangential";
-        return "Unknown";
+        var term = search?.Trim() ?? string.Empty;
+        var indexByQuestion = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        var result = new List<HaystackResponse>();
+
+        foreach (var item in items)
+        {
+            // A blank or whitespace search keeps every item; otherwise a match in either the
+            // question or the answer keeps it.
+            if (term.Length > 0
+                && !ContainsOrdinalIgnoreCase(item.Question, term)
+                && !ContainsOrdinalIgnoreCase(item.Answer, term))
+            {
+                continue;
+            }
+
+            var key = item.Question.Trim();
+            if (indexByQuestion.TryGetValue(key, out var index))
+            {
+                if (item.AnswerFound && !result[index].AnswerFound)
+                {
+                    result[index] = item;
+                }
+
+                continue;
+            }
+
+            indexByQuestion[key] = result.Count;
+            result.Add(item);
+        }
+
+        return result;
     }
 
-    private static string BuildDetail(bool isVideo, string? type, int? pageNumber, double? videoDuration)
-    {
-        var parts = new List<string>();
-        if (isVideo)
-        {
-            // The actual type text is used as written, so its original casing is shown; "Video" is
-            // only the fallback.
-            parts.Add(type ?? "Video");
-            var duration = HaystackVideoDuration.Formatted(videoDuration);
-            // Duration is left out when HaystackVideoDuration.Formatted returns null.
-            if (duration is not null) parts.Add(duration);
-        }
-        else
-        {
-            if (!string.IsNullOrWhiteSpace(type)) parts.Add(type);
-            // Page numbers are shown only for non-video sources.
-            if (pageNumber is { } p) parts.Add($"Page {p}");
-        }
+    private static bool ContainsOrdinalIgnoreCase(string? haystack, string needle)
+        => !string.IsNullOrEmpty(haystack)
+           && haystack.Contains(needle, StringComparison.OrdinalIgnoreCase);
 
-        return parts.Count == 0 ? string.Empty : string.Join(" · ", parts);
+    /// <summary>
+    /// Failures keep the default disclaimer and are logged only at debug level.
+    /// </summary>
+    private async Task LoadDisclaimerAsync(CancellationToken ct)
+    {
+        try
+        {
+            if (!_settings.TeamId.HasValue)
+            {
+                return;
+            }
+
+            var teamId = _settings.TeamId.Value;
+            await using var db = await _dbFactory.CreateDbContextAsync(ct);
+            var team = await db.Teams.AsNoTracking().FirstOrDefaultAsync(t => t.Id == teamId, ct);
+            if (!string.IsNullOrWhiteSpace(team?.HaystackDisclaimer))
+            {
+                DisclaimerText = team.HaystackDisclaimer!;
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogDebug(ex, "Haystack disclaimer load skipped");
+        }
     }
 
     /// <summary>
-    /// Compose the screen-reader summary for a video source: speaker count,
-    /// transcript format, duration and confidence (as a percentage) when
-    /// present. Returns null for non-video rows or when there is nothing to report.
+    /// This resets every per-answer field and raises the derived properties that depend on
+    /// AnswerFound and HasSources.
     /// </summary>
-    private static string? BuildVideoAccessibility(
-        bool isVideo, int? speakerCount, string? transcriptFormat, double? videoDuration, double? confidence)
+    private void ClearAnswerChrome()
     {
-        if (!isVideo) return null;
-
-        var parts = new List<string>();
-        // A count of zero or less is left out rather than reported as "0 speakers".
-        if (speakerCount is { } count and > 0)
-            parts.Add($"{count} speakers");
-        if (!string.IsNullOrWhiteSpace(transcriptFormat))
-            parts.Add($"Transcript format: {transcriptFormat}");
-        if (HaystackVideoDuration.Formatted(videoDuration) is { } duration)
-            parts.Add($"Duration: {duration}");
-        // Confidence is treated as a fraction and shown as a whole percentage; e.g. 0.873 becomes
-        // "Confidence: 87%". Zero or negative values are omitted.
-        if (confidence is { } conf && conf > 0)
-            parts.Add($"Confidence: {conf * 100:0}%");
-        return parts.Count == 0 ? null : string.Join(", ", parts);
+        AnswerFound = false;
+        AnswerPlain = string.Empty;
+        ConfidenceText = string.Empty;
+        HasSources = false;
+        CurrentRating = null;
+        CopiedFeedback = false;
+        Sources = new ObservableCollection<HaystackSourceItem>();
+        MarkdownBlocks = new ObservableCollection<HaystackMarkdownBlock>();
+        OnPropertyChanged(nameof(HasAnswerText));
+        OnPropertyChanged(nameof(HeaderLabel));
+        OnPropertyChanged(nameof(ShowNoAnswerGuidance));
+        OnPropertyChanged(nameof(IsCompleteMiss));
     }
+
+    /// <summary>
+    /// CanAsk and CanClear are computed and not tied to Question by attributes, so they and both
+    /// commands are refreshed here.
+    /// </summary>
+    partial void OnQuestionChanged(string value)
+    {
+        OnPropertyChanged(nameof(CanAsk));
+        OnPropertyChanged(nameof(CanClear));
+        AskQuestionCommand.NotifyCanExecuteChanged();
+        ResetFormCommand.NotifyCanExecuteChanged();
+    }
+
+    partial void OnHistorySearchChanged(string value)
+    {
+        RebuildHistoryRows();
+    }
+
+    private sealed record TeamFlags(bool QuickshareAppEnabled, bool QuickshareLinkEnabled, string? Disclaimer);
 }
