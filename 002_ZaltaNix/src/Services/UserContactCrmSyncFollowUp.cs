@@ -1,10 +1,13 @@
 namespace ZaltaNix.Services;
 
-public sealed record UserContactCrmTeam(int UserId, string DisplayName);
-
 /// <summary>
-/// Alert is null when there is nothing to tell the user.
+/// Action the caller should perform after a CRM contact sync returns.
 /// </summary>
-public sealed record UserContactCrmSyncResult(
-    UserContactCrmSyncFollowUp     FollowUp,
-    string?                        Alert);
+public enum UserContactCrmSyncFollowUp
+{
+    /// <summary>Caller enqueues the download.</summary>
+    Download,
+
+    /// <summary>Caller stops without enqueueing a download.</summary>
+    Stop,
+}
