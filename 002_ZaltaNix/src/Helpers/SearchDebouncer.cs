@@ -1,7 +1,7 @@
 namespace ZaltaNix.Helpers;
 
 /// <summary>
-/// Shared debounce/versioning surface for SS-080 type-ahead searches. Every search host
+/// Shared debounce/versioning surface for type-ahead searches. Every search host
 /// (Share, Compose, Send Email, Quick Share) drives one of these behind its own ComboBox/
 /// TextChanged handler -- schedule on each keystroke, and the wait surfaces whether the
 /// delay was abandoned because a newer query superseded it. Each in-flight awaiter holds

@@ -10,7 +10,7 @@ public static class SendEmailComposeCampaignPayload
     /// otherwise it is rejected as already passed.</summary>
     public static readonly TimeSpan ScheduleGraceInterval = TimeSpan.FromSeconds(60);
 
-    /// <summary>Maximum schedule horizon (SEC-323, mirrors the server's scheduling cap).</summary>
+    /// <summary>Maximum schedule horizon (mirrors the server's scheduling cap).</summary>
     public static readonly TimeSpan MaxScheduleInterval = TimeSpan.FromDays(91);
 
     public sealed class BuildException : Exception
@@ -45,7 +45,7 @@ public static class SendEmailComposeCampaignPayload
             throw new BuildException(BuildError.ScheduleInPast,
                 "The scheduled time has already passed. Please choose a later time.");
 
-        // SEC-323: mirror the server's scheduling cap client-side.
+        // Mirror the server's scheduling cap client-side.
         if (scheduledAt - n > MaxScheduleInterval)
             throw new BuildException(BuildError.ScheduleTooFar,
                 "Emails can be scheduled up to 90 days in the future.");
@@ -90,7 +90,7 @@ public static class SendEmailComposeCampaignPayload
         {
             TemplateId = draft.SelectedTemplate.Id,
             Subject = shared.Subject,
-            Body = CampaignBody(draft.SelectedTemplate), // SS-085 M0-5: send_email_body -> body
+            Body = CampaignBody(draft.SelectedTemplate), // send_email_body -> body
             Presentations = shared.Presentations,
             Spaces = shared.Spaces,
             CustomTags = shared.CustomTags,

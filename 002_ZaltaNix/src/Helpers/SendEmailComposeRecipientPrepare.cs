@@ -6,7 +6,7 @@ using ZaltaNix.Models.Responses;
 namespace ZaltaNix.Helpers;
 
 /// <summary>
-/// Resolves ambiguous add-path inputs to committed EmailComposeRecipient(parity 28 §4, 33B.1).
+/// Resolves ambiguous add-path inputs to committed EmailComposeRecipient.
 /// </summary>
 public sealed class SendEmailComposeRecipientPrepare
 {

@@ -3,7 +3,7 @@ using ZaltaNix.Models.EmailCompose;
 namespace ZaltaNix.Helpers;
 
 /// <summary>
-/// Text helpers for Send Email list audience (Stage 3 hand-off).
+/// Text helpers for Send Email list audience.
 /// </summary>
 public static class SendEmailListAudienceSummary
 {

@@ -7,7 +7,7 @@ using System.Text.Json;
 namespace ZaltaNix.Services;
 
 /// <summary>
-/// Shared parsing and envelope helpers for local-first Bridge list controllers. MLI-2370 — paginate
+/// Shared parsing and envelope helpers for local-first Bridge list controllers: paginate
 /// local SQLite-backed GETs on this 127.0.0.1 Bridge instead of returning unbounded JSON arrays.
 /// </summary>
 /// <remarks>

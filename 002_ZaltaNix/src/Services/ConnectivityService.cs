@@ -7,7 +7,7 @@ using System.Net.NetworkInformation;
 namespace ZaltaNix.Services;
 
 /// <summary>
-/// OS-driven online/offline signal (MLI-2370).
+/// OS-driven online/offline signal.
 /// </summary>
 /// <remarks>
 /// Backed by <c>NetworkInterface.GetIsNetworkAvailable()</c> + the
