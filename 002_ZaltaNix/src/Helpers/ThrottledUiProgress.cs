@@ -57,6 +57,6 @@ public sealed class ThrottledUiProgress
 		// Background priority keeps frequent updates below input and rendering work.
 		_ = dispatcher.BeginInvoke(
 			System.Windows.Threading.DispatcherPriority.Background,
-			(System.Delegate)action);
+			action);
 	}
 }

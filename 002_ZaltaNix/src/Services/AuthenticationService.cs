@@ -161,7 +161,7 @@ public sealed class AuthenticationService : IAuthenticationService
             {
                 await SaveUserToDatabase(user);
                 _settings.UserId = user.Id;
-                _settings.TeamId = user.CurrentTeamId > 0 ? user.CurrentTeamId : (int?)null;
+                _settings.TeamId = user.CurrentTeamId > 0 ? user.CurrentTeamId : null;
 
                 var currentTeam = user.Teams?.FirstOrDefault(t => t.Id == user.CurrentTeamId);
                 _logEnv.SetFromUser(user);

@@ -269,7 +269,7 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
             // keeps the search ranking. Ids with no local row are skipped.
             var byId = rows.ToDictionary(p => p.Id);
             presentations = presIds.Where(byId.ContainsKey)
-                .Select(id => (object)ToJSON(byId[id])).Take(limit).ToArray();
+                .Select(id => ToJSON(byId[id])).Take(limit).ToArray();
         }
         if (wantCustomers && hits.Customers.Count > 0)
         {
@@ -281,7 +281,7 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
                 .ToListAsync().ConfigureAwait(false);
             var byId = rows.ToDictionary(c => c.Id);
             customers = customerIds.Where(byId.ContainsKey)
-                .Select(id => (object)ToJSON(byId[id])).Take(limit).ToArray();
+                .Select(id => ToJSON(byId[id])).Take(limit).ToArray();
         }
         if (wantContacts && hits.Contacts.Count > 0)
         {
@@ -292,7 +292,7 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
                 .ToListAsync().ConfigureAwait(false);
             var byId = rows.ToDictionary(c => c.Id);
             contacts = contactIds.Where(byId.ContainsKey)
-                .Select(id => (object)ToJSON(byId[id])).Take(limit).ToArray();
+                .Select(id => ToJSON(byId[id])).Take(limit).ToArray();
         }
         if (wantAttendees && hits.Attendees.Count > 0)
         {
@@ -317,7 +317,7 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
                     // An attendee whose event row is missing gets a null event name rather than
                     // being dropped.
                     eventNames.TryGetValue(a.EventId, out var n);
-                    return (object)ToJSON(a, n);
+                    return ToJSON(a, n);
                 })
                 .Take(limit).ToArray();
         }

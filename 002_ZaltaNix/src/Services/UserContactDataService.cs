@@ -115,7 +115,7 @@ public sealed class UserContactDataService
             // predicates, all in one WHERE clause.
             return await QuerySqlAsync(
                 db,
-                hasSearch ? query!.Trim() : (string?)null,
+                hasSearch ? query!.Trim() : null,
                 filters,
                 sortField, ascending, offset, pageSize,
                 includeEmailableCount, cancellationToken);

@@ -172,7 +172,7 @@ public sealed partial class UserContactDownloader : ObservableObject
         var syncStartedAt = GetSyncStartedAt();
         // Full download passes no startAt, so the server returns every contact; incremental
         // resumes from the stored watermark.
-        var startAt = isFullDownload ? (double?)null : (double?)_settings.GetUserContactsSyncedAt();
+        double? startAt = isFullDownload ? null : _settings.GetUserContactsSyncedAt();
 
         try
         {
