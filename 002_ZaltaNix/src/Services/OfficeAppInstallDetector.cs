@@ -126,8 +126,7 @@ public sealed class OfficeAppInstallDetector : IOfficeAppInstallDetector
         {
             // Expands environment variables and makes the path absolute. If that throws, the
             // trimmed text is returned and File.Exists decides.
-            var full = Path.GetFullPath(Environment.ExpandEnvironmentVariables(t));
-            return full;
+            return Path.GetFullPath(Environment.ExpandEnvironmentVariables(t));
         }
         catch
         {

@@ -179,11 +179,8 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
 
 	private IHandlerBuilder BuildRouter(int generation)
 	{
-		// The generation is copied into a local so every handler closure keeps the value it was
-		// built with, even after a later restart.
-		var gen = generation;
 		var api = Inline.Create()
-			.Any("zaltanix/api", (IRequest request) => HandleApiProcessBlockAsync(request, gen))
+			.Any("zaltanix/api", (IRequest request) => HandleApiProcessBlockAsync(request, generation))
 			.Post("zaltanix/api/menu/show",
 					() => { RunOnUi(() => Delegate?.ServerDidRequestShowToolbar()); return new { status = "Show Menu" }; })
 				.Post("zaltanix/api/open-customer-picker", () => OpenCustomerPickerAsync())

@@ -492,7 +492,7 @@ public sealed partial class SendEmailComposeRecipientsViewModel : BaseViewModel
         if (contact is null || string.IsNullOrWhiteSpace(contact.Email))
             return;
 
-        UserContactEntity? local = null;
+        UserContactEntity? local;
         // _localById covers the rows from the current search and contacts the host supplied.
         // Anything else is read from the data service by id.
         if (!_localById.TryGetValue(contact.Id, out local) && _contacts is not null)

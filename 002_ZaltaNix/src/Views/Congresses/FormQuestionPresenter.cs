@@ -671,14 +671,13 @@ public sealed class FormQuestionPresenter
 
                 foreach (var col in md.Columns)
                 {
-                    var colName = col;
                     var box = new TextBox
                     {
-                        Text = _viewModel.Answers.GetMatrixDynamicCell(q.Name, rowIndex, colName),
+                        Text = _viewModel.Answers.GetMatrixDynamicCell(q.Name, rowIndex, col),
                         Margin = new Thickness(0, 0, 0, 4),
                     };
                     box.TextChanged += (_, _) =>
-                        _viewModel.Answers.SetMatrixDynamicCell(q.Name, rowIndex, colName, box.Text);
+                        _viewModel.Answers.SetMatrixDynamicCell(q.Name, rowIndex, col, box.Text);
                     inner.Children.Add(box);
                 }
 

@@ -125,12 +125,10 @@ public partial class ContactScannerReviewDialog : FluentWindow
                 FontSize = 12,
             };
 
-            // The candidate is captured per iteration so each handler applies its own entry.
-            var captured = candidate;
             radio.Checked += (_, _) =>
             {
                 if (radio.IsChecked == true)
-                    ApplyCandidate(captured);
+                    ApplyCandidate(candidate);
             };
 
             CandidatesPanel.Children.Add(radio);
