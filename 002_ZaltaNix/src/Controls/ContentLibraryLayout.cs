@@ -47,7 +47,7 @@ public static class ContentLibraryLayout
         double fullFitWidth = width / columns;
         // The cap is at least 520 but never below the minimum cell width; e.g. width 3000, min 240
         // gives 12 columns of 250, while width 500, min 400 gives 1 column of 500.
-        double maxCellWidth = Math.Max(minCellWidth, 520);
+        double maxCellWidth = Math.Max(minCellWidth, ContentGridLayout.MaxCellWidth);
         return (columns, Math.Min(fullFitWidth, maxCellWidth));
     }
 

@@ -52,7 +52,7 @@ public sealed class DatabaseLoggerProvider : ILoggerProvider, ISupportExternalSc
     /// This starts at 10 until ConfigureSyncThreshold applies a clamped settings value; it is read
     /// and written only under _thresholdGate.
     /// </summary>
-    private int _syncThreshold = 10;
+    private int _syncThreshold = LogSyncThreshold.Default;
     private int _insertCount;
     private bool _disposed;
     private IExternalScopeProvider? _scopeProvider;

@@ -287,7 +287,7 @@ public sealed class CrmDataService
 
         if (watermarks == CrmWatermarkWipe.ResetSentinel)
         {
-            var resetAt = 1262304000L;
+            var resetAt = CrmSyncStateEntity.ResetSyncedAtValue;
             var existing = await dbContext.CrmSyncState.ToListAsync(ct);
             // ObjectName is the key used by FindAsync in the watermark helpers, so matching is
             // exact and case-sensitive.

@@ -57,7 +57,7 @@ public sealed class LogSyncService : IDisposable
     /// <summary>Current adaptive batch target (seeded at the default, adapts per-send).</summary>
     internal int AdaptiveTargetBatchSize => _adaptiveTargetBatchSize;
 
-    private int _adaptiveTargetBatchSize = 100;
+    private int _adaptiveTargetBatchSize = LogBatchPacker.InitialTargetBatchSize;
 
     public LogSyncService(
         IZaltaNixApi api,

@@ -288,7 +288,7 @@ public sealed partial class CampaignDetailViewModel : BaseViewModel
                 // Only the first page of 50 is requested; the null cursor means start from the
                 // beginning.
                 var firstPage = await _service.FetchCampaignMessagesAsync(
-                        _campaignId, null, 50, token)
+                        _campaignId, null, CampaignsService.DefaultPageSize, token)
                     .ConfigureAwait(true);
                 token.ThrowIfCancellationRequested();
                 await _dispatcher.InvokeAsync(() =>

@@ -149,7 +149,7 @@ public sealed partial class CongressesViewModel : BaseViewModel
 
     partial void OnSearchTextChanged(string value)
     {
-        _searchDebounce.Schedule(250);
+        _searchDebounce.Schedule(SearchDebouncer.DefaultDelayMs);
         _ = DebouncedSearchAsync();
     }
 

@@ -29,7 +29,7 @@ public sealed partial class DeveloperSettingsViewModel : BaseViewModel
     public partial bool UseFullScreenDownloadOverlay { get; set; } = true;
 
     [ObservableProperty]
-    public partial int ConcurrentDownloads { get; set; } = 4;
+    public partial int ConcurrentDownloads { get; set; } = Constants.DefaultConcurrentDownloads;
 
     [ObservableProperty]
     public partial string Environment { get; set; }

@@ -206,7 +206,7 @@ public sealed partial class EditProfileViewModel : BaseViewModel
 
         try
         {
-            var bitmap = await _images.GetDecodedBitmapAsync(url, 240, cancellationToken);
+            var bitmap = await _images.GetDecodedBitmapAsync(url, ProfilePhotoJpeg.EditProfileDecodeWidth, cancellationToken);
             // The user may have picked a new photo while the download was running; the pending
             // preview must win, so the remote bitmap is dropped.
             if (HasPendingPhoto)
@@ -549,7 +549,7 @@ public sealed partial class EditProfileViewModel : BaseViewModel
     {
         try
         {
-            return ProfilePhotoJpeg.ToPreview(jpeg, 240);
+            return ProfilePhotoJpeg.ToPreview(jpeg, ProfilePhotoJpeg.EditProfileDecodeWidth);
         }
         catch
         {

@@ -149,7 +149,7 @@ public sealed partial class SendEmailComposePreviewState : ObservableObject
         {
             if (_loadedAudienceKey != key)
             {
-                var first100 = await _emailLists.GetSubscribersAsync(listSummary.Id, null, 100, ct);
+                var first100 = await _emailLists.GetSubscribersAsync(listSummary.Id, null, SendEmailComposePreviewRecipients.SwitcherLimit, ct);
                 // The await can outlive a session change; on cancellation the key stays unset so
                 // the next refresh fetches the list again instead of treating it as loaded.
                 if (ct.IsCancellationRequested) return;

@@ -159,7 +159,7 @@ public sealed class SettingsService : ISettingsService, IDisposable
 
    public int ConcurrentDownloads
    {
-      get => GetValue("concurrent_downloads", 4);
+      get => GetValue("concurrent_downloads", Constants.DefaultConcurrentDownloads);
       // Stored values are clamped to 1–10, for example 0 becomes 1 and 25 becomes 10; a
       // hand-edited file can still hold values outside that range.
       set => SetValueAsync("concurrent_downloads", Math.Clamp(value, 1, 10));

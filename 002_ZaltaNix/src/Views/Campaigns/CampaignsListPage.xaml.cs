@@ -140,7 +140,7 @@ namespace ZaltaNix.Views.Campaigns
     private void List_ScrollChanged(object sender, ScrollChangedEventArgs e)
     {
       // More items are requested once the scroll position comes within 40 units of the end.
-      if (InfiniteScroll.IsNearEnd(e, 40d))
+      if (InfiniteScroll.IsNearEnd(e, InfiniteScroll.DefaultThresholdPx))
       {
         ViewModel.LoadMoreCommand.ExecuteAsync(null);
       }

@@ -87,7 +87,7 @@ public partial class ContactScannerCapturePage : Page
         {
             // Decoding and re-encoding run off the UI thread. ConfigureAwait(true) returns to the
             // UI thread so the controls can be touched afterward.
-            var bytes = await Task.Run(() => ImageJpegHelper.LoadAsJpeg(path, 1600, 85)).ConfigureAwait(true);
+            var bytes = await Task.Run(() => ImageJpegHelper.LoadAsJpeg(path, ImageJpegHelper.DefaultMaxEdge, ImageJpegHelper.DefaultQuality)).ConfigureAwait(true);
             _pendingJpeg = bytes;
             ShowPreview(path);
             await UploadAndProcessAsync().ConfigureAwait(true);

@@ -429,7 +429,7 @@ public partial class ContactsPage : Page
     {
         // An offset above 0 stops a short list or the first layout pass from asking for the next
         // page right away; 200 is how close to the end loading begins.
-        if (e.VerticalOffset > 0 && InfiniteScroll.IsNearEnd(e, 200))
+        if (e.VerticalOffset > 0 && InfiniteScroll.IsNearEnd(e, InfiniteScroll.ContactsThresholdPx))
         {
             await ViewModel.LoadNextPageCommand.ExecuteAsync(null);
         }

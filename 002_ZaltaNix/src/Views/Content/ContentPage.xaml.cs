@@ -53,7 +53,7 @@ namespace ZaltaNix.Views.Content
             ((BindingProxy)FindResource("ContentPageProxy")).Data = this;
 
             // Both views end 96px above the bottom edge; thickness order is L,T,R,B.
-            var bottomInset = new Thickness(0, 0, 0, 96);
+            var bottomInset = new Thickness(0, 0, 0, ContentGridLayout.ScrollerFabClearance);
             ContentUnifiedList.Padding = bottomInset;
             ContentPresentationList.Padding = bottomInset;
 

@@ -168,7 +168,7 @@ public partial class SentEmailsPage : Page
     private void List_ScrollChanged(object sender, ScrollChangedEventArgs e)
     {
         // Starts the next page load when the scroll is within 40 of the end.
-        if (InfiniteScroll.IsNearEnd(e, 40))
+        if (InfiniteScroll.IsNearEnd(e, InfiniteScroll.DefaultThresholdPx))
         {
             _ = ViewModel.LoadMoreCommand.ExecuteAsync(null);
         }

@@ -70,11 +70,11 @@ public sealed partial class ProfilePhotoCaptureWindow : FluentWindow
         if (frame == null || frame.Empty())
             return;
 
-        if (!Cv2.ImEncode(".jpg", frame, out var jpeg, [(int)ImwriteFlags.JpegQuality, 80]))
+        if (!Cv2.ImEncode(".jpg", frame, out var jpeg, [(int)ImwriteFlags.JpegQuality, ProfilePhotoJpeg.Quality]))
             return;
 
         // Large native frames are re-encoded down to a profile-photo size.
-        JpegBytes = Math.Max(frame.Width, frame.Height) <= 1600
+        JpegBytes = Math.Max(frame.Width, frame.Height) <= ProfilePhotoJpeg.MaxLongEdge
             ? jpeg
             : ProfilePhotoJpeg.Encode(jpeg);
 
