@@ -318,17 +318,17 @@ public sealed class PresentationDataService : IPresentationCatalogQueries
         // subfolders.
         return specialFolderId switch
         {
-            -1 =>
+            ContentSpecialFolders.Home =>
                 (await GetMainListPresentationsAsync(), new List<EntityFolder>(), title),
-            -2 =>
+            ContentSpecialFolders.Favorites =>
                 (await GetBookmarkedPresentationsAsync(), new List<EntityFolder>(), title),
-            -4 =>
+            ContentSpecialFolders.MyContent =>
                 (await GetPresentationsByOwnerAsync(currentUserId), new List<EntityFolder>(), title),
-            -5 =>
+            ContentSpecialFolders.New =>
                 (await GetNewPresentationsAsync(), new List<EntityFolder>(), title),
-            -6 =>
+            ContentSpecialFolders.All =>
                 (await GetLibraryAllPresentationsAsync(), new List<EntityFolder>(), title),
-            -8 =>
+            ContentSpecialFolders.Playlists =>
                 (new List<EntityPresentation>(), new List<EntityFolder>(), title),
             _ => (new List<EntityPresentation>(), new List<EntityFolder>(), title)
         };

@@ -500,17 +500,17 @@ public sealed partial class ContentViewModel : BaseViewModel
             if (!await NavigateToFolderByIdAsync(targetFolderId))
             {
                 // A folder that can't be found falls back to Home.
-                CurrentSpecialFolderId = -1;
+                CurrentSpecialFolderId = ContentSpecialFolders.Home;
                 await LoadCurrentScopeAsync(false);
             }
         }
         else if (specialFolderTarget is { } targetSpecialId)
             await LoadSpecialFolderAsync(targetSpecialId);
         else if (labelTarget is not null)
-            await LoadSpecialFolderAsync(-6);
+            await LoadSpecialFolderAsync(ContentSpecialFolders.All);
         else
         {
-            CurrentSpecialFolderId = -1;
+            CurrentSpecialFolderId = ContentSpecialFolders.Home;
             await LoadCurrentScopeAsync(false);
         }
     }
@@ -579,7 +579,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         if (leaf is null)
         {
             ClearPlaylistLeaf();
-            CurrentSpecialFolderId = -8;
+            CurrentSpecialFolderId = ContentSpecialFolders.Playlists;
             _pendingPlaylistRoot = true;
             _pendingPlaylistLeaf = null;
         }
@@ -611,7 +611,7 @@ public sealed partial class ContentViewModel : BaseViewModel
     public Task NavigateToBreadcrumbAsync(FolderEntity folder) => NavigateToFolderAsync(folder);
 
     [RelayCommand]
-    public Task NavigateToHomeAsync() => LoadSpecialFolderAsync(-1);
+    public Task NavigateToHomeAsync() => LoadSpecialFolderAsync(ContentSpecialFolders.Home);
 
     private Task ReloadPresentationsForCurrentScopeAsync() =>
         LoadCurrentScopeAsync(preferRebindOnly: true, clearSearch: false);
@@ -625,7 +625,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         if (PlaylistFolderIdentity.IsVirtualFolderId(specialFolderId))
         {
             if (!await OpenPlaylistFolderAsync(specialFolderId, preferRebindOnly))
-                await LoadSpecialFolderCoreAsync(-1, preferRebindOnly);
+                await LoadSpecialFolderCoreAsync(ContentSpecialFolders.Home, preferRebindOnly);
             return;
         }
 
@@ -681,9 +681,9 @@ public sealed partial class ContentViewModel : BaseViewModel
         {
             ClearPlaylistLeaf();
             CurrentFolder = null;
-            CurrentSpecialFolderId = -1;
+            CurrentSpecialFolderId = ContentSpecialFolders.Home;
             var bootstrap = await _dataService.LoadSpecialFolderAsync(
-                -1,
+                ContentSpecialFolders.Home,
                 _settings.UserId ?? 0);
             return (bootstrap.Item1, bootstrap.Item3);
         }
@@ -696,7 +696,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         }
 
         ClearPlaylistLeaf();
-        CurrentSpecialFolderId = -8;
+        CurrentSpecialFolderId = ContentSpecialFolders.Playlists;
         return ([], "Playlists");
     }
 
@@ -792,7 +792,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         !HasSearchQuery &&
         CurrentFolder is null &&
         !_currentPlaylistLocalId.HasValue &&
-        CurrentSpecialFolderId.GetValueOrDefault() == -8;
+        CurrentSpecialFolderId.GetValueOrDefault() == ContentSpecialFolders.Playlists;
 
     public bool ShowPlaylistPresent => !HasSearchQuery && _currentPlaylistLocalId.HasValue;
 

@@ -568,7 +568,7 @@ public sealed partial class ContentViewModel : BaseViewModel
     /// -1 is the starting special-folder id; null is a separate value of this nullable field.
     /// </summary>
     [ObservableProperty]
-    private int? _currentSpecialFolderId = -1;
+    private int? _currentSpecialFolderId = ContentSpecialFolders.Home;
 
     [ObservableProperty]
     private bool _isGridView = true;

@@ -90,7 +90,7 @@ public sealed partial class ContentViewModel
                 // Deletion leaves the open playlist gone, so the view moves to special folder -8
                 // before the tree is rebuilt. Otherwise the grid would still point at the deleted
                 // playlist.
-                await NavigateToPlaylistFolderAsync(-8);
+                await NavigateToPlaylistFolderAsync(PlaylistFolderIdentity.PlaylistsFolderId);
                 await RebuildFolderTreeAsync();
                 await FlushIfOnlineAsync();
                 await ReloadFromDbAsync();

@@ -179,7 +179,7 @@ public sealed partial class ContentViewModel
                     _playlistPresentationOrder,
                     p => p.Id);
             }
-            else if (CurrentSpecialFolderId == -8)
+            else if (CurrentSpecialFolderId == ContentSpecialFolders.Playlists)
             {
                 // In special folder -8 a search always shows no results.
                 results = new List<PresentationEntity>();

@@ -55,7 +55,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         // one.
         _lastPlaylistLibrary = null;
         _playlistLibraryCurrent = false;
-        CurrentSpecialFolderId = -1;
+        CurrentSpecialFolderId = ContentSpecialFolders.Home;
         CurrentFolderName = Strings.Shell_Nav_Home;
         SelectedPresentation = null;
         LabelFilter.Clear();
@@ -157,7 +157,7 @@ public sealed partial class ContentViewModel : BaseViewModel
             // When the playlist node can no longer be resolved, fall back to Home (-1) rather than
             // leaving the view on a folder that no longer exists.
             if (!await NavigateToPlaylistFolderAsync(node.Id))
-                await LoadSpecialFolderAsync(-1);
+                await LoadSpecialFolderAsync(ContentSpecialFolders.Home);
             return;
         }
 
@@ -227,7 +227,7 @@ public sealed partial class ContentViewModel : BaseViewModel
             _pendingPlaylistLeaf = null;
             _pendingPlaylistRoot = false;
             CurrentFolder = null;
-            CurrentSpecialFolderId = -1;
+            CurrentSpecialFolderId = ContentSpecialFolders.Home;
             playlistScope = false;
         }
 
@@ -293,7 +293,7 @@ public sealed partial class ContentViewModel : BaseViewModel
     /// </summary>
     private bool IsPlaylistScope => CurrentFolder == null &&
         (_currentPlaylistLocalId != null ||
-         CurrentSpecialFolderId == -8);
+         CurrentSpecialFolderId == ContentSpecialFolders.Playlists);
 
     private void ClearPlaylistLeaf()
     {
@@ -324,7 +324,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         _currentPlaylistIsPersonal = leaf.IsPersonal;
         _currentPlaylistName = PlaylistFolderIdentity.DisplayName(leaf.Name);
         // A leaf without its own folder id is shown under the playlist root id -8.
-        CurrentSpecialFolderId = leaf.FolderId ?? -8;
+        CurrentSpecialFolderId = leaf.FolderId ?? ContentSpecialFolders.Playlists;
         _playlistPresentationOrder = leaf.PresentationIds;
         NotifyPlaylistPresent();
     }

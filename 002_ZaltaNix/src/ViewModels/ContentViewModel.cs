@@ -97,7 +97,7 @@ public sealed partial class ContentViewModel : BaseViewModel
             // Only the special folder with id -2 reloads its list from the database after a
             // bookmark change. Elsewhere only the folder tree and the one card's bookmark state
             // are refreshed.
-            if (CurrentSpecialFolderId == -2)
+            if (CurrentSpecialFolderId == ContentSpecialFolders.Favorites)
             {
                 await ReloadFromDbAsync();
                 return;

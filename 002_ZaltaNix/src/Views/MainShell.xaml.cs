@@ -295,7 +295,7 @@ public partial class MainShell : Page
 				// leaving the page unchanged.
 				if (!await vm.NavigateToFolderByIdAsync(idToOpen))
 				{
-					await vm.LoadSpecialFolderCommand.ExecuteAsync(-1);
+					await vm.LoadSpecialFolderCommand.ExecuteAsync(ContentSpecialFolders.Home);
 				}
 
 				return;
