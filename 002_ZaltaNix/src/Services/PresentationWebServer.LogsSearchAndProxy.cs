@@ -207,12 +207,12 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
     private async ValueTask<object> SearchAsync(IRequest request)
     {
         var body = await ReadBodyAsync(request);
-        var api = body.HasValue && body.Value.TryGetProperty("q", out var qEl)
+        var query = body.HasValue && body.Value.TryGetProperty("q", out var qEl)
             ? qEl.GetString() ?? string.Empty
             : string.Empty;
         // An empty or missing q returns the empty shape without touching the index or the
         // database.
-        if (string.IsNullOrEmpty(api))
+        if (string.IsNullOrEmpty(query))
             return EmptySearchResults();
         var limit = body.HasValue && body.Value.TryGetProperty("limit", out var lEl) ? lEl.GetInt32() : 5;
         // Zero or negative limits fall back to the default of 5.
@@ -239,7 +239,7 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
         // Only the requested collections run their (offline) match + hydrate
         // queries; an unrequested collection gets a limit of 0.
         var hits = await App.GetService<ZaltaNix.Services.SearchService>().SearchAsync(
-            api,
+            query,
             presentationLimit: wantPresentations ? limit : 0,
             contactLimit: wantContacts ? limit : 0,
             attendeeLimit: wantAttendees ? limit : 0,
