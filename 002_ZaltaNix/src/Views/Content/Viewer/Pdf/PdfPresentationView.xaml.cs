@@ -158,7 +158,7 @@ public sealed partial class PdfPresentationView
         // Each open takes a new generation number. After every await the number is compared again,
         // and a mismatch means a newer open or an unload happened meanwhile. The loaded document
         // is then disposed and the method returns without touching the viewer.
-        var started = ++_openGeneration;
+        var generation = ++_openGeneration;
         var path = _viewModel.LocalFilePath;
         var presentation = _viewModel.CurrentPresentation;
         if (string.IsNullOrEmpty(path) || !File.Exists(path))
@@ -172,7 +172,7 @@ public sealed partial class PdfPresentationView
         // Parsing runs on a worker thread. ConfigureAwait(true) brings the continuation back to
         // the UI thread, which the viewer and the generation field both need.
         var loaded = await Task.Run(() => PdfOpenLoader.LoadInMemory(path)).ConfigureAwait(true);
-        if (started != _openGeneration)
+        if (generation != _openGeneration)
         {
             loaded.Pdf?.Dispose();
             return;
@@ -185,13 +185,13 @@ public sealed partial class PdfPresentationView
         // Yielding at Background priority lets pending layout and input work run before the heavy
         // display call.
         await Dispatcher.Yield(System.Windows.Threading.DispatcherPriority.Background);
-        if (started != _openGeneration)
+        if (generation != _openGeneration)
         {
             loaded.Pdf?.Dispose();
             return;
         }
 
-        var started2 = Stopwatch.GetTimestamp();
+        var displayStarted = Stopwatch.GetTimestamp();
         GdPictureStatus status;
         if (loaded.Pdf is not null)
         {
@@ -229,7 +229,7 @@ public sealed partial class PdfPresentationView
 
         // This generation check comes after display. A document the viewer already took is
         // released if a newer open or an unload started during the call.
-        if (started != _openGeneration)
+        if (generation != _openGeneration)
         {
             _openPdf?.Dispose();
             _openPdf = null;
@@ -245,7 +245,7 @@ public sealed partial class PdfPresentationView
             status = PdfViewer.DisplayFromFile(path, "");
         }
 
-        _logger.LogDebug("PdfOpen display status={Status} pages={Pages} ms={ElapsedMs:0}", status, PdfViewer.PageCount, Stopwatch.GetElapsedTime(started2).TotalMilliseconds);
+        _logger.LogDebug("PdfOpen display status={Status} pages={Pages} ms={ElapsedMs:0}", status, PdfViewer.PageCount, Stopwatch.GetElapsedTime(displayStarted).TotalMilliseconds);
         if (status != GdPictureStatus.OK)
         {
             OpeningLabel.Visibility = Visibility.Collapsed;
