@@ -75,8 +75,8 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
 		for (var attempt = 0; attempt <= 10; attempt++)
 		{
 			var port = attempt == 0 ? preferred : preferred + attempt;
-			// Without this check the cast to ushort on line 95 would wrap around to a low port
-			// number.
+			// Without this check the cast to ushort in TryStartOnPortAsync below would wrap around
+			// to a low port number.
 			if (port > 65535) break;
 			if (await TryStartOnPortAsync(port)) {
 				if (attempt > 0)
@@ -94,8 +94,9 @@ public sealed partial class PresentationWebServer : IAsyncDisposable, IDisposabl
 		{
 			// The generation is taken before the router is built so the handlers capture the
 			// number this host will run under. It becomes active only after the bind succeeds, so
-			// requests that arrive before line 98 fail the generation check. Failed attempts also
-			// consume numbers, which is harmless because only a successful start publishes one.
+			// requests that arrive before the host is published below fail the generation check.
+			// Failed attempts also consume numbers, which is harmless because only a successful
+			// start publishes one.
 			var gen = Interlocked.Increment(ref _generation);
 			var host = Host.Create()
 				.Compression()
