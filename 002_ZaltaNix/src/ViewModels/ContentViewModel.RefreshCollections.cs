@@ -87,8 +87,8 @@ public sealed partial class ContentViewModel : BaseViewModel
                 else
                 {
                     var specialFolderId = CurrentSpecialFolderId ?? -1;
-                    // An unknown special folder id, including -1 when none is set, ends the load
-                    // before any state is touched. The finally block still runs and logs zeros.
+                    // When none is set, -1 loads Home. An unknown special folder id ends the load
+                    // before any state is touched; the finally block still runs and logs zeros.
                     if (!ContentSpecialFolders.IsSpecialFolderId(specialFolderId))
                         return;
 
