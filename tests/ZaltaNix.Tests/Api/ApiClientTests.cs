@@ -7,7 +7,6 @@ using ZaltaNix.Models.Requests;
 using ZaltaNix.Models.Responses;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Api;
 

@@ -3,7 +3,7 @@ using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Models;
 using ZaltaNix.Services;
-using ZaltaNix.Tests.Services2;
+using ZaltaNix.Tests.Services;
 
 namespace ZaltaNix.Tests.AppLogic;
 

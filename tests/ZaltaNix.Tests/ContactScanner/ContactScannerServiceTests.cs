@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.ContactScanner;
 

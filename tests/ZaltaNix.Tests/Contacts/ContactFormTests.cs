@@ -4,7 +4,6 @@ using ZaltaNix.Contracts;
 using ZaltaNix.Contracts.Api;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 using ZaltaNix.ViewModels;
 
 namespace ZaltaNix.Tests.Contacts;

@@ -1,5 +1,5 @@
 using ZaltaNix.Helpers;
-using ZaltaNix.Tests.Services2;
+using ZaltaNix.Tests.Services;
 
 namespace ZaltaNix.Tests.Dashboard;
 

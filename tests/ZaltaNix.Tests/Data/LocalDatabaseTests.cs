@@ -6,7 +6,6 @@ using ZaltaNix.Data.Entities;
 using ZaltaNix.Models;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Data;
 

@@ -7,7 +7,6 @@ using ZaltaNix.Models.EmailCompose;
 using ZaltaNix.Models.Responses;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 using ZaltaNix.ViewModels;
 
 namespace ZaltaNix.Tests.Email;

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.EmailLists;
 

@@ -5,7 +5,6 @@ using ZaltaNix.Helpers;
 using ZaltaNix.Models;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 using ZaltaNix.ViewModels;
 
 namespace ZaltaNix.Tests.Events;

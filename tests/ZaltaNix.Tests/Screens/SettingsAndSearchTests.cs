@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 using ZaltaNix.ViewModels;
 
 namespace ZaltaNix.Tests.Screens;

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Services;
-using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Services;
 

@@ -4,7 +4,6 @@ using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 
 namespace ZaltaNix.Tests.Sharing;
 

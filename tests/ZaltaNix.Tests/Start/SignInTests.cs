@@ -8,7 +8,6 @@ using ZaltaNix.Helpers;
 using ZaltaNix.Helpers.Logging;
 using ZaltaNix.Services;
 using ZaltaNix.Tests.Services;
-using ZaltaNix.Tests.Services2;
 using ZaltaNix.ViewModels;
 
 namespace ZaltaNix.Tests.Start;

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Helpers;
 using ZaltaNix.Services;
-using ZaltaNix.Tests.Services2;
+using ZaltaNix.Tests.Services;
 
 namespace ZaltaNix.Tests.Start;
 

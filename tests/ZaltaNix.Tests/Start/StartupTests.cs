@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Helpers;
 using ZaltaNix.Helpers.Logging;
-using ZaltaNix.Tests.Services2;
+using ZaltaNix.Tests.Services;
 
 namespace ZaltaNix.Tests.Start;
 

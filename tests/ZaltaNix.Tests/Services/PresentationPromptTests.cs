@@ -3,7 +3,7 @@ using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Services;
 
-namespace ZaltaNix.Tests.Services2;
+namespace ZaltaNix.Tests.Services;
 
 /// <summary>
 /// The "prompt for a customer before a session" rule. CustomerSelectionState is process-wide, so

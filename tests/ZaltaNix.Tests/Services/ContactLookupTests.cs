@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Services;
 
-namespace ZaltaNix.Tests.Services2;
+namespace ZaltaNix.Tests.Services;
 
 /// <summary>The local contact lookups Quick Share, compose and the email list member picker call.</summary>
 public sealed class ContactLookupTests : IDisposable

@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using ZaltaNix.Contracts;
 using ZaltaNix.Data;
 
-namespace ZaltaNix.Tests.Services2;
+namespace ZaltaNix.Tests.Services;
 
 /// <summary>A new SQLite file migrated through ZaltaNixDbContext, as the app opens its database.</summary>
 public sealed class TempDb : IDisposable

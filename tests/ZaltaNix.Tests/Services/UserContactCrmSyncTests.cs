@@ -2,9 +2,8 @@ using System.Net;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Data.Entities;
 using ZaltaNix.Services;
-using ZaltaNix.Tests.Services;
 
-namespace ZaltaNix.Tests.Services2;
+namespace ZaltaNix.Tests.Services;
 
 /// <summary>
 /// The CRM half of "Update contacts": finding a Salesforce team, starting the server's sync and

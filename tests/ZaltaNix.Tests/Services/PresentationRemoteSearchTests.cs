@@ -1,9 +1,8 @@
 using System.Net;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZaltaNix.Services;
-using ZaltaNix.Tests.Services;
 
-namespace ZaltaNix.Tests.Services2;
+namespace ZaltaNix.Tests.Services;
 
 /// <summary>Remote presentation search through the generated API client, against a server the test answers.</summary>
 public class PresentationRemoteSearchTests

@@ -4,9 +4,8 @@ using ZaltaNix.Data.Entities;
 using ZaltaNix.Helpers;
 using ZaltaNix.Models;
 using ZaltaNix.Services;
-using ZaltaNix.Tests.Services;
 
-namespace ZaltaNix.Tests.Services2;
+namespace ZaltaNix.Tests.Services;
 
 /// <summary>A full contact reload run with the full-text triggers off, on a migrated SQLite file, checked through the app's search.</summary>
 public sealed class UserContactFtsBulkTests : IDisposable
