@@ -48,7 +48,7 @@ public class ApiClientTests
 
         Assert.Equal("/api/user-contacts?min=4&start_at=0&chunk=1000&use_cursor=1", server.Requests[0].PathAndQuery);
         Assert.Equal(5, Assert.Single(page.Data).Id);
-        Assert.Equal((12, 30, (int?)null), (page.Count, page.TotalCount, page.NextCursor));
+        Assert.Equal((12, 30, null), (page.Count, page.TotalCount, page.NextCursor));
     }
 
     [Fact]

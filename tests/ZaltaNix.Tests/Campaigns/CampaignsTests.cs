@@ -24,7 +24,7 @@ public class CampaignsTests
             settings, connectivity, NullLogger<CampaignsService>.Instance);
 
         var page = await campaigns.FetchCampaignsAsync();
-        Assert.Equal((3, "n2", (int?)4), (Assert.Single(page.Data).Id, page.NextCursor, page.Total));
+        Assert.Equal((3, "n2", 4), (Assert.Single(page.Data).Id, page.NextCursor, page.Total));
 
         var scheduled = await campaigns.FetchCampaignAsync(3);
         Assert.Equal((3, true, true, false), (scheduled.Id, scheduled.CanSendImmediately, scheduled.CanCancel, scheduled.CanDelete));

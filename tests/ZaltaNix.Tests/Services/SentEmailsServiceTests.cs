@@ -27,7 +27,7 @@ public class SentEmailsServiceTests
             request.GetProperty("cursor").GetString(), request.GetProperty("per_page").GetInt32()));
         Assert.False(request.TryGetProperty("campaign_id", out _));
         Assert.Equal([41, 40], page.Data.Select(m => m.Id));
-        Assert.Equal(("c2", (int?)3), (page.NextCursor, page.Total));
+        Assert.Equal(("c2", 3), (page.NextCursor, page.Total));
     }
 
     [Fact]
