@@ -19,8 +19,7 @@ public sealed class CrmCustomersTests : IDisposable
         var server = ScriptedServer.Json("[]")
             .Route("/api/hubspot/contacts", """[{"id":"c1","name":"Ann Lee","slug":"ann lee"}]""")
             .Route("/api/hubspot/accounts", """[{"id":"a1","name":"Acme Clinic","slug":"acme clinic"},{"id":"a2","name":"Bo Ray","slug":"bo ray","is_person_account":true}]""");
-        var crm = new CrmDataService(server.Api(), _db.Factory, FakeSettings.Create(new() { ["CrmProvider"] = "hubspot" }),
-            NullLogger<CrmDataService>.Instance);
+        var crm = Crm(server);
         bool? changed = null;
         crm.CurrentCustomersChanged += (_, e) => changed = e.HasCurrent;
 
