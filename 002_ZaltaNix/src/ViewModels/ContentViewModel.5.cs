@@ -220,17 +220,15 @@ public sealed partial class ContentViewModel : BaseViewModel
 
         string destDir = Path.GetDirectoryName(dialog.FileName)!;
         _storageService.EnsureDirectory(destDir);
-        // An existing file is deleted once the user has confirmed the overwrite, so the export or
-        // copy below always writes a fresh file.
-        if (File.Exists(dialog.FileName))
-        {
-            File.Delete(dialog.FileName);
-        }
-
-        // Nothing is written and no message appears unless the device is connected and the item is
-        // downloaded, even though the existing file has already been deleted.
         if (_platformCommunicator.IsConnected && data.IsDownloaded)
         {
+            // An existing file is deleted once the user has confirmed the overwrite, so the export
+            // or copy below always writes a fresh file.
+            if (File.Exists(dialog.FileName))
+            {
+                File.Delete(dialog.FileName);
+            }
+
             ApiResult<string?> exportResult = await _contentViewService.ExportPresentationAsync(data.Id, dialog.FileName);
             if (exportResult.IsSuccess)
             {
@@ -243,9 +241,9 @@ public sealed partial class ContentViewModel : BaseViewModel
                 _snackbarService.Show("Successfully Shared", "File has been shared successfully.", ControlAppearance.Success, new SymbolIcon(SymbolRegular.CheckmarkCircle24), TimeSpan.FromSeconds(2));
                 return;
             }
-
-            _snackbarService.Show("Warning", "Cannot share presentation, check if there are any connected devices.", ControlAppearance.Secondary, new SymbolIcon(SymbolRegular.Warning24), TimeSpan.FromSeconds(3));
         }
+
+        _snackbarService.Show("Warning", "Cannot share presentation, check if there are any connected devices.", ControlAppearance.Secondary, new SymbolIcon(SymbolRegular.Warning24), TimeSpan.FromSeconds(3));
     }
 
     [RelayCommand]
@@ -275,13 +273,13 @@ public sealed partial class ContentViewModel : BaseViewModel
 
         string destDir = Path.GetDirectoryName(dialog.FileName)!;
         _storageService.EnsureDirectory(destDir);
-        if (File.Exists(dialog.FileName))
-        {
-            File.Delete(dialog.FileName);
-        }
-
         if (_platformCommunicator.IsConnected && data.IsDownloaded)
         {
+            if (File.Exists(dialog.FileName))
+            {
+                File.Delete(dialog.FileName);
+            }
+
             ApiResult<string?> exportResult = await _contentViewService.ExportPresentationAsync(data.Id, dialog.FileName);
             if (exportResult.IsSuccess)
             {
@@ -294,9 +292,9 @@ public sealed partial class ContentViewModel : BaseViewModel
                 _snackbarService.Show("Successfully Exported", "File has been exported successfully.", ControlAppearance.Success, new SymbolIcon(SymbolRegular.CheckmarkCircle24), TimeSpan.FromSeconds(2));
                 return;
             }
-
-            _snackbarService.Show("Warning", "Cannot export presentation, check if there are any connected devices.", ControlAppearance.Secondary, new SymbolIcon(SymbolRegular.Warning24), TimeSpan.FromSeconds(3));
         }
+
+        _snackbarService.Show("Warning", "Cannot export presentation, check if there are any connected devices.", ControlAppearance.Secondary, new SymbolIcon(SymbolRegular.Warning24), TimeSpan.FromSeconds(3));
     }
 
     [RelayCommand]
