@@ -180,11 +180,11 @@ public sealed partial class ContentViewModel : BaseViewModel
     /// </summary>
     private async Task RebuildFolderTreeAsync()
     {
-        // Team id falls back to 0 when unset.
-        int teamId = _settings.UserId ?? 0;
+        // Both lookups take the signed-in user's id (0 when unset) and find the team from it.
+        int userId = _settings.UserId ?? 0;
 
         var foldersTask = _dataService.GetAllFoldersOrderedAsync();
-        var visTask = _dataService.GetSpecialFolderVisibilityAsync(teamId);
+        var visTask = _dataService.GetSpecialFolderVisibilityAsync(userId);
         // Playlists are fetched alongside the rest, or reused while the last library is current.
         bool useCached = _playlistLibraryCurrent;
         // Consumed once: the cached library is reused only for the single rebuild right after it
@@ -192,7 +192,7 @@ public sealed partial class ContentViewModel : BaseViewModel
         _playlistLibraryCurrent = false;
         Task<PlaylistLibrary> playlistTask = useCached && _lastPlaylistLibrary is { } cached
             ? Task.FromResult(cached)
-            : _dataService.GetPlaylistLibraryAsync(teamId);
+            : _dataService.GetPlaylistLibraryAsync(userId);
 
         try
         {
