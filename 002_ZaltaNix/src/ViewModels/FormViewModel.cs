@@ -33,6 +33,11 @@ public sealed partial class FormViewModel : BaseViewModel
     /// form's questions do not change after construction.
     /// </summary>
     private          HashSet<string>?                      _visibilityDrivers;
+    /// <summary>
+    /// Lets one save run at a time, so a save started before the first POST has returned waits
+    /// for its id and PUTs instead of POSTing a second row.
+    /// </summary>
+    private readonly SemaphoreSlim                         _saveGate = new(1, 1);
 
     public FormData    FormData  { get; }
     public FormAnswers Answers   { get; }
@@ -350,22 +355,30 @@ public sealed partial class FormViewModel : BaseViewModel
     /// </summary>
     private async Task<Dictionary<string, object?>> SendAnswersAsync()
     {
-        var data = Answers.ToSubmissionDictionary();
-        // Once an id is known every later save updates that response, keeping one server row per
-        // form fill-in.
-        if (ExistingResponseId is { } existingId)
+        await _saveGate.WaitAsync();
+        try
         {
-            await _api.UpdateFormResponseAsync(existingId, new { Responses = data });
-            return data; // PUT bodies don't carry attendeeId (server URL identifies the row)
-        }
+            var data = Answers.ToSubmissionDictionary();
+            // Once an id is known every later save updates that response, keeping one server row
+            // per form fill-in.
+            if (ExistingResponseId is { } existingId)
+            {
+                await _api.UpdateFormResponseAsync(existingId, new { Responses = data });
+                return data; // PUT bodies don't carry attendeeId (server URL identifies the row)
+            }
 
-        var response = await _api.SubmitFormResponseAsync(FormData.Id, new { Responses = data, AttendeeId = _attendeeId });
-        // An id of 0 or less is not stored, so the next save will POST again.
-        if (response.Id > 0)
-        {
-            ExistingResponseId = response.Id;
+            var response = await _api.SubmitFormResponseAsync(FormData.Id, new { Responses = data, AttendeeId = _attendeeId });
+            // An id of 0 or less is not stored, so the next save will POST again.
+            if (response.Id > 0)
+            {
+                ExistingResponseId = response.Id;
+            }
+            return data;
         }
-        return data;
+        finally
+        {
+            _saveGate.Release();
+        }
     }
 
     private bool AffectsVisibility(string questionName)

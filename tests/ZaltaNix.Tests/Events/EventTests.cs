@@ -91,6 +91,25 @@ public sealed class EventTests : IDisposable
         Assert.Contains("High", stored.Responses);
     }
 
+    [Fact]
+    public async Task SubmitWhileThePartialSaveIsInFlight_PutsToTheRowThatSaveCreated()
+    {
+        var form = FormData.FromJson(9, "Qualify", """{"pages":[{"name":"p1","elements":[{"type":"text","name":"interest"}]}]}""")!;
+        var held = new TaskCompletionSource();
+        var server = ScriptedServer.Json("""{"id":77}""", "{}");
+        server.Hold = held.Task;
+        var vm = new FormViewModel(form, "a1", server.Api(), _db.Factory, NullLogger<FormViewModel>.Instance);
+        vm.Answers.SetString("interest", "High");
+
+        vm.NextPage();
+        var submit = vm.SubmitAsync();
+        held.SetResult();
+        await submit;
+
+        Assert.Equal([("/api/app/forms/9/responses", HttpMethod.Post), ("/api/app/forms/responses/77", HttpMethod.Patch)],
+            server.Requests.Select(r => (r.PathAndQuery, r.Method)));
+    }
+
     private async Task<AttendeeFormViewModel> LeadForm(ScriptedServer server)
     {
         await using (var db = _db.NewContext())

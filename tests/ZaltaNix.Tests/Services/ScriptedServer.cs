@@ -20,6 +20,9 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
     /// <summary>The headers of each request, in the order of <see cref="Requests"/>.</summary>
     public List<HttpRequestHeaders> Headers { get; } = new();
 
+    /// <summary>Each request waits for this before it is recorded and answered, to keep a call in flight.</summary>
+    public Task Hold { get; set; } = Task.CompletedTask;
+
     public static ScriptedServer Json(params string[] bodies) => new(bodies.Select(b => (HttpStatusCode.OK, b)).ToArray());
 
     /// <summary>Answers the first request whose path starts with <paramref name="path"/> with <paramref name="body"/>, once, ahead of the scripted replies, so paged calls made at the same time each get their own.</summary>
@@ -43,6 +46,7 @@ internal sealed class ScriptedServer(params (HttpStatusCode Status, string Body)
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
+        await Hold;
         var path = request.RequestUri!.PathAndQuery;
         var sent = request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
         HttpStatusCode status;
