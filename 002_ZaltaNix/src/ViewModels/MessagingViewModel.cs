@@ -301,11 +301,8 @@ public sealed partial class MessagingViewModel : BaseViewModel
         if (insertAt == from)
             return;
 
+        // insertAt counts the others only, so it is already the slot in the list without the entity.
         _all.RemoveAt(from);
-        // insertAt was counted with the entity still in the list, so after removing it from an
-        // earlier slot every later index shifts down by one.
-        if (insertAt > from)
-            insertAt--;
         _all.Insert(insertAt, entity);
     }
 
