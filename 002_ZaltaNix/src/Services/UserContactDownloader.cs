@@ -30,6 +30,8 @@ public sealed partial class UserContactDownloader : ObservableObject
     [ObservableProperty] private string? _lastFullDownloadError;
 
     private DateTime? _downloadStartTime;
+    /// <summary>Cancelled by CancelAllDownloads; each sync starts with a fresh one.</summary>
+    private CancellationTokenSource _cancelDownloads = new();
 
     public UserContactDownloader(
         IZaltaNixApi api,
@@ -92,6 +94,7 @@ public sealed partial class UserContactDownloader : ObservableObject
         try
         {
             IsDownloadingUserContacts = true;
+            _cancelDownloads = new CancellationTokenSource();
             LastFullDownloadError = null;
             ResetFullDownloadProgress();
             _uiProgress.Reset();
@@ -143,6 +146,7 @@ public sealed partial class UserContactDownloader : ObservableObject
         try
         {
             IsUpdatingUserContacts = true;
+            _cancelDownloads = new CancellationTokenSource();
             UserContactsUpdateProgress = 0;
             _uiProgress.Reset();
 
@@ -333,6 +337,7 @@ public sealed partial class UserContactDownloader : ObservableObject
         var completedBatches = 0;
         var failedBatches = 0;
         var lockObj = new object();
+        var cancellation = _cancelDownloads.Token;
         using var semaphore = new SemaphoreSlim(MaxConcurrentBatchRequests);
 
         _logger.LogInformation(
@@ -342,8 +347,9 @@ public sealed partial class UserContactDownloader : ObservableObject
         async Task<int> DownloadSingleBatchAsync(BatchCursor batch)
         {
             // Caps in-flight API calls at MaxConcurrentBatchRequests. All tasks are created at
-            // once in the select below, and the rest wait here.
-            await semaphore.WaitAsync();
+            // once in the select below, and the rest wait here. Once the sync is cancelled, no
+            // further batch starts and the job fails after the running ones end.
+            await semaphore.WaitAsync(cancellation);
             try
             {
                 var cursorResponse = await _api.GetUserContactsAsync(
@@ -538,12 +544,12 @@ public sealed partial class UserContactDownloader : ObservableObject
     public bool IsAnyDownloadActive => IsDownloadingUserContacts || IsUpdatingUserContacts;
 
     /// <summary>
-    /// Cancels all in-flight download operations by resetting state flags
+    /// Cancels all in-flight download operations: no further batch starts, and each job clears its
+    /// state flag when its running batches have ended, so a new sync cannot overlap it.
     /// </summary>
     public void CancelAllDownloads()
     {
-        IsDownloadingUserContacts = false;
-        IsUpdatingUserContacts = false;
+        _cancelDownloads.Cancel();
 
         ResetFullDownloadProgress();
         UserContactsUpdateProgress = 0;

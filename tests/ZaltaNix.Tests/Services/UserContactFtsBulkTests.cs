@@ -76,4 +76,22 @@ public sealed class UserContactFtsBulkTests : IDisposable
         await using var db = _db.NewContext();
         Assert.Equal("Ann Lee", Assert.Single(db.UserContacts).Name);
     }
+
+    [Fact]
+    public async Task CancelledUpdate_StartsNoBatch_AndRefusesANewSyncUntilItHasEnded()
+    {
+        var held = new TaskCompletionSource();
+        var server = ScriptedServer.Json("""{"total_count":2,"batches":[{"batch_number":1,"start_id":0,"chunk_size":1000}]}""", """{"data":[{"id":5}]}""");
+        server.Hold = held.Task;
+        var downloader = Downloader(server);
+
+        var update = downloader.UpdateUserContactsAsync();
+        downloader.CancelAllDownloads();
+        var second = downloader.UpdateUserContactsAsync();
+        held.SetResult();
+
+        Assert.Equal((0, 0), (await update, await second));
+        Assert.False(downloader.IsAnyDownloadActive);
+        Assert.Single(server.Requests);
+    }
 }
