@@ -92,7 +92,7 @@ public sealed class EventTests : IDisposable
     }
 
     [Fact]
-    public async Task SubmitWhileThePartialSaveIsInFlight_PutsToTheRowThatSaveCreated()
+    public async Task SubmitWhileThePartialSaveIsInFlight_PatchesTheRowThatSaveCreated()
     {
         var form = FormData.FromJson(9, "Qualify", """{"pages":[{"name":"p1","elements":[{"type":"text","name":"interest"}]}]}""")!;
         var held = new TaskCompletionSource();
